@@ -1,0 +1,6 @@
+public abstract class PendingItemBase
+{
+    protected PendingItemBase() { }
+
+    public string ID { get; protected set; }
+}

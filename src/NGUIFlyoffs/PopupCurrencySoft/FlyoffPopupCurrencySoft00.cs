@@ -1,0 +1,1 @@
+public class FlyoffPopupCurrencySoft00 : FlyoffPlayerResource {}

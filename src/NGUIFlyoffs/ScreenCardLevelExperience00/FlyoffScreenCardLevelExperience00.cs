@@ -1,0 +1,1 @@
+public class FlyoffScreenCardLevelExperience00 : FlyoffBase {}

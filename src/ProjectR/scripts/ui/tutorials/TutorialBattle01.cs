@@ -1,0 +1,44 @@
+public class TutorialBattle01 : TutorialBattleBase
+{
+    protected override bool HasTooltipMana { get { return false; } }
+    
+    public static void register()
+    {
+        ScreenBase.on_screen_show_event += on_screen_show_listener;
+    }
+
+    public static void unregister()
+    {
+        ScreenBase.on_screen_show_event -= on_screen_show_listener;
+    }
+    
+    protected override bool should_show_overlay(WidgetCardBase widget_card)
+    {
+        return widget_card is WidgetCardExternalBase;
+    }
+    
+    private static void on_screen_show_listener(ScreenBase screen)
+    {
+        if (screen is ScreenBattle)
+        {
+            show_tutorial();
+        }
+    }
+    
+    private static void show_tutorial()
+    {
+        var tutorial = Main.BattleManager.Battle as BattleTutorial;
+        
+        if (tutorial == null)
+        {
+            return;
+        }
+
+        if (tutorial.TutorialID != MonoBehaviourSingleton<TutorialManager>.Instance.get_tutorial_battle_id<TutorialBattle01>())
+        {
+            return;
+        }
+        
+        MonoBehaviourSingleton<TutorialManager>.Instance.show_tutorial<TutorialBattle01>();
+    }
+}

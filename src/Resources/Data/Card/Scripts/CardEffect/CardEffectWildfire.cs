@@ -1,0 +1,10 @@
+using GARNODORUtility;
+using System.Collections;
+using UnityEngine.Assertions;
+
+public class CardEffectWildfire : CardEffectBase
+{
+    public CardEffectWildfire(IDictionary data) : base(data)
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections;
+
+
+public class CardAbilityEmerge : CardAbilityBase
+{
+	public CardAbilityEmerge(IDictionary data) : base(data)
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using System.Collections;
+
+
+public class CardAbilityFlying : CardAbilityBase
+{
+	public CardAbilityFlying(IDictionary data) : base(data)
+	{
+	}
+}

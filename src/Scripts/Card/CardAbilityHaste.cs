@@ -1,0 +1,9 @@
+using System.Collections;
+
+
+public class CardAbilityHaste : CardAbilityBase
+{
+	public CardAbilityHaste(IDictionary data) : base(data)
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using System.Collections;
+
+public class CardAbilityHoard : CardAbilityBase
+{
+	public CardAbilityHoard(IDictionary data) : base(data)
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using System.Collections;
+
+
+public class CardAbilityManaGain : CardAbilityBase
+{
+	public CardAbilityManaGain(IDictionary data) : base(data)
+	{
+	}
+}

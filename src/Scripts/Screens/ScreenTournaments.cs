@@ -1,0 +1,4 @@
+/// <summary>
+/// Screen tournaments.
+/// </summary>
+public class ScreenTournaments : ScreenBase { }

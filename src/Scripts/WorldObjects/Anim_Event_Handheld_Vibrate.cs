@@ -1,0 +1,16 @@
+using UnityEngine;
+
+
+public class AnimEventHandheldVibrate : MonoBehaviour
+{
+   public void handheld_vibrate()
+   {
+      if( !Main.VibrationOn )
+      {
+         return;
+      }      
+      
+      Handheld.Vibrate();
+   }
+   
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using ArenaBreak;
+
+/// Screen for viewing replays.
+public class ScreenReplays : ScreenBase
+{
+}

@@ -1,0 +1,6 @@
+public class ChatMessageEmote : ChatMessageBase
+{
+	public ChatMessageEmote()
+	{
+	}
+}

@@ -1,0 +1,6 @@
+public class ChatMessageEmoteSelf : ChatMessageBase
+{
+	public ChatMessageEmoteSelf()
+	{
+	}
+}

@@ -1,0 +1,6 @@
+public class ChatMessageJoinRequestAccepted : ChatMessageBase
+{
+	public ChatMessageJoinRequestAccepted()
+	{
+	}
+}

@@ -1,0 +1,6 @@
+public class ChatMessageNormal : ChatMessageBase
+{
+	public ChatMessageNormal()
+	{
+	}
+}

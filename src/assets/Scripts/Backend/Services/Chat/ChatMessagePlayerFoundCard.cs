@@ -1,0 +1,6 @@
+public class ChatMessagePlayerFoundCard : ChatMessageBase
+{
+	public ChatMessagePlayerFoundCard()
+	{
+	}
+}

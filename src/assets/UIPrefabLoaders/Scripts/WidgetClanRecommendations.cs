@@ -1,0 +1,2 @@
+public class WidgetClanRecommendations : WidgetClanSearch {
+}
