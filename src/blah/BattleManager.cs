@@ -1232,18 +1232,3 @@ public class BattleManager : IServerDataManager
 		}
 	}
 }
-
-public enum GameModeVariant
-{
-	ClassicOnly,
-	BothActive,
-	BothActiveSwapped,
-	QuickPlayOnly
-}
-
-public enum SecondaryBattleModeLockType
-{
-	None = 0,
-	Level = 1,
-	Wins = 2,
-}

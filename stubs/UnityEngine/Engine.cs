@@ -174,7 +174,7 @@ namespace UnityEngine
 		{
 			result = null;
 			MethodInfo method = find_method(target.GetType(), method_name, argument == NO_ARGUMENT ? 0 : 1)
-				?? (argument == NO_ARGUMENT || argument == null ? null : find_method(target.GetType(), method_name, 0));
+				?? (argument == NO_ARGUMENT ? null : find_method(target.GetType(), method_name, 0));
 			if (method == null)
 				return false;
 			try

@@ -33,7 +33,7 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		private readonly Dictionary<string, object> m_properties = new Dictionary<string, object>();
+		private readonly Dictionary<int, object> m_properties = new Dictionary<int, object>();
 		private readonly HashSet<string> m_keywords = new HashSet<string>();
 
 		public Material(Shader shader)
@@ -47,7 +47,7 @@ namespace UnityEngine
 			color = source.color;
 			mainTexture = source.mainTexture;
 			renderQueue = source.renderQueue;
-			m_properties = new Dictionary<string, object>(source.m_properties);
+			m_properties = new Dictionary<int, object>(source.m_properties);
 			m_keywords = new HashSet<string>(source.m_keywords);
 			name = source.name;
 		}
@@ -57,10 +57,13 @@ namespace UnityEngine
 		public Texture mainTexture { get; set; }
 		public int renderQueue { get; set; } = 2000;
 
-		public void SetColor(string name, Color value) { m_properties[name] = value; }
-		public void SetFloat(string name, float value) { m_properties[name] = value; }
-		public void SetVector(string name, Vector4 value) { m_properties[name] = value; }
-		public void SetTextureScale(string name, Vector2 value) { m_properties[name + "_ST"] = value; }
+		public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
+		public void SetColor(int nameID, Color value) { m_properties[nameID] = value; }
+		public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
+		public void SetFloat(int nameID, float value) { m_properties[nameID] = value; }
+		public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
+		public void SetVector(int nameID, Vector4 value) { m_properties[nameID] = value; }
+		public void SetTextureScale(string name, Vector2 value) { m_properties[Shader.PropertyToID(name + "_ST")] = value; }
 		public void EnableKeyword(string keyword) { m_keywords.Add(keyword); }
 		public void DisableKeyword(string keyword) { m_keywords.Remove(keyword); }
 		public bool IsKeywordEnabled(string keyword) { return m_keywords.Contains(keyword); }

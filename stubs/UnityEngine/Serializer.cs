@@ -39,6 +39,14 @@ namespace UnityEngine
 				&& type.IsDefined(typeof(SerializableAttribute), false) && !typeof(IDictionary).IsAssignableFrom(type);
 		}
 
+		/// <summary>A new instance as Unity's deserializer makes one: by the parameterless constructor where there is one, else without a constructor.</summary>
+		private static object create(Type type)
+		{
+			return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+				? Activator.CreateInstance(type, true)
+				: System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+		}
+
 		private static Type element_type(Type type)
 		{
 			if (type.IsArray)
@@ -82,7 +90,7 @@ namespace UnityEngine
 			}
 			if (is_serializable_class(type))
 			{
-				object copy = Activator.CreateInstance(type, true);
+				object copy = create(type);
 				foreach (FieldInfo field in serialized_fields(type))
 					field.SetValue(copy, copy_value(field.GetValue(value), map, depth + 1));
 				return copy;
@@ -117,7 +125,7 @@ namespace UnityEngine
 			{
 				if (path.Contains(type) || path.Count > MAX_DEPTH)
 					return null;
-				object value = Activator.CreateInstance(type, true);
+				object value = create(type);
 				path.Add(type);
 				fill_blank(value, owner, path);
 				path.RemoveAt(path.Count - 1);
@@ -175,7 +183,7 @@ namespace UnityEngine
 			protected override JsonObjectContract CreateObjectContract(Type objectType)
 			{
 				JsonObjectContract contract = base.CreateObjectContract(objectType);
-				contract.DefaultCreator = () => Activator.CreateInstance(objectType, true);
+				contract.DefaultCreator = () => create(objectType);
 				return contract;
 			}
 		}

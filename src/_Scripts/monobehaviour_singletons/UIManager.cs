@@ -406,7 +406,7 @@ public class UIManager : MonoBehaviourSingleton<UIManager>
 		if (Debug.isDebugBuild)
 		{
 			// Need to wait one frame until ErrorManager has re-initialized itself.
-			this.wait_to_call(() => UIManager.DebugMenu.setup(), 0.1f);
+			this.wait_to_call(() => UIManager.DebugMenu.init(), 0.1f);
 		}
 	}
 

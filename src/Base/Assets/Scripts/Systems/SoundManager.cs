@@ -6,18 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-public enum MusicState
-{
-    Stopped,
-    Playing,
-    Paused,
-    FadingIn,
-    FadingOut,
-    Ducking,
-    Ducked,
-    Lifting,
-}
-
 #endregion
 
 public class SoundManager : MonoBehaviourSingleton<SoundManager>

@@ -3508,7 +3508,7 @@ public class GameMetrics : MonoBehaviourSingleton<GameMetrics>, ITrackMetricEven
     private void on_incentivized_dismissed_listener(string placement_alias, string placement_id)
     {
         // Check if redirecting
-        if (Main.LastWebRedirectDestination != WebRedirectType.Invalid)
+        if (Main.LastWebRedirectDestination != WebRedirectDestination.Invalid)
         {
             return;
         }

@@ -273,7 +273,7 @@ public static class GameHelperTacticz
 
 #region String Helpers
 
-	public static bool is_null_or_white_space(string s)
+	public static bool is_null_or_white_space(this string s)
 	{
 		if (s == null)
 		{

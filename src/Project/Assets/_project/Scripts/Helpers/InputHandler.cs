@@ -1,15 +1,6 @@
 using System;
 using UnityEngine;
 
-public enum InputState
-{
-	None,
-	NewTouch,
-	Hold,
-	Drag,
-	Release
-}
-
 public class InputHandler : MonoBehaviourSingleton<InputHandler>
 {
 	private const float DRAG_THRESHOLD = 0.018f;
