@@ -13,7 +13,7 @@ public class ChestFree : ChestBase
 
     // the delta available ticks on the exploration map when the chest is earned
     public bool ContainsDeltaRewards { get; private set; }
-    public override ChestType ChestType { get { return ContainsDeltaRewards ? ChestType.FreeChestWithDelta : base.ChestType; } }
+    public override ChestType ChestType { get { return ContainsDeltaRewards ? ChestType.FreeDelta : base.ChestType; } }
 
     #endregion
 

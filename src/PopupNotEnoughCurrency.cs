@@ -80,7 +80,7 @@ public class PopupNotEnoughCurrency : PopupBase
 		{
 			if (m_exchange_price.Amount >= ABVariables.SHOP_CONFIRM_THRESHOLD.Value)
 			{
-				confirm_purchase(StringDefinitions.DISPLAY_NAMES_PLAYER_RESOURCE_PLURAL[PlayerResourceType.CurrencySoft], m_exchange_price);
+				confirm_purchase(StringDefinitions.DISPLAY_NAMES_PLAYER_RESOURCE_PLURAL[PlayerResourceType.CurrencySoft], m_exchange_price, ShowSource);
 			}
 			else
 			{
@@ -203,7 +203,7 @@ public class PopupNotEnoughCurrency : PopupBase
 
         UIHelper.set_text(m_label_price, m_exchange_price.Amount.ToString());
 
-        PriceStatus = MonoBehaviourSingleton<PlayerResourceManager>.Instance.has_amount(m_exchange_price) ? PriceStatus.Affordable : PriceStatus.Expensive;
+        PriceStatus = MonoBehaviourSingleton<PlayerResourceManager>.Instance.has_amount(m_exchange_price) ? PriceStatus.Affordable : PriceStatus.NotAffordable;
         m_button_soft_for_premium.IsAvailable = PriceStatus == PriceStatus.Affordable;
     }
 

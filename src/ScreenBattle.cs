@@ -454,7 +454,7 @@ public class ScreenBattle : ScreenWorldBase
             return;
         }
 
-        enable_input();
+        enable_input(this);
         m_is_unit_card_locked = false;
 
         if (m_selected_unit_card == null && m_coroutine_unit_long_press == null)
@@ -470,7 +470,7 @@ public class ScreenBattle : ScreenWorldBase
     public void unlock_preview()
     {
         m_is_preview_locked = false;
-        enable_input();
+        enable_input(this);
 
         if (string.IsNullOrEmpty(m_preview_id) == false && m_coroutine_board_hover == null)
         {
@@ -1679,7 +1679,7 @@ public class ScreenBattle : ScreenWorldBase
 
         m_played_card.ColliderEnabled = false;
         m_played_card.Position = m_enemy_played_card_parent.position;
-        m_played_card.expand(m_scale_card_expanded_info, m_enemy_played_card_anchor);
+        m_played_card.expand(m_scale_card_expanded_info, m_enemy_played_card_anchor, CardExpandSource.CardPlay);
 
         float show_duration = Mathf.Max(m_battle.MinCardShowDuration, m_played_card_show_duration);
         yield return new WaitForSeconds(show_duration);
@@ -1722,7 +1722,7 @@ public class ScreenBattle : ScreenWorldBase
         CardDefinitionBase mana_card = m_played_card.CardDefinition;
 
         m_played_card.Position = m_enemy_played_card_parent.position;
-        m_played_card.expand(m_scale_card_expanded_info, m_enemy_played_card_anchor);
+        m_played_card.expand(m_scale_card_expanded_info, m_enemy_played_card_anchor, CardExpandSource.CardPlay);
 
         float show_duration = Mathf.Max(m_battle.MinCardShowDuration, m_played_card_show_duration);
         yield return new WaitForSeconds(show_duration);
@@ -2234,7 +2234,7 @@ public class ScreenBattle : ScreenWorldBase
         {
             WidgetMana.IsLocked = false;
             if (m_battle != null)
-                WidgetMana.refresh(m_battle.PlayerActive);
+                WidgetMana.refresh(m_battle.PlayerActive, 0);
         }
 
         do
@@ -2347,7 +2347,7 @@ public class ScreenBattle : ScreenWorldBase
             return;
         }
 
-        disable_input();
+        disable_input(this);
 
         if (m_debug_selected_card != null)
         {
@@ -2659,7 +2659,7 @@ public class ScreenBattle : ScreenWorldBase
                 {
                     // For long-pressed units and clickables, don't release
                     // their demand to hold my press.
-                    disable_input();
+                    disable_input(this);
                 }
                 else
                 {
@@ -3063,7 +3063,7 @@ public class ScreenBattle : ScreenWorldBase
         }
 
         show_turn_time_low_warning(false);
-        m_mulligan.mulligan_to_hand();
+        m_mulligan.mulligan_to_hand(false);
     }
 
     /// <summary></summary>

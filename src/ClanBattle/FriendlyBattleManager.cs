@@ -279,7 +279,7 @@ public class FriendlyBattleManager : MonoBehaviourSingleton<FriendlyBattleManage
     private void on_clans_battle_create_battle_finished(object obj)
     {
 		RESTfulServerCallBase response = obj as RESTfulServerCallBase;
-		if (!RESTfulServerCallManager.validate_response(response) || response.ResponseErrorCode != RESTfulServerCallBase.ErrorCode.NONE)
+		if (!RESTfulServerCallManager.validate_response(response) || response.ResponseErrorCode != RESTfulServerCallBase.ErrorCode.None)
 		{
 			m_battle_creation_state = BattleCreationState.Dormant;
 
@@ -315,7 +315,7 @@ public class FriendlyBattleManager : MonoBehaviourSingleton<FriendlyBattleManage
 
             get_battles();
         }
-        else if (response.ResponseErrorCode != RESTfulServerCallBase.ErrorCode.NONE)
+        else if (response.ResponseErrorCode != RESTfulServerCallBase.ErrorCode.None)
         {
             if (Main.BattleManager.IsMatchMaking && Main.BattleManager.IsMatchMakingClanBattle)
                 Main.BattleManager.cancel_match_making(MatchMakingResult.Cancelled);

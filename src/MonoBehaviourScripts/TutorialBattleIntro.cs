@@ -228,7 +228,7 @@ public class TutorialBattleIntro : TutorialBase
 
         // Play Visual Effect
         m_visual_effect_light = MonoBehaviourSingleton<VisualEffectsManager>.Instance.spawn_visual_effect(VisualEffectType.TutorialBattleIntroLight, Vector3.zero, 0);
-        MonoBehaviourSingleton<BattleCameraController>.Instance.darken_screen();
+        MonoBehaviourSingleton<BattleCameraController>.Instance.darken_screen(float.MaxValue);
         StartCoroutine(intro_coroutine());
     }
 

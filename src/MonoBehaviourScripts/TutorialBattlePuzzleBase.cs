@@ -5,13 +5,13 @@ public abstract class TutorialBattlePuzzleBase : TutorialBattleBase
     protected override void add_listeners()
     {
         base.add_listeners();
-        Battle.on_battle_round_begin_event += on_battle_round_begin_listener;
+        global::Battle.on_battle_round_begin_event += on_battle_round_begin_listener;
     }
 
     protected override void remove_listeners()
     {
         base.remove_listeners();
-        Battle.on_battle_round_begin_event -= on_battle_round_begin_listener;
+        global::Battle.on_battle_round_begin_event -= on_battle_round_begin_listener;
     }
 
     void on_battle_round_begin_listener(Battle battle)

@@ -199,7 +199,7 @@ public partial class AutomationManager : MonoBehaviourSingleton<AutomationManage
 
 				if (available_units.Count == 0)
 				{
-					List<CardReferenceBase> cards_in_hand = battle.load_active_queue().Deck.CardsInHand.Where(x => x.HasValidCardPlayLocations).ToList();
+					List<CardReferenceBase> cards_in_hand = battle.load_active_queue().Hand.Where(x => x.HasValidCardPlayLocations).ToList();
 
 					// randomize card play order to ensure playing all cards from hand (excess left overs are only randomly selected)
 					for (int i = cards_in_hand.Count - 1; i > 0; --i)
@@ -224,7 +224,7 @@ public partial class AutomationManager : MonoBehaviourSingleton<AutomationManage
 								int expected_kills = battle.Map.get_num_units_attacked_by_spell(random_card.UnitGameManager, random_card_position, BattlePlayerType.Enemy);
 
 								if ((has_valid_target_in_spell_area && expected_kills > 0)
-									|| Main.BattleCardHandTracker.get_num_card_sightings(random_card.CardKey, battle.BattleHalf) >= random_card.InitialCopies * 1.5f)
+									|| MonoBehaviourSingleton<BattleCardHandTracker>.Instance.get_num_card_sightings(random_card.CardKey, battle.BattleHalf) >= random_card.InitialCopies * 1.5f)
 								{
 									// consume card choice immediately to avoid rolling same card on next pass through outer loop
 									cards_in_hand.Remove(random_card);
@@ -424,6 +424,48 @@ public partial class AutomationManager : MonoBehaviourSingleton<AutomationManage
 		}
 
 		Status = "Match Making";
+	}
+
+	/// <summary>
+	/// The first spawn lane, in priority order, that a unit already holds on a half's spawn column (the index into the
+	/// priority list), or the list's count when every lane is free.
+	/// </summary>
+	int calculate_is_spawn_preempted(Battle battle, List<IntVector2> position_priority, BattleHalf battle_half)
+	{
+		for (int i = 0; i < position_priority.Count; ++i)
+		{
+			if (battle.Map.get_unit_on_position(get_spawn_position(position_priority[i], battle_half)) != null)
+			{
+				return i;
+			}
+		}
+
+		return position_priority.Count;
+	}
+
+	/// <summary>
+	/// Whether a unit already holds the spawn lane of a half that a board position's row belongs to.
+	/// </summary>
+	bool calculate_is_spawn_preempted(Battle battle, List<IntVector2> position_priority, BattleHalf battle_half, IntVector2 position)
+	{
+		for (int i = 0; i < position_priority.Count; ++i)
+		{
+			IntVector2 spawn_position = get_spawn_position(position_priority[i], battle_half);
+			if (spawn_position.Row == position.Row && battle.Map.get_unit_on_position(spawn_position) != null)
+			{
+				return true;
+			}
+		}
+
+		return false;
+	}
+
+	/// <summary>
+	/// A spawn position of the local half's priority list, mirrored onto the enemy half's spawn column.
+	/// </summary>
+	IntVector2 get_spawn_position(IntVector2 local_position, BattleHalf battle_half)
+	{
+		return battle_half == BattleHalf.Local ? local_position : new IntVector2(BoardManager.TOTAL_COLUMNS - 1 - local_position.Col, local_position.Row);
 	}
 
 	void on_debug_log_listener(LogLevel log_level, string message)

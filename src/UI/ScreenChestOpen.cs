@@ -197,7 +197,7 @@ public class ScreenChestOpen : ScreenBase
 
         if (this.IsWaitingForResponse)
         {
-            stop_waiting_for_response();
+            stop_waiting_for_response(true);
             handle_input();
         }
 
@@ -802,7 +802,7 @@ public class ScreenChestOpen : ScreenBase
     {
         Transform transform = m_label_card_overflow_currency_soft.transform;
         FlyoffManager.Instance.show_popup_resource_flyoffs(this, PlayerResourceType.CurrencySoft, overflow_currency_soft, 0.0f, transform);
-        widget_player_resource.update_display(add_display_currency(PlayerResourceType.CurrencySoft, overflow_currency_soft));
+        widget_player_resource.update_display(add_display_currency(PlayerResourceType.CurrencySoft, overflow_currency_soft), false);
     }
 
     private int add_display_currency(PlayerResourceType resource_type, int amount = 0)
@@ -1026,7 +1026,7 @@ public class ScreenChestOpen : ScreenBase
             TweenAlpha.Begin(m_objects_reveal_progress_fade_in[i], duration, 0.0f, 0.0f);
         }
 
-        UIHelper.stop_particles(m_particle_systems_reveal_progress_play);
+        UIHelper.stop_particles(m_particle_systems_reveal_progress_play, false);
     }
 
     private void tween_display_out_last(float duration = TWEEN_DURATION_OUT_LAST)
@@ -1043,7 +1043,7 @@ public class ScreenChestOpen : ScreenBase
             TweenAlpha.Begin(m_objects_reveal_progress_fade_in[i], duration, 0.0f, 0.0f);
         }
 
-        UIHelper.stop_particles(m_particle_systems_reveal_progress_play);
+        UIHelper.stop_particles(m_particle_systems_reveal_progress_play, false);
     }
 
     private void chest_recap_sequence()

@@ -107,7 +107,7 @@ public class BattleManager : IServerDataManager
 	{
 		get
 		{
-			return Battle != null && Battle.BattleState >= Battle.State.Battle;
+			return Battle != null && Battle.BattleState >= BattleState.Initialized;
 		}
 	}
 
@@ -385,7 +385,7 @@ public class BattleManager : IServerDataManager
 		CoroutineManager.Instance.stop_coroutine(this, MATCH_MAKING_POLL_COROUTINE);
 
 		// If the battle is still in progress, we're bailing out and need to tell the server.
-		if (source == BattleQuitSource.PlayerCancelled || (battle != null && battle.BattleState <= Battle.State.Battle))
+		if (source == BattleQuitSource.PlayerCancelled || (battle != null && battle.BattleState <= BattleState.Initialized))
 		{
 			RESTfulServerCallManager.send(RESTfulActionType.MatchMakingCancel);
 		}
@@ -1081,14 +1081,14 @@ public class BattleManager : IServerDataManager
 			{
 				quit_battle(BattleQuitSource.OpponentCancelled);
 			}
-			else if (Battle.BattleState < Battle.State.Battle)
+			else if (Battle.BattleState < BattleState.Initialized)
 			{
 				CoroutineManager.Instance.start_coroutine(this, MATCH_MAKING_POLL_COROUTINE, this.match_making_poll_coroutine());
 			}
 			return;
 		}
 
-		if (response == null || !RESTfulServerCallManager.validate_response(response) || response.ResponseErrorCode != RESTfulServerCallBase.ErrorCode.NONE)
+		if (response == null || !RESTfulServerCallManager.validate_response(response) || response.ResponseErrorCode != RESTfulServerCallBase.ErrorCode.None)
 		{
 			if (this.IsMatchMakingClanBattle)
 			{

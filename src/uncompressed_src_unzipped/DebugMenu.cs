@@ -538,7 +538,7 @@ public partial class DebugMenu : MonoBehaviour
 
         foreach (ChestType chest_type in System.Enum.GetValues(typeof(ChestType)))
         {
-            if ((chest_type >= ChestType.Ranked_A) && (chest_type <= ChestType.Ranked_D))
+            if ((chest_type >= ChestType.Wooden) && (chest_type <= ChestType.QuickSilverPlus))
             {
                 menu.insert_into_menu(StringDefinitions.debug_get_english_name(chest_type), () => {});
             }

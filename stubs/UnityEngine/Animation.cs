@@ -182,6 +182,11 @@ namespace UnityEngine
 				state.time = 0f;
 		}
 
+		public void Rewind(string name)
+		{
+			this[name].time = 0f;
+		}
+
 		/// <summary>Samples the clips at their current time: nothing to pose, the art is missing.</summary>
 		public void Sample()
 		{

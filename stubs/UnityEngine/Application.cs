@@ -291,7 +291,7 @@ namespace UnityEngine
 	public static class ScreenCapture
 	{
 		/// <summary>Nothing is drawn, so there is nothing to capture; it only says so.</summary>
-		public static void CaptureScreenshot(string filename)
+		public static void CaptureScreenshot(string filename, int superSize)
 		{
 			Debug.Log("ScreenCapture.CaptureScreenshot: " + filename);
 		}

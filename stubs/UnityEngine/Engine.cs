@@ -86,6 +86,13 @@ namespace UnityEngine
 			QuitRequested = true;
 		}
 
+		/// <summary>What Unity does when the application goes to the background (true) or comes back (false): OnApplicationPause on every live script.</summary>
+		public static void pause(bool paused)
+		{
+			foreach (MonoBehaviour behaviour in live_behaviours())
+				send(behaviour, "OnApplicationPause", paused);
+		}
+
 		/// <summary>Empties the scene and starts time again from zero, as a new start of the program does.</summary>
 		public static void reset()
 		{

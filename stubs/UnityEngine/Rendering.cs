@@ -151,7 +151,6 @@ namespace UnityEngine
 		private float m_started_at = -1f;
 		private float m_time;
 		private float m_duration = 5f;
-		private float m_start_delay;
 		private float m_start_lifetime = 5f;
 
 		public struct MinMaxCurve
@@ -165,7 +164,7 @@ namespace UnityEngine
 			private readonly ParticleSystem m_system;
 			internal MainModule(ParticleSystem system) { m_system = system; }
 			public float duration { get { return m_system.m_duration; } }
-			public MinMaxCurve startDelay { get { return m_system.m_start_delay; } }
+			public MinMaxCurve startDelay { get { return 0f; } }
 			public MinMaxCurve startLifetime { get { return m_system.m_start_lifetime; } }
 		}
 

@@ -23,7 +23,7 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo field in current.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (field.IsInitOnly || field.IsNotSerialized || typeof(Delegate).IsAssignableFrom(field.FieldType))
+					if (field.IsInitOnly || (field.Attributes & FieldAttributes.NotSerialized) != 0 || typeof(Delegate).IsAssignableFrom(field.FieldType))
 						continue;
 					if (field.IsPublic || field.IsDefined(typeof(SerializeField), true))
 						fields.Add(field);

@@ -77,7 +77,7 @@ public class RESTfulNotificationManager : MonoBehaviourSingleton<RESTfulNotifica
 
     public void setup()
     {
-        m_wait_for_battle = new WaitUntil(() => { return Main.BattleManager.Battle == null || Main.BattleManager.Battle.BattleState >= BattleData.State.SERVER_ENDED; });
+        m_wait_for_battle = new WaitUntil(() => { return Main.BattleManager.Battle == null || Main.BattleManager.Battle.BattleState >= BattleState.BattleEnding; });
         m_wait_for_poll_response = new WaitWhile(() => { return m_pending_poll_responses > 0; });
 
         Main.on_server_data_loaded_event += on_server_data_loaded_listener;

@@ -307,6 +307,12 @@ public class CardManager : IServerDataManager
        return get_card_reference(data.BaseID, data.CardLevel);
     }
 
+    public CardReferenceBase get_card_reference(string id)
+    {
+        CardInventory inventory;
+        return get_card_reference(id, (Inventory != null && Inventory.TryGetValue(id, out inventory)) ? inventory.Level : 1);
+    }
+
     public CardReferenceBase get_card_reference(string id, int level)
     {
         foreach (var pair in DefinitionsExternal)

@@ -109,7 +109,7 @@ public static class UnitTestHelper
             ""card_type"": ""unit"",
             ""unit_resource_name"": ""UnitGoblinRush00"",
             ""baseID"": ""U1001"",
-            ""id"": ""U1001""
+            ""id"": ""U1001"",
             ""upgrade_card_requirements"": [
                 23,
                 34,
@@ -164,7 +164,7 @@ public static class UnitTestHelper
             ""card_type"": ""unit"",
             ""unit_resource_name"": ""UnitGoblinShortbow00"",
             ""baseID"": ""U1002"",
-            ""id"": ""U1002""
+            ""id"": ""U1002"",
             ""upgrade_card_requirements"": [
                 14,
                 25,
@@ -226,7 +226,7 @@ public static class UnitTestHelper
                 }
             ],
             ""baseID"": ""U1003"",
-            ""id"": ""U1003""
+            ""id"": ""U1003"",
             ""upgrade_card_requirements"": [
                 15,
                 26,
@@ -292,7 +292,7 @@ public static class UnitTestHelper
                 }
             ],
             ""baseID"": ""U1004"",
-            ""id"": ""U1004""
+            ""id"": ""U1004"",
             ""upgrade_card_requirements"": [
                 16,
                 27,
@@ -418,7 +418,7 @@ public static class UnitTestHelper
                 }
             ],
             ""baseID"": ""T1001"",
-            ""id"": ""T1001""
+            ""id"": ""T1001"",
             ""upgrade_card_requirements"": [
                 17,
                 28,

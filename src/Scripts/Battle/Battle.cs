@@ -240,6 +240,29 @@ public class Battle
     public UnitBase SelectedUnit { get; set; }
     public SocketIOAdapterBase SocketAdapter { get; private set; }
 
+    public BattlePlayer ActiveBattlePlayer { get { return PlayerActive; } }
+    public UnitManager Map { get { return UnitManager; } }
+
+    /// <summary>
+    /// The half of the board, in the server's coordinates, that the local player plays from.
+    /// </summary>
+    public BattleHalf BattleHalf
+    {
+        get
+        {
+            BattlePlayer local_player = get_player(BattlePlayerType.Local);
+            return local_player != null ? local_player.BattleHalf : BattleHalf.Local;
+        }
+    }
+
+    public bool IsLocalPlayerInBattle
+    {
+        get
+        {
+            return BattleState >= BattleState.Initialized && BattleState < BattleState.BattleEnding && get_player(BattlePlayerType.Local) != null;
+        }
+    }
+
     public virtual bool AllowExit
     {
         get
@@ -717,6 +740,14 @@ public class Battle
             pair.Value.Owner.BattlePlayerType == BattlePlayerType.Local &&
             (pair.Value.can_attack(false) || pair.Value.can_move_attack(false)));
         return has_actions;
+    }
+
+    /// <summary>
+    /// The player whose turn it is, whose hand and actions the automation plays from.
+    /// </summary>
+    public BattlePlayer load_active_queue()
+    {
+        return PlayerActive;
     }
 
     public void player_ready()

@@ -54,7 +54,7 @@ public partial class DebugMenu : MonoBehaviour
 			var setting = MonoBehaviourSingleton<ExternalOfferManager>.Instance.DebugOfferWallShowSetting;
 			menu.insert_into_menu($"Offerwall Show: {setting.Response}", () => setting.increment());
 
-			if (setting.Response != ExternalOfferManager.DebugResponse.Off)
+			if (setting.Response != ExternalOfferManager.EditorAutoResponseType.Disabled)
 			{
 				var s2s = MonoBehaviourSingleton<ExternalOfferManager>.Instance.DebugOfferWallS2SSetting;
 				menu.insert_into_menu($"Offerwall S2S: {s2s.Response}", () => s2s.increment());
@@ -66,7 +66,7 @@ public partial class DebugMenu : MonoBehaviour
 			var setting = MonoBehaviourSingleton<ExternalOfferManager>.Instance.DebugVideoShowSetting;
 			menu.insert_into_menu($"Video Show: {setting.Response}", () => setting.increment());
 
-			if (setting.Response != ExternalOfferManager.DebugResponse.Off)
+			if (setting.Response != ExternalOfferManager.EditorAutoResponseType.Disabled)
 			{
 				var s2s = MonoBehaviourSingleton<ExternalOfferManager>.Instance.DebugVideoS2SSetting;
 				menu.insert_into_menu($"Video S2S: {s2s.Response}", () => s2s.increment());
@@ -134,7 +134,7 @@ public partial class DebugMenu : MonoBehaviour
 		for (int i = 0; i < types.Length; ++i)
 		{
 			var item_type = (ExternalOfferRewardType)types.GetValue(i);
-			if (item_type == ExternalOfferRewardType.Unknown)
+			if (item_type == ExternalOfferRewardType.Invalid)
 			{
 				continue;
 			}

@@ -134,7 +134,7 @@ public override bool navigate_backwards()
 /// 
 /// <param name="product_sub_string"><see langword="string"/>.</param>
 /// <param name="source">UIShowSource.</param>
-public void show(string product_sub_string, UIShowSource source)
+public void show(string product_sub_string, UIShowSource source = UIShowSource.Untracked)
 {
 	m_target_sub_string = product_sub_string;
 	if (string.IsNullOrEmpty(value: m_target_sub_string))
@@ -392,8 +392,8 @@ private void fetch_data<T>(List<T> products, List<WidgetScrollableShop.WidgetDat
 private void force_redraw()
 {
 	// Force UI to update by moving the scroll view while paused (frozen).
-	m_scrollable_base.move_scroll_view_transform(delta: 1f, is_relative: false, ignore_paused: true);
-	m_scrollable_base.move_scroll_view_transform(delta: -1f, is_relative: false, ignore_paused: true);
+	m_scrollable_base.move_scroll_view_transform(dy: 1f, is_local: false);
+	m_scrollable_base.move_scroll_view_transform(dy: -1f, is_local: false);
 }
 /// <summary>
 /// <see langword="private"/> <see langword="void"/> on_show_new_products().
@@ -403,7 +403,7 @@ private void on_show_new_products()
 {
 	for (int i = 0; i < m_scrollable_base.Widgets.Length; i++)
 	{
-		WidgetScrollableShop widget = m_scrollable_base.Widgets[index: i] as WidgetScrollableShop;
+		WidgetScrollableShop widget = m_scrollable_base.Widgets[i] as WidgetScrollableShop;
 		widget.on_show_new_products();
 	}
 	// Update.
@@ -507,7 +507,7 @@ private WidgetProductBase fetch_widget(ProductBase product)
 	for (int i = 0; i < m_scrollable_base.Widgets.Length; i++)
 	{
 		// Cast.
-		WidgetScrollableShop widget_shop = m_scrollable_base.Widgets[index: i] as WidgetScrollableShop;
+		WidgetScrollableShop widget_shop = m_scrollable_base.Widgets[i] as WidgetScrollableShop;
 		WidgetProductBase widget_product = widget_shop.fetch_widget(product: product);
 		if (widget_product != null)
 		{
@@ -527,7 +527,7 @@ private IEnumerator fetch_data_coroutine(int snap_index = -1)
 {
 	if (!MonoBehaviourSingleton<ProductManager>.Instance.IsSetup)
 	{
-		show_loading(is_loading: true);
+		show_loading(show: true);
 		yield return new WaitUntil(() => MonoBehaviourSingleton<ProductManager>.Instance.IsSetup);
 	}
 	List<ProductCard> products_card = MonoBehaviourSingleton<ProductManager>.Instance.get_available_products_card();
@@ -582,7 +582,7 @@ private IEnumerator ftue_scroll_coroutine()
 	m_is_ftue_scrolling = true;
 	yield return null;
 	// Disable.
-	disable_input(source_object: this);
+	disable_input(requester: this);
 	// Snap To End.
 	int last_index = m_scrollable_base.Data.Count - 1;
 	yield return m_scrollable_base.snap_to_index(index:last_index);
@@ -596,7 +596,7 @@ private IEnumerator ftue_scroll_coroutine()
 		yield return null;
 	}
 	// Enable.
-	enable_input(source_object: this);
+	enable_input(requester: this);
 	// Update.
 	m_is_ftue_scrolling = false;
 	DidShowFTUEScroll = true;
@@ -653,14 +653,14 @@ private IEnumerator product_standard_coroutine(ProductStandard product_standard)
 	{
 		yield break;
 	}
-	float delay = MonoBehaviourSingleton<FlyoffManager>.Instance.show_popup_resource_flyoffs(source_object: this,
+	float delay = MonoBehaviourSingleton<FlyoffManager>.Instance.show_popup_resource_flyoffs(requestor: this,
 	player_resource_type: player_resource_type,
-	value: amount,
-	additional_delay: 0f,
-	target_transform: widget_product.TransformWidgetAttach);
-	disable_input(source_object: this);
+	amount: amount,
+	delay: 0f,
+	start: widget_product.TransformWidgetAttach);
+	disable_input(requester: this);
 	yield return new WaitForSeconds(seconds: delay);
-	enable_input(source_object: this);
+	enable_input(requester: this);
 }
 /// <summary>
 /// <see langword="private"/> <see langword="void"/>
@@ -769,7 +769,7 @@ private void on_products_updated_listener()
 	refresh();
 	for (int i = 0; i < m_scrollable_base.Widgets.Length; i++)
 	{
-		WidgetScrollableShop widget = m_scrollable_base.Widgets[index: i] as WidgetScrollableShop;
+		WidgetScrollableShop widget = m_scrollable_base.Widgets[i] as WidgetScrollableShop;
 		widget.on_products_updated();
 	}
 }

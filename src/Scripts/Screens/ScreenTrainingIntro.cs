@@ -81,7 +81,7 @@ public class ScreenTrainingIntro : ScreenWorldBase
 			// Battle In-Progress.
 			if (Main.BattleManager.Battle != null)
 			{
-				Main.BattleManager.quit_battle(battle_quit_source: BattleQuitSource.BattleAborted);
+				Main.BattleManager.quit_battle(BattleQuitSource.BattleAborted);
 			}
 			// Go Home.
 			MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenHome>().show(source: UIShowSource.Untracked);
@@ -102,7 +102,7 @@ public class ScreenTrainingIntro : ScreenWorldBase
 			// Battle Check.
 			if (Main.BattleManager.Battle != null)
 			{
-				Main.BattleManager.quit_battle(battle_quit_source: BattleQuitSource.BattleAborted);
+				Main.BattleManager.quit_battle(BattleQuitSource.BattleAborted);
 			}
 			// Try Again.
 			GameHelper.wait_to_call(mono_behaviour: this, callback: connect_to_server, delay: 0.5f);
@@ -133,7 +133,7 @@ public class ScreenTrainingIntro : ScreenWorldBase
 	private void connect_to_server()
 	{
 		string tutorial_battle_id = MonoBehaviourSingleton<TutorialManager>.Instance.get_tutorial_battle_id<TutorialBattle01>();
-		Main.BattleManager.connect_to_tutorial_battle(tutorial_battle_id: tutorial_battle_id);
+		Main.BattleManager.connect_to_tutorial_battle(tutorial_battle_id);
 		MonoBehaviourSingleton<TutorialManager>.Instance.show_tutorial<TutorialBattleIntro>();
 	}
 	/// <summary>

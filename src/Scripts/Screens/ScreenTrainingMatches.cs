@@ -131,8 +131,8 @@ public class ScreenTrainingMatches : ScreenScrollable
 		// Arena.
 		find_battle_settings.ArenaID = m_widget_arena_setting.Value.ID;
 		// Battle.
-		Main.BattleManager.find_battle(queue_name: "Training",
-		find_battle_settings: find_battle_settings);
+		Main.BattleManager.find_battle("Training",
+		find_battle_settings);
 		// Dismiss.
 		dismiss();
 	}
@@ -150,7 +150,7 @@ public class ScreenTrainingMatches : ScreenScrollable
 		{
 			tutorial_game_data[i] = new TutorialGameData(index: i);
 		}
-		m_scrollable_base.rebuild(initial_data: tutorial_game_data);
+		m_scrollable_base.rebuild(tutorial_game_data);
 		// Widget.
 		m_widget_practice.reset();
 		m_widget_tutorial.reset();
@@ -200,10 +200,10 @@ public class ScreenTrainingMatches : ScreenScrollable
 		{
 			return;
 		}
-		disable_input(source_object: this);
+		disable_input(this);
 		// Setup.
 		string tutorial_battle_id = MonoBehaviourSingleton<TutorialManager>.Instance.get_tutorial_battle_id(index: data.Index);
-		Main.BattleManager.connect_to_tutorial_battle(tutorial_battle_id: tutorial_battle_id);
+		Main.BattleManager.connect_to_tutorial_battle(tutorial_battle_id);
 		// Listen.
 		BattleManager.on_tutorial_server_connect_failed_event +=
 			on_tutorial_server_connect_failed_listener;
@@ -247,7 +247,7 @@ public class ScreenTrainingMatches : ScreenScrollable
 		SocketIOAdapterBase.on_socket_error_event -= on_socket_error_listener;
 		// Cancel.
 		Main.BattleManager.cancel_match_making(result: MatchMakingResult.Cancelled);
-		enable_input(source_object: this);
+		enable_input(this);
 	}
 	/// <summary>
 	/// <see langword="protected"/> <see langword="override"/> <see langword="void"/> Awake().

@@ -733,7 +733,7 @@ public partial class DebugMenu : MonoBehaviour
 		UnitBase enemy_tower = null;
 
 		CardReferenceSpell card = Main.CardManager.get_card_reference("S1001", 11) as CardReferenceSpell;
-		while (battle != null && (battle.BattleState < eBattleState.WinnerDeclared))
+		while (battle != null && (battle.BattleState < BattleState.BattleEnding))
 		{
 			if (enemy_tower == null)
 			{

@@ -44,8 +44,8 @@ public class ToastAchievement : ToastBase
 		// Show.
 		if (m_sprite_icon != null && achievement_group != null)
 		{
-			m_sprite_icon.change_sprite(sprite: achievement_group.Sprite,
-			callback: null);
+			m_sprite_icon.change_sprite(sprite_name: achievement_group.Sprite,
+			atlas: null);
 		}
 	}
 	/// <summary>

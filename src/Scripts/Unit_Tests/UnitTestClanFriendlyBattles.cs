@@ -46,7 +46,7 @@ public class UnitTestClanFriendlyBattles : UnitTest.TestCase
 		//Server response with the Battle list json
 		server_call = RESTfulServerCallManager.OutstandingCalls.last() as RESTfulServerCallFake;
 		UnitTest.Assert.isNotNull(server_call);
-		UnitTest.Assert.isEqual((int)RESTfulActionType.ClansManagementBattleList, (int)server_call.ActionType);
+		UnitTest.Assert.isEqual((int)RESTfulActionType.ClansBattleListBattles, (int)server_call.ActionType);
         
 		data = MiniJsonExtensions.dictionary_from_json(LIST_BATTLES_JSON);
 		server_call.reply(data);

@@ -38,7 +38,7 @@ public class UnitTestClanManager : UnitTest.TestCase
 
 		RESTfulServerCallFake server_call = RESTfulServerCallManager.OutstandingCalls.last() as RESTfulServerCallFake;
 		UnitTest.Assert.isNotNull(server_call);
-		UnitTest.Assert.isEqual((int)RESTfulActionType.ClansManagementPlayersOwnClan, (int)server_call.ActionType);
+		UnitTest.Assert.isEqual((int)RESTfulActionType.ClansGetPlayerClan, (int)server_call.ActionType);
 		Dictionary<string, object> data = MiniJsonExtensions.dictionary_from_json(GET_PLAYER_CLAN_JSON);
 		server_call.reply(data);
 

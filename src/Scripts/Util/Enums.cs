@@ -678,7 +678,10 @@ public enum PlayerActionError
     NoValidTarget = 9,
     NoActionsRemaining = 10,
     OutOfRange = 11,
-    Frozen = 12
+    Frozen = 12,
+    NotInHand = 13,
+    InvalidCardPlay = 14,
+    InvalidUnitPlay = 15
 }
 
 public enum PlayerResourceSource
@@ -1279,7 +1282,8 @@ public enum UnitDamageType
     All = 1,
     Troop = 2,
     Tower = 3,
-    Aerial = 4
+    Aerial = 4,
+    Spawner = 5
 }
 
 public enum UnitType
@@ -1288,5 +1292,6 @@ public enum UnitType
     All = 1,
     Troop = 2,
     Tower = 3,
-    Aerial = 4
+    Aerial = 4,
+    Spawner = 5
 }

@@ -310,7 +310,7 @@ public class FlyoffManager : MonoBehaviourSingleton<FlyoffManager> {
 		return duration;
 	}
 
-	public T show_text_flyoff<T>(string text, Transform origin, float delay = 0.0f) where T : FlyoffTextUp {
+	public T show_text_flyoff<T>(string text, Transform origin = null, float delay = 0.0f) where T : FlyoffTextUp {
 		return show_text_flyoff<T>(text, origin, Vector3.zero, delay);
 	}
 

@@ -370,7 +370,7 @@ public class WidgetMulligan : MonoBehaviour {
 
     var battle_tutorial = m_battle as BattleTutorial;
     show_confirm_button(battle_tutorial == null
-      || battle_tutorial.TutorialMode == BattleTutorial.MODE_TYPE.NORMAL && real_mulligan);
+      || battle_tutorial.TutorialMode == BattleTutorialMode.Freeplay && real_mulligan);
 
     m_tween_controller_on_show.play(0);
   }
@@ -685,7 +685,7 @@ public class WidgetMulligan : MonoBehaviour {
 
     for (int i = 0; i < m_card_slots.Length; ++i) {
       if (m_card_slots[i].WidgetCard.IsExpanded) {
-        yield return m_card_slots[i].WidgetCard.shrink(m_card_size);
+        yield return m_card_slots[i].WidgetCard.shrink(m_card_size, CardExpandSource.LongPressCard);
       }
     }
 
@@ -830,7 +830,7 @@ public class WidgetMulligan : MonoBehaviour {
     for (int i = 0; i < m_card_slots.Length; ++i) {
       MulliganCardSlot s = m_card_slots[i];
       if (s.WidgetCard.IsExpanded) {
-        s.WidgetCard.shrink(m_card_size);
+        s.WidgetCard.shrink(m_card_size, CardExpandSource.LongPressCard);
       }
 
       if (s.WidgetCard == card) {
@@ -840,7 +840,7 @@ public class WidgetMulligan : MonoBehaviour {
 
     if (!card.IsExpanded) {
       slot.hide();
-      card.expand(m_card_size_expanded, m_anchor_expanded_card);
+      card.expand(m_card_size_expanded, m_anchor_expanded_card, CardExpandSource.LongPressCard);
     }
   }
 
@@ -869,7 +869,7 @@ public class WidgetMulligan : MonoBehaviour {
     if (card.IsExpanded) {
       slot.unhide();
 
-      card.shrink(m_card_size);
+      card.shrink(m_card_size, CardExpandSource.LongPressCard);
 
       return;
     }

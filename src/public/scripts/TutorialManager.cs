@@ -1264,7 +1264,7 @@ public class TutorialManager : MonoBehaviourSingleton<TutorialManager>, IServerD
     {
       TutorialEvent tutorial_event = tutorial_events[i];
       if (tutorial_event.RoundShown >= 0 &&
-        tutorial_event.Trigger.DisplayLimit == TutorialEventDisplayLimit.OncePerUser)
+        tutorial_event.Trigger.DisplayLimit == TutorialEventDisplayLimit.Once)
       {
         m_tutorial_complete_table[SAVE_KEY_TUTORIAL_EVENT_PREFIX + tutorial_event.ID] = true;
       }

@@ -41,6 +41,13 @@ public static class Localization
 		return Get(mLanguageIndex, key);
 	}
 
+	/// <summary>The text in the named language (the current one when null or unknown).</summary>
+	public static string Get(string key, string language, bool warnIfMissing = true)
+	{
+		Load();
+		return Get(language_index(language), key);
+	}
+
 	public static string Format(string key, params object[] parameters)
 	{
 		return FormatText(Get(key), key, parameters);
@@ -50,8 +57,13 @@ public static class Localization
 	public static string FormatLanguage(string language, string key, params object[] parameters)
 	{
 		Load();
-		int index = language == null ? mLanguageIndex : Array.IndexOf(mLanguages, language);
-		return FormatText(Get(index < 0 ? mLanguageIndex : index, key), key, parameters);
+		return FormatText(Get(language_index(language), key), key, parameters);
+	}
+
+	static int language_index(string language)
+	{
+		int index = language == null ? -1 : Array.IndexOf(mLanguages, language);
+		return index < 0 ? mLanguageIndex : index;
 	}
 
 	static string Get(int index, string key)

@@ -16,7 +16,7 @@ public class UnitActionLootDrop : UnitActionBase
 	public UnitActionLootDrop (Battle battle, IDictionary<int, UnitBase> units, IDictionary event_dict)
 		: base(battle, units, event_dict)
 	{
-		if (Unit.Owner.BattlePlayerType != ePlayerType.SERVER) {
+		if (Unit.Owner.BattlePlayerType != BattlePlayerType.Enemy) {
 			// Invoke the on_loot_drop_action_created_event delegate
 			if (on_loot_drop_action_created_event != null) {
 				on_loot_drop_action_created_event(this);
@@ -27,7 +27,7 @@ public class UnitActionLootDrop : UnitActionBase
 	//---------------------------------------------------------
 	protected override void on_begin ()
 	{
-		if (Unit.Owner.BattlePlayerType == ePlayerType.SERVER) {
+		if (Unit.Owner.BattlePlayerType == BattlePlayerType.Enemy) {
 			complete();
 			return;
 		}

@@ -39,7 +39,7 @@ public class VisualEffectTowerDeath : VisualEffectBase
 
 	private void spawn_chest ()
 	{
-		ChestType chest_type = Bootstrapper.IsSandbox ? ChestType.Legendary : Main.BattleManager.PotentialChestReward;
+		ChestType chest_type = Bootstrapper.IsSandbox ? ChestType.DiamondPlus : Main.BattleManager.PotentialChestReward;
 		m_widget_chest = WidgetChest.create(chest_type, m_chest_anchor);
 	}
 }

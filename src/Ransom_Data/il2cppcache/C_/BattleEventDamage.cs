@@ -168,7 +168,7 @@ public class BattleEventDamage : BattleEventTargeted
 
     public override UnitAnimStateType AnimationType
     {
-        get { return this.Unit != this.PerformerUnit ? UnitAnimStateType.Flinch : UnitAnimStateType.Hurt; }
+        get { return this.Unit != this.PerformerUnit ? UnitAnimStateType.Flinch : UnitAnimStateType.Invalid; }
     }
     public float HpBeforePercentage
     {

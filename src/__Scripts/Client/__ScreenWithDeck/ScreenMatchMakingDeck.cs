@@ -117,7 +117,7 @@ public class ScreenMatchMakingDeck : ScreenMatchMaking
 			anchor = m_expanded_card_anchor_right;
 		}
 
-		m_expanded_card = WidgetCardExternalBase.create(widget_card_ext.CardReference, anchor, is_2d: true, is_downloadable: false);
+		m_expanded_card = WidgetCardExternalBase.create(widget_card_ext.CardReference, anchor, is_detailed: true, enable_clipping: false);
 
 		if (m_expanded_card != null)
 		{

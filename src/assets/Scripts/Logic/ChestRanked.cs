@@ -62,7 +62,7 @@ public class ChestRanked : ChestBase
             int cost = 0;
             if (IsLocked)
             {
-                cost = calculate_unlock_cost(UnlockSecondsRemaining);
+                cost = calculate_unlock_cost((float)UnlockSecondsRemaining);
             }
 
             return cost;

@@ -1924,7 +1924,7 @@ public class GameMetrics : MonoBehaviourSingleton<GameMetrics>, ITrackMetricEven
         IEnumerable<string> types = notifications.Select(x => EnumCache.NOTIFICATION_TYPE[x.NotificationType]);
         int forgot_to_open_chest_count = notifications.FindAll(x => (x.NotificationType >= NotificationType.ChestUnlockedLapsed01) && (x.NotificationType == NotificationType.ChestUnlockedLapsed01)).Count;
         int quest_chest_ready_count = notifications.FindAll(x => x.NotificationType == NotificationType.QuestChestAvailable).Count;
-        int battle_awaits_count = notifications.FindAll(x => (x.NotificationType >= NotificationType.BattleAwaits) && (x.NotificationType <= NotificationType.BattleAwaitsLast)).Count;
+        int battle_awaits_count = notifications.FindAll(x => (x.NotificationType >= NotificationType.PlayerLapsed00) && (x.NotificationType <= NotificationType.PlayerLapsed05)).Count;
         int card_request_available_count = notifications.FindAll(x => x.NotificationType == NotificationType.CardRequestAvailable).Count;
         int card_remembered_to_request_count = notifications.FindAll(x => x.NotificationType == NotificationType.CardRequestLapsed).Count;
 
@@ -2780,7 +2780,7 @@ public class GameMetrics : MonoBehaviourSingleton<GameMetrics>, ITrackMetricEven
         Dictionary<string, string> data = new Dictionary<string, string>();
         data[DATA_KEY_NAME] = popup_id;
 
-        if (popup.ShowSource != UIShowSource.Invalid)
+        if (popup.ShowSource != UIShowSource.Untracked)
         {
             data[DATA_KEY_SOURCE] = UI_SHOW_SOURCE[popup.ShowSource];
         }
@@ -2832,7 +2832,7 @@ public class GameMetrics : MonoBehaviourSingleton<GameMetrics>, ITrackMetricEven
         data[DATA_KEY_NAME] = popup_id;
         data[DATA_KEY_TIME] = show_duration.ToString();
 
-        if (popup.ShowSource != UIShowSource.Invalid)
+        if (popup.ShowSource != UIShowSource.Untracked)
         {
             data[DATA_KEY_SOURCE] = UI_SHOW_SOURCE[popup.ShowSource];
         }
@@ -2881,7 +2881,7 @@ public class GameMetrics : MonoBehaviourSingleton<GameMetrics>, ITrackMetricEven
 
         Dictionary<string, string> data = new Dictionary<string, string>();
         data[DATA_KEY_NAME] = screen_id;
-        if (screen.ShowSource != UIShowSource.Invalid)
+        if (screen.ShowSource != UIShowSource.Untracked)
         {
             data[DATA_KEY_SOURCE] = UI_SHOW_SOURCE[screen.ShowSource];
         }
@@ -2928,7 +2928,7 @@ public class GameMetrics : MonoBehaviourSingleton<GameMetrics>, ITrackMetricEven
         data[DATA_KEY_NAME] = screen_id;
         data[DATA_KEY_TIME] = show_duration.ToString();
 
-        if (screen.ShowSource != UIShowSource.Invalid)
+        if (screen.ShowSource != UIShowSource.Untracked)
         {
             data[DATA_KEY_SOURCE] = UI_SHOW_SOURCE[screen.ShowSource];
         }

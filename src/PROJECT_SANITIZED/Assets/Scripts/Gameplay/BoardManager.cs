@@ -737,7 +737,7 @@ public class BoardManager : MonoBehaviourSingleton<BoardManager>
 
   public void stop_flicker_objects()
   {
-    m_flickering_targets.ForEach(x => x.stop_tint_flicker(m_color_tint_flicker_stop));
+    m_flickering_targets.ForEach(x => x.stop_tint_flicker(m_color_tint_flicker_stop, m_color_tint_flicker_period));
     m_flickering_targets.Clear();
   }
 
@@ -886,8 +886,8 @@ public class BoardManager : MonoBehaviourSingleton<BoardManager>
     }
 
     // stop any objects which should no longer flicker
-    List<WorldObjectUnit> stop_flicker_objects = m_flickering_targets.FindAll(x => new_flicker_targets.Contains(x) == false);
-    stop_flicker_objects.ForEach(x => x.stop_tint_flicker(m_color_tint_flicker_stop));
+    List<WorldObjectUnit> objects_to_stop = m_flickering_targets.FindAll(x => new_flicker_targets.Contains(x) == false);
+    objects_to_stop.ForEach(x => x.stop_tint_flicker(m_color_tint_flicker_stop, m_color_tint_flicker_period));
 
     m_flickering_targets = new_flicker_targets;
 
@@ -1162,7 +1162,7 @@ public class BoardManager : MonoBehaviourSingleton<BoardManager>
 
         // stop any objects which should no longer flicker
         List<WorldObjectUnit> stop_flicker_objects = m_flickering_targets.FindAll(x => new_flicker_targets.Contains(x) == false);
-        stop_flicker_objects.ForEach(x => x.stop_tint_flicker(m_color_tint_flicker_stop));
+        stop_flicker_objects.ForEach(x => x.stop_tint_flicker(m_color_tint_flicker_stop, m_color_tint_flicker_period));
 
         m_flickering_targets = new_flicker_targets;
         should_stop_flickering = false;
@@ -1464,7 +1464,7 @@ public class BoardManager : MonoBehaviourSingleton<BoardManager>
           continue;
       }
 
-      BoardTile tile = get_tile(unit.BoardPosition);
+      tile = get_tile(unit.BoardPosition);
       tile.HighlightTargetState = BoardTileHighlightState.Local;
     }
   }

@@ -71,7 +71,7 @@ public class TooltipManager : MonoBehaviourSingleton<TooltipManager>
     
     public TooltipBase show_tooltip(TooltipPlacement placement, string text, float dismiss_delay = TooltipBase.DISMISS_DELAY)
     {
-        if (placement == TooltipPlacement.None)
+        if (placement == TooltipPlacement.Custom)
         {
             return null;
         }

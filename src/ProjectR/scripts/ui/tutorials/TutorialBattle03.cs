@@ -19,14 +19,14 @@ public class TutorialBattle03 : TutorialBattleBase
     {
         base.add_listeners();
         CardActionPlay.on_card_action_complete_event += on_card_action_complete_listener;
-        Battle.on_battle_turn_end_event += on_battle_turn_end_listener;
+        global::Battle.on_battle_turn_end_event += on_battle_turn_end_listener;
     }
 
     protected override void remove_listeners()
     {
         base.remove_listeners();
         CardActionPlay.on_card_action_complete_event -= on_card_action_complete_listener;
-        Battle.on_battle_turn_end_event -= on_battle_turn_end_listener;
+        global::Battle.on_battle_turn_end_event -= on_battle_turn_end_listener;
     }
     
     protected override bool should_show_overlay(WidgetCardBase widget_card)
@@ -49,7 +49,7 @@ public class TutorialBattle03 : TutorialBattleBase
             return;
         }
 
-        if (Battle.TutorialMode == TutorialMode.None || action.OwnerType != BattleOwner.Local ||
+        if (Battle.TutorialMode == BattleTutorialMode.None || action.OwnerType != BattlePlayerType.Local ||
             !(action.CardReference is CardReferenceTower) || m_has_played_tower_card)
         {
             return;

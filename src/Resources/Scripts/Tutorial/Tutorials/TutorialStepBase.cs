@@ -107,7 +107,7 @@ public class TutorialStepBase : ResourceBase
 		else
 			gameObject.SetActive(true);
 
-		if (m_placement != TooltipPlacement.None)
+		if (m_placement != TooltipPlacement.Custom)
 		{
 			TooltipAnchor anchor = MonoBehaviourSingleton<UIManager>.Instance.get_tooltip_anchor(m_placement);
 

@@ -36,14 +36,14 @@ public class TutorialStepBattleActionsRemaining : TutorialStepBattleBase
 		WidgetHand hand = screen.PlayerHand;
 		BattlePlayer player = m_battle.get_player(BattlePlayerType.Local);
 
-		if (player.can_cast_card(player.TowerCard) == CardFailType.None)
+		if (player.can_cast_card(player.TowerCard) == PlayerActionError.None)
 			show_prompt(hand.get_anchor(player.TowerCard), m_prompt_offset_card);
 
 		for (int i = 0; i < player.Hand.Count; i++)
 		{
 			CardReferenceBase card = player.Hand[i];
 
-			if (player.can_cast_card(card) == CardFailType.None)
+			if (player.can_cast_card(card) == PlayerActionError.None)
 				show_prompt(hand.get_anchor(card), m_prompt_offset_card);
 		}
 

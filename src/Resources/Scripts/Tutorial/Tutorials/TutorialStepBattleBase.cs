@@ -91,7 +91,7 @@ public class TutorialStepBattleBase : TutorialStepBase
 
 		IntVector2 board_position = tutorial_event.Trigger.TriggeredTile;
 
-		if (board_position != null && m_placement == TooltipPlacement.None)
+		if (board_position != null && m_placement == TooltipPlacement.Custom)
 			snap_to_tile(board_position);
 
 		darken(board_position);

@@ -90,7 +90,7 @@ public class TutorialStepBattleEndTurnEarly : TutorialStepBattleBase
 
 	private void try_add_card_arrow(BattlePlayer player, CardReferenceBase card, WidgetHand hand)
 	{
-		if (player.can_cast_card(card) != CardFailType.None)
+		if (player.can_cast_card(card) != PlayerActionError.None)
 			return;
 
 		WidgetCardBase widget_card = hand.get_widget_card(card);

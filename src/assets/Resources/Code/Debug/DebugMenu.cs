@@ -203,7 +203,7 @@ public partial class DebugMenu : MonoBehaviour
 		_menu.insert_into_menu(string.Format("Token: {0}", Main.BattleManager.MatchToken ?? string.Empty));
 		_menu.insert_into_menu("Cancel Battle", delegate
 		{
-			RESTfulServerCallManager.send(RESTfulActionType.DebugBattlesReset, null);
+			RESTfulServerCallManager.send(RESTfulActionType.DebugBattlesReset, (Dictionary<string, object>)null);
 		}, false);
 		string text = (!Main.BattleManager.DebugForceFirstPlayer) ? string.Empty : "[92CD00]";
 		_menu.insert_into_menu(text + "Force First Player", delegate
@@ -288,5 +288,17 @@ public partial class DebugMenu : MonoBehaviour
 	private void cycle_second_mode_unlock_level()
 	{
 		this.cycle_ab_variable_int(ABVariables.BATTLES_SECOND_MODE_UNLOCK_LEVEL, 13);
+	}
+
+	/// <summary>The automation menu's "Mode" item: moves the automation on to the next battle setting.</summary>
+	private class gp
+	{
+		public AutomationBattleSetting mode;
+
+		public void bux()
+		{
+			AutomationBattleSetting[] settings = (AutomationBattleSetting[])Enum.GetValues(typeof(AutomationBattleSetting));
+			MonoBehaviourSingleton<AutomationManager>.Instance.set(settings[(Array.IndexOf(settings, mode) + 1) % settings.Length]);
+		}
 	}
 }

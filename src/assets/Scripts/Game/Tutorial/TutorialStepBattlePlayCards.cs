@@ -37,7 +37,7 @@ public class TutorialStepBattlePlayCards : TutorialStepBattleBase
         WidgetHand hand = screen_battle.PlayerHand;
 
         BattlePlayer battle_player = m_battle.get_player(BattlePlayerType.Local);
-        if (battle_player.can_cast_card(battle_player.TowerCard) != BattleActionState.Active)
+        if (battle_player.can_cast_card(battle_player.TowerCard) != PlayerActionError.None)
         {
             WidgetCardBase widget_card = hand.get_widget_card(battle_player.TowerCard);
             if (widget_card != null)
@@ -47,7 +47,7 @@ public class TutorialStepBattlePlayCards : TutorialStepBattleBase
         for (int i = 0; i < battle_player.Hand.Count; ++i)
         {
             CardReferenceBase card_reference = battle_player.Hand[i];
-            if (battle_player.can_cast_card(card_reference) == BattleActionState.Active)
+            if (battle_player.can_cast_card(card_reference) == PlayerActionError.None)
                 continue;
             WidgetCardBase widget_card = hand.get_widget_card(card_reference);
             if (widget_card != null)

@@ -52,7 +52,7 @@ public class TutorialStepBattleTowerCardReveal : TutorialStepBattleBase
     {
         base.on_show();
 
-        if (m_battle.TutorialMode == BattleTutorial.Mode.None)
+        if (m_battle.TutorialMode == BattleTutorialMode.None)
             return;
 
         show_tower_card();
@@ -155,7 +155,7 @@ public class TutorialStepBattleTowerCardReveal : TutorialStepBattleBase
         ScreenBattle screen_battle = MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenBattle>();
         WidgetHand widget_player_hand = screen_battle.PlayerHand;
 
-        widget_player_hand.show_tower_card();
+        widget_player_hand.show_tower_card(true);
         m_visual_effect = MonoBehaviourSingleton<VisualEffectsManager>.Instance.spawn_visual_effect(m_tower_reveal_fx, 
             widget_player_hand.TowerCardAnchor);
     }

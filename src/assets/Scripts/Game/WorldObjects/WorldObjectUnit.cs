@@ -386,12 +386,12 @@ public class WorldObjectUnit : WorldObjectBase
 			set_animation_parameter(ANIM_PARAM_NUM_TARGETS, m_targets.Count);
 		}
 
-		action.trigger_sub_events(target_position);
+		action.trigger_sub_events(target_position, true);
 
 		int unit_tile_index = action.PendingEvents.FindIndex(x => x.Position == BoardPosition);
 		if(action.PendingEvents.is_index_valid(unit_tile_index) == true)
 		{
-			action.trigger_sub_events(BoardPosition);
+			action.trigger_sub_events(BoardPosition, false);
 		}
 		
 		if(m_tile_flash_type != VisualEffectTileFlashType.Invalid)
@@ -905,7 +905,7 @@ public class WorldObjectUnit : WorldObjectBase
 
 		if(m_effect_index_death == -2)
 		{
-			VisualEffectType visual_effect_type = OwnerType == BattlePlayerType.Enemy ? VisualEffectType.UnitDestroyedEnemy : VisualEffectType.UnitDestroyedLocal;
+			VisualEffectType visual_effect_type = OwnerType == BattlePlayerType.Enemy ? VisualEffectType.UnitDeathEnemy : VisualEffectType.UnitDeathLocal;
 			m_visual_effect_death = MonoBehaviourSingleton<VisualEffectsManager>.Instance.spawn_visual_effect(visual_effect_type, OffsetPosition);
 		}
 		else if(m_visual_effects.is_index_valid(m_effect_index_death) == true)

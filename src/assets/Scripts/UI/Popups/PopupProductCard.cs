@@ -251,7 +251,7 @@ public class PopupProductCard : PopupBase
 		if (IsShowing && slot == m_card_slot)
 		{
 			MonoBehaviourSingleton<PopupManager>.Instance.get<PopupCardInfo>()
-				.show(slot.CardReference, show_chest_open_button: false, skip_mastery_flyoff: null);
+				.show(slot.CardReference, show_inventory_buttons: false);
 		}
 	}
 
@@ -270,7 +270,7 @@ public class PopupProductCard : PopupBase
 	{
 		if (m_product.Inventory == 0)
 		{
-			UIHelper.play_tweens(m_tweens_sold_out, enable_component: true);
+			UIHelper.play_tweens(m_tweens_sold_out);
 		}
 		else
 		{

@@ -20,7 +20,7 @@ public class PopupProductChest : PopupChestBase
 		}
 		else if (m_product.Price.Amount >= ABVariables.SHOP_CONFIRM_THRESHOLD.Value)
 		{
-			confirm_purchase(m_product.DisplayName, m_product.Price);
+			confirm_purchase(m_product.DisplayName, m_product.Price, ShowSource);
 		}
 		else
 		{

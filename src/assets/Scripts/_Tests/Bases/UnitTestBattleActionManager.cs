@@ -23,42 +23,42 @@ public class UnitTestBattleActionManager : TestCase {
 
         TestAction action_0 = new TestAction(m_action_manager, new IntVector2[0]);
         Assert.isFalse(action_0.IsActive);
-        Assert.isEqual(BattleEventState.UNINITIALIZED, action_0.State);
+        Assert.isEqual(BattleActionState.Default, action_0.State);
 
         m_action_manager.enqueue_event(action_0, true);
         Assert.isEqual(1, m_action_manager.NumActionsRemaining);
         Assert.isTrue(action_0.IsActive);
-        Assert.isEqual(BattleEventState.INITIALIZED, action_0.State);
+        Assert.isEqual(BattleActionState.Active, action_0.State);
 
         IntVector2 location = new IntVector2(0, 0);
         TestAction action_1 = new TestAction(m_action_manager, new IntVector2[] { location });
         m_action_manager.enqueue_event(action_1, true);
         Assert.isEqual(2, m_action_manager.NumActionsRemaining);
         Assert.isTrue(action_1.IsActive);
-        Assert.isEqual(BattleEventState.INITIALIZED, action_1.State);
+        Assert.isEqual(BattleActionState.Active, action_1.State);
 
         TestAction action_2 = new TestAction(m_action_manager, new IntVector2[] { location });
         m_action_manager.enqueue_event(action_2, true);
         Assert.isTrue(action_2.Dependencies.Contains(action_1));
         Assert.isEqual(3, m_action_manager.NumActionsRemaining);
         Assert.isFalse(action_2.IsActive);
-        Assert.isEqual(BattleEventState.QUEUED, action_2.State);
+        Assert.isEqual(BattleActionState.Queued, action_2.State);
 
         action_0.complete();
         Assert.isEqual(2, m_action_manager.NumActionsRemaining);
         Assert.isFalse(action_0.IsActive);
         Assert.isTrue(action_1.IsActive);
         Assert.isFalse(action_2.IsActive);
-        Assert.isEqual(BattleEventState.FINALIZED, action_0.State);
-        Assert.isEqual(BattleEventState.INITIALIZED, action_1.State);
-        Assert.isEqual(BattleEventState.QUEUED, action_2.State);
+        Assert.isEqual(BattleActionState.Complete, action_0.State);
+        Assert.isEqual(BattleActionState.Active, action_1.State);
+        Assert.isEqual(BattleActionState.Queued, action_2.State);
 
         action_1.complete();
         Assert.isEqual(1, m_action_manager.NumActionsRemaining);
         Assert.isFalse(action_1.IsActive);
         Assert.isTrue(action_2.IsActive);
-        Assert.isEqual(BattleEventState.FINALIZED, action_1.State);
-        Assert.isEqual(BattleEventState.INITIALIZED, action_2.State);
+        Assert.isEqual(BattleActionState.Complete, action_1.State);
+        Assert.isEqual(BattleActionState.Active, action_2.State);
     }
 
     [UnitTestMethod]

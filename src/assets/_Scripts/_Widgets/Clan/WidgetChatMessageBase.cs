@@ -39,7 +39,7 @@ public abstract class WidgetChatMessageBase : WidgetTableScrollablePlayerInfo
 		{
 			switch (p1_clan_role)
 			{
-			case ClanRoleType.UNVERIFIED:
+			case ClanRoleType.Invalid:
 				m_label_p1_clan_role.text = string.Empty;
 				break;
 			default:

@@ -47,7 +47,7 @@ public class WorldObjectProjectile : WorldObjectBase
 	private IEnumerator fade_coroutine()
 	{
 		NGUITools.SetActive(m_deactivate_on_fade, false);
-		UIHelper.stop_particles(m_particle_systems);
+		UIHelper.stop_particles(m_particle_systems, false);
 
 		float wait_end = Time.unscaledTime + m_fade_duration;
 		do

@@ -2348,7 +2348,7 @@ public class UnitTestBattle : UnitTest.TestCase {
     m_last_unit_action = null;
     m_unit = null;
     PlayerActionError e = m_battle.attack_unit(attacker, tower, false);
-    UnitTest.Assert.isEqual(PlayerActionError.NoAttacksRemaining, e);
+    UnitTest.Assert.isEqual(PlayerActionError.NoActionsRemaining, e);
     UnitTest.Assert.isEqual(BattleState.PlaySubState, m_battle.BattleState);
     UnitTest.Assert.isNull(m_last_socket_message);
     UnitTest.Assert.isTrue(m_battle_unit_attack_error_listener_called);
@@ -2357,7 +2357,7 @@ public class UnitTestBattle : UnitTest.TestCase {
     UnitTest.Assert.isEqual(1, attacker.AttackCount);
 
     e = m_battle.attack_unit(attacker, targeted, false);
-    UnitTest.Assert.isEqual(PlayerActionError.NoError, e);
+    UnitTest.Assert.isEqual(PlayerActionError.None, e);
     UnitTest.Assert.isEqual(BattleState.PlayCompleteSubState, m_battle.BattleState);
     UnitTest.Assert.isNotNull(m_last_socket_message);
     UnitTest.Assert.isEqual("unitAttack", m_last_socket_message.EventName);
@@ -2553,7 +2553,7 @@ public class UnitTestBattle : UnitTest.TestCase {
     string emote_id = "TEST_emote_1";
     EmoteBase emote = new EmoteFake(emote_id);
     PlayerActionError e = m_battle.send_emote(emote, false);
-    UnitTest.Assert.isEqual(PlayerActionError.NoError, e);
+    UnitTest.Assert.isEqual(PlayerActionError.None, e);
     UnitTest.Assert.isEqual(1, m_battle.NumEmotesSent);
     UnitTest.Assert.isEqual(local_player, m_last_emote_player);
     UnitTest.Assert.isEqual(emote_id, m_last_emote_id);
@@ -2574,14 +2574,14 @@ public class UnitTestBattle : UnitTest.TestCase {
     m_last_emote_id = null;
 
     e = m_battle.send_emote(null, false);
-    UnitTest.Assert.isEqual(PlayerActionError.EmoteInvalid, e);
+    UnitTest.Assert.isEqual(PlayerActionError.Invalid, e);
     UnitTest.Assert.isEqual(1, m_battle.NumEmotesSent);
     UnitTest.Assert.isNull(m_last_emote_id);
     UnitTest.Assert.isNull(m_last_emote_player);
     UnitTest.Assert.isNull(m_last_socket_message);
 
     e = m_battle.send_emote(emote, true);
-    UnitTest.Assert.isEqual(PlayerActionError.NoError, e);
+    UnitTest.Assert.isEqual(PlayerActionError.None, e);
     UnitTest.Assert.isEqual(2, m_battle.NumEmotesSent);
     UnitTest.Assert.isEqual(local_player, m_last_emote_player);
     UnitTest.Assert.isEqual(emote_id, m_last_emote_id);
@@ -2589,7 +2589,7 @@ public class UnitTestBattle : UnitTest.TestCase {
 
     while (m_battle.NumEmotesSent < 30) {
       e = m_battle.send_emote(emote, true);
-      UnitTest.Assert.isEqual(PlayerActionError.NoError, e);
+      UnitTest.Assert.isEqual(PlayerActionError.None, e);
     }
     e = m_battle.send_emote(emote, true);
     UnitTest.Assert.isEqual(PlayerActionError.EmoteLimitReached, e);
@@ -2674,7 +2674,7 @@ public class UnitTestBattle : UnitTest.TestCase {
       unit,
       invalid_position,
       false, false);
-    UnitTest.Assert.isEqual(PlayerActionError.InvalidPosition, e);
+    UnitTest.Assert.isEqual(PlayerActionError.InvalidTile, e);
     UnitTest.Assert.isEqual(BattleState.PlaySubState, m_battle.BattleState);
     UnitTest.Assert.isNull(m_last_socket_message);
 
@@ -2682,7 +2682,7 @@ public class UnitTestBattle : UnitTest.TestCase {
       unit,
       move_position,
       false, false);
-    UnitTest.Assert.isEqual(PlayerActionError.NoError, e);
+    UnitTest.Assert.isEqual(PlayerActionError.None, e);
     UnitTest.Assert.isEqual(BattleState.PlayCompleteSubState, m_battle.BattleState);
     UnitTest.Assert.isNotNull(m_last_socket_message);
     UnitTest.Assert.isEqual("unitMove", m_last_socket_message.EventName);
@@ -2759,7 +2759,7 @@ public class UnitTestBattle : UnitTest.TestCase {
       deadeye,
       position,
       false, false, false);
-    UnitTest.Assert.isEqual(PlayerActionError.NoError, e);
+    UnitTest.Assert.isEqual(PlayerActionError.None, e);
     UnitTest.Assert.isEqual(BattleState.PlayCompleteSubState, m_battle.BattleState);
     UnitTest.Assert.isNotNull(m_last_socket_message);
     UnitTest.Assert.isEqual("cardPlay", m_last_socket_message.EventName);
@@ -2802,7 +2802,7 @@ public class UnitTestBattle : UnitTest.TestCase {
       deadeye,
       position,
       true, false, false);
-    UnitTest.Assert.isEqual(PlayerActionError.NoError, e);
+    UnitTest.Assert.isEqual(PlayerActionError.None, e);
     UnitTest.Assert.isEqual(BattleState.PlaySubState, m_battle.BattleState);
     UnitTest.Assert.isNotNull(m_last_socket_message);
     UnitTest.Assert.isEqual("cardPlay", m_last_socket_message.EventName);

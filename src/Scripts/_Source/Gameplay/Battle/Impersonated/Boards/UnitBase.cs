@@ -473,7 +473,7 @@ public class UnitBase : IDamageSource
 
     public bool apply_property_modification(BattleEventModifyProperty buff_event)
     {
-        if (buff_event.StatusEffectType == StatusEffectType.None)
+        if (buff_event.StatusEffectType == StatusEffectType.Invalid)
         {
             return false;
         }
@@ -956,7 +956,7 @@ public class UnitBase : IDamageSource
 
             StatusEffectType status_effect_type = StatusEffectHelper.get_status_effect_unit(status_effect_data);
 
-            if (status_effect_type != StatusEffectType.None)
+            if (status_effect_type != StatusEffectType.Invalid)
             {
                 StatusEffects.add_unique(status_effect_type);
             }

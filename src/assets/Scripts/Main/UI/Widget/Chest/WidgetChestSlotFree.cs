@@ -66,14 +66,14 @@ public class WidgetChestSlotFree : MonoBehaviour
             MonoBehaviourSingleton<ScreenManager>.Instance.toggle_input_top_screen(this, false);
             GameHelper.wait_to_call(this, () =>
             {
-                MonoBehaviourSingleton<ScreenManager>.Instance.toggle_input_top_screen(this);
+                MonoBehaviourSingleton<ScreenManager>.Instance.toggle_input_top_screen(this, true);
             }, 5f);
 
             MonoBehaviourSingleton<ChestManager>.Instance.FreeChests.first().open();
         }
         else
         {
-            int hours = Mathf.CeilToInt(MonoBehaviourSingleton<ChestManager>.Instance.FreeChestDuration / (60f * 60f));
+            int hours = Mathf.CeilToInt((float)(MonoBehaviourSingleton<ChestManager>.Instance.FreeChestDuration / (60f * 60f)));
             UIBase.show_error_flyoff(UIParent, Localization.Format("DESCRIPTION_CHEST_FREE_UNAVAILABLE", hours), m_flyoff_origin);
         }
     }

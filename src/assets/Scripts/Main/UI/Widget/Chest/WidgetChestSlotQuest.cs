@@ -55,7 +55,7 @@ public class WidgetChestSlotQuest : MonoBehaviour
             MonoBehaviourSingleton<ScreenManager>.Instance.toggle_input_top_screen(this, false);
             GameHelper.wait_to_call(this, () =>
             {
-                MonoBehaviourSingleton<ScreenManager>.Instance.toggle_input_top_screen(this);
+                MonoBehaviourSingleton<ScreenManager>.Instance.toggle_input_top_screen(this, true);
             }, 5f);
 
             m_chest.open();

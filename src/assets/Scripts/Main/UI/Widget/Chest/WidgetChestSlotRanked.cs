@@ -77,7 +77,7 @@ public class WidgetChestSlotRanked : MonoBehaviour
             MonoBehaviourSingleton<ScreenManager>.Instance.toggle_input_top_screen(requester, false);
             GameHelper.wait_to_call(requester, () =>
             {
-                MonoBehaviourSingleton<ScreenManager>.Instance.toggle_input_top_screen(requester);
+                MonoBehaviourSingleton<ScreenManager>.Instance.toggle_input_top_screen(requester, true);
             }, 5f);
 
             chest.open();

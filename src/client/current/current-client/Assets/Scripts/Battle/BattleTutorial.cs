@@ -386,7 +386,7 @@ public class BattleTutorial : Battle
 		}
 
 		m_next_cancel_sleep_time = Main.CurrentTime + 1.0;
-		SocketAdapter.emit(EVENT_CLIENT_TUTORIAL_CANCEL_SLEEP);
+		SocketAdapter.emit(EVENT_CLIENT_TUTORIAL_CANCEL_SLEEP, (IDictionary)null);
 	}
 
 	// Called from the tutorial when the current step is complete.
@@ -396,7 +396,7 @@ public class BattleTutorial : Battle
 		    ActionManager != null &&
 		    ActionManager.NumActionsRemaining == 0)
 		{
-			SocketAdapter.emit(EVENT_CLIENT_TUTORIAL_READY);
+			SocketAdapter.emit(EVENT_CLIENT_TUTORIAL_READY, (IDictionary)null);
 		}
 	}
 
@@ -451,7 +451,7 @@ public class BattleTutorial : Battle
 												IntVector2 target = null,
 												CardReferenceBase card = null,
 												UnitBase unit = null,
-												TutorialIndicatorType indicator = TutorialIndicatorType.None,
+												TutorialIndicatorType indicator_type = TutorialIndicatorType.None,
 												bool preview = false,
 												bool suggested = false)
 	{
@@ -469,7 +469,7 @@ public class BattleTutorial : Battle
 
 		if (on_battle_tutorial_force_move_event != null)
 		{
-			on_battle_tutorial_force_move_event(ForcedMove, indicator);
+			on_battle_tutorial_force_move_event(ForcedMove, indicator_type);
 		}
 	}
 
@@ -549,7 +549,7 @@ public class BattleTutorial : Battle
 		}
 
 		resume_client(m_paused_turn_seconds_remaining);
-		SocketAdapter.emit(EVENT_CLIENT_TUTORIAL_SERVER_RESUME);
+		SocketAdapter.emit(EVENT_CLIENT_TUTORIAL_SERVER_RESUME, (IDictionary)null);
 		return true;
 	}
 
@@ -1161,7 +1161,7 @@ public class BattleTutorial : Battle
 
 	protected override void on_socket_error_listener(SocketErrorType error_type, string error_message)
 	{
-		if (error_type == SocketErrorType.NoError)
+		if (error_type == SocketErrorType.None)
 		{
 			return;
 		}

@@ -517,7 +517,7 @@ public class WidgetHand : MonoBehaviour
     {
         if (card != null)
         {
-            bool is_card_playable = is_active_player && m_player.can_cast_card(card.CardReference) == EnumCheckCastResult.OK && !card.IsDarkened;
+            bool is_card_playable = is_active_player && m_player.can_cast_card(card.CardReference) == PlayerActionError.None && !card.IsDarkened;
             bool draggable = is_card_playable && (card.CardReference.HasValidCardPlayLocations);
             card.IsDragEnabled = draggable;
             card.set_glow(draggable);

@@ -1,0 +1,12 @@
+// Stand-in for the game servers' database: the accounts, the players' game data and the clans, saved as one JSON file.
+using System.Collections.Generic;
+
+public class ServerState
+{
+	/// <summary>The accounts by gc_id.</summary>
+	public Dictionary<string, AccountRecord> Accounts = new Dictionary<string, AccountRecord>();
+	/// <summary>The players' game data by gc_id.</summary>
+	public Dictionary<string, PlayerState> Players = new Dictionary<string, PlayerState>();
+	/// <summary>The clans by tag.</summary>
+	public Dictionary<string, ClanState> Clans = new Dictionary<string, ClanState>();
+}
