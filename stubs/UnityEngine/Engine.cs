@@ -110,13 +110,16 @@ namespace UnityEngine
 			QuitRequested = false;
 		}
 
-		/// <summary>Loads a scene: a blank placeholder object for each component type, all in the scene, then their Awake and OnEnable.</summary>
+		/// <summary>
+		/// Loads a scene: a blank placeholder object for each component type, its serialized fields from the resource
+		/// <scene name>/<type name>.json where that exists; all in the scene, then their Awake and OnEnable.
+		/// </summary>
 		public static void load_scene(string scene_name, IEnumerable<Type> component_types)
 		{
 			SceneManagement.SceneManager.ActiveSceneName = scene_name;
 			List<GameObject> roots = new List<GameObject>();
 			foreach (Type type in component_types)
-				roots.Add(Resources.create_placeholder(type, type.Name));
+				roots.Add(Resources.create_placeholder(type, type.Name, scene_name + "/" + type.Name));
 			foreach (GameObject root in roots)
 				root.enter_scene();
 		}

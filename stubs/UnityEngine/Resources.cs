@@ -82,7 +82,7 @@ namespace UnityEngine
 			}
 			if ((typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)) && !type.IsAbstract && type != typeof(Component))
 			{
-				return create_placeholder(type, type == typeof(GameObject) ? file_name : type.Name);
+				return create_placeholder(type, type == typeof(GameObject) ? file_name : type.Name, path);
 			}
 			foreach (string extension in TEXT_EXTENSIONS)
 			{
@@ -97,12 +97,20 @@ namespace UnityEngine
 			return blank;
 		}
 
-		/// <summary>A blank placeholder prefab, outside the scene: a GameObject holding that component, its serialized fields filled with blanks.</summary>
-		internal static GameObject create_placeholder(Type type, string name)
+		/// <summary>
+		/// A blank placeholder prefab, outside the scene: a GameObject holding that component, its serialized fields filled with blanks,
+		/// then from the resource <data_path>.json where that exists.
+		/// </summary>
+		internal static GameObject create_placeholder(Type type, string name, string data_path)
 		{
 			GameObject prefab = new GameObject(name, false);
-			if (type != typeof(GameObject) && type != typeof(Transform))
-				Serializer.fill_blank(prefab.AddComponent(type), prefab, new List<Type> { type });
+			if (type == typeof(GameObject) || type == typeof(Transform))
+				return prefab;
+			Component component = prefab.AddComponent(type);
+			Serializer.fill_blank(component, prefab, new List<Type> { type });
+			string json = read_text(data_path, ".json");
+			if (json != null)
+				Serializer.fill_from_json(component, json, prefab);
 			return prefab;
 		}
 
@@ -113,7 +121,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>The type of the game (any loaded assembly but the framework's) with that name.</summary>
-		private static Type find_type(string name)
+		internal static Type find_type(string name)
 		{
 			if (s_types == null)
 			{

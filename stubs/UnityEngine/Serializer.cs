@@ -2,8 +2,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
@@ -12,6 +14,7 @@ namespace UnityEngine
 	{
 		private const int MAX_DEPTH = 8;
 		private static readonly Dictionary<Type, FieldInfo[]> s_fields = new Dictionary<Type, FieldInfo[]>();
+		private static readonly Dictionary<Type, Type> s_concrete = new Dictionary<Type, Type>();
 
 		/// <summary>The fields Unity serializes: public or [SerializeField], not static, readonly or [NonSerialized], through the class chain.</summary>
 		internal static FieldInfo[] serialized_fields(Type type)
@@ -131,6 +134,8 @@ namespace UnityEngine
 				path.RemoveAt(path.Count - 1);
 				return value;
 			}
+			if (typeof(Object).IsAssignableFrom(type))
+				type = concrete(type);
 			if (!typeof(Object).IsAssignableFrom(type) || type.IsAbstract || path.Contains(type) || path.Count > MAX_DEPTH)
 				return null;
 			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
@@ -155,14 +160,100 @@ namespace UnityEngine
 			asset.name = name;
 			return asset;
 		}
+
+		/// <summary>For an abstract class, what a prefab's field of that type holds: the first concrete class derived from it (by full name) in the game's assemblies.</summary>
+		private static Type concrete(Type type)
+		{
+			if (!type.IsAbstract)
+				return type;
+			if (!s_concrete.TryGetValue(type, out Type found))
+			{
+				found = AppDomain.CurrentDomain.GetAssemblies()
+					.Where(assembly => !assembly.IsDynamic && !assembly.GetName().Name.StartsWith("System") && !assembly.GetName().Name.StartsWith("Microsoft"))
+					.SelectMany(assembly => assembly.GetTypes())
+					.Where(candidate => !candidate.IsAbstract && !candidate.ContainsGenericParameters && type.IsAssignableFrom(candidate))
+					.OrderBy(candidate => candidate.FullName, StringComparer.Ordinal)
+					.FirstOrDefault() ?? type;
+				s_concrete[type] = found;
+			}
+			return found;
+		}
 		#endregion
 
 		#region JSON
-		/// <summary>Sets an asset's serialized fields from JSON whose keys are the field names.</summary>
-		internal static void fill_from_json(object target, string json)
+		/// <summary>
+		/// Sets the serialized fields from JSON whose keys are the field names. JSON text given for a Unity object field is the path of a
+		/// resource; where the target belongs to a GameObject (a prefab's or the scene's component), a JSON object given for a component
+		/// field is a child holding that type, its fields filled from that object the same way.
+		/// </summary>
+		internal static void fill_from_json(object target, string json, GameObject owner = null)
 		{
 			JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new FieldResolver(), ObjectCreationHandling = ObjectCreationHandling.Replace };
+			settings.Converters.Add(new UnityObjectConverter(owner));
 			JsonConvert.PopulateObject(json, target, settings);
+			if (owner != null && JObject.Parse(json)[CHILDREN_KEY] is JObject children)
+				add_children(owner, children);
+		}
+
+		/// <summary>The key under which a component's JSON lists the children of its object that no field holds: type name -> that child's fields.</summary>
+		private const string CHILDREN_KEY = "@children";
+
+		private static void add_children(GameObject owner, JObject children)
+		{
+			foreach (JProperty child_data in children.Properties())
+			{
+				Type type = Resources.find_type(child_data.Name);
+				if (type == null || !typeof(Component).IsAssignableFrom(type))
+					throw new ArgumentException("No component type named " + child_data.Name + " for the children of " + owner.name);
+				GameObject child = new GameObject(child_data.Name, false);
+				child.transform.SetParent(owner.transform, false);
+				Component component = child.AddComponent(type);
+				fill_blank(component, child, new List<Type> { type });
+				fill_from_json(component, child_data.Value.ToString(), child);
+			}
+		}
+
+		private class UnityObjectConverter : JsonConverter
+		{
+			private readonly GameObject m_owner;
+
+			public UnityObjectConverter(GameObject owner)
+			{
+				m_owner = owner;
+			}
+
+			public override bool CanConvert(Type objectType)
+			{
+				return typeof(Object).IsAssignableFrom(objectType);
+			}
+
+			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+			{
+				if (reader.TokenType == JsonToken.Null)
+					return null;
+				if (reader.TokenType == JsonToken.String)
+					return Resources.Load((string)reader.Value, objectType);
+				string name = reader.Path.Substring(reader.Path.LastIndexOf('.') + 1);
+				string data = JObject.Load(reader).ToString();
+				Type type = concrete(objectType);
+				if (m_owner == null || type.IsAbstract || !(typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)))
+					return existingValue;
+				GameObject child = new GameObject(name, false);
+				child.transform.SetParent(m_owner.transform, false);
+				if (type == typeof(GameObject))
+					return child;
+				Component component = type == typeof(Transform) ? child.transform : child.AddComponent(type);
+				fill_blank(component, child, new List<Type> { type });
+				fill_from_json(component, data, child);
+				return component;
+			}
+
+			public override bool CanWrite { get { return false; } }
+
+			public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+			{
+				throw new NotSupportedException();
+			}
 		}
 
 		private class FieldResolver : DefaultContractResolver
