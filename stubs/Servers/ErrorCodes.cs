@@ -13,6 +13,7 @@ public static class ErrorCodes
 	public const int TOKEN_INVALID = 17;
 	public const int USER_DATA_EXISTS = 1001;
 	public const int USER_DATA_NOT_EXISTS = 1002;
+	public const int USER_CANCELED_MATCH = 1004;
 	public const int INVALID_VERSION = 1005;
 	public const int NOT_IN_CLAN = 2001;
 

@@ -50,7 +50,7 @@ namespace UnityEngine
 		public static string dataPath { get { return AppContext.BaseDirectory; } }
 
 		/// <summary>Where the game's saved data lives; the Player and the tests set it, so that a second start finds the first one's data.</summary>
-		public static string persistentDataPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "unity3d", "Tacticz");
+		public static string persistentDataPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "unity3d", "Tacticz");
 
 		/// <summary>The last URL the game opened (there is no browser here).</summary>
 		public static string LastOpenedURL { get; private set; }

@@ -1,5 +1,6 @@
-// Stand-in for the game server's battle status action (battles/get_battle_status): today's battle counts, the match the player is in, the
-// ranked chest their next win gives, and the rewards of finished battles (written to PlayerState by the battle server), handed over once.
+// Stand-in for the game server's battle status action (battles/get_battle_status): today's battle counts, the match the player is in (while
+// the battle server still plays it), the ranked chest their next win gives, and the rewards of finished battles (written to PlayerState by
+// the battle server, GameServer.battle_finished), handed over once with the player's ranking, currencies and level as they stand now.
 using System;
 using System.Collections.Generic;
 
@@ -21,8 +22,16 @@ public partial class GameServer
 		string chest_type = next_ranked_chest_type(player);
 		if (chest_type != null)
 			reply["chest_type"] = chest_type;
-		if (!string.IsNullOrEmpty(player.MatchToken))
-			reply["token"] = player.MatchToken;
+		BattleMatch match = live_match(player);
+		if (match != null)
+		{
+			reply["token"] = match.Token;
+			reply["server_token"] = match.ServerToken;
+			reply["battle_type"] = match.BattleType;
+			reply["battle_mode"] = match.BattleMode;
+			if (!string.IsNullOrEmpty(match.TutorialID))
+				reply["tutorial_id"] = match.TutorialID;
+		}
 
 		// The rewards of the battle asked about, or of every finished battle when none is named.
 		string battle_token = request.get_string("battle_token");
@@ -31,14 +40,26 @@ public partial class GameServer
 		{
 			if (!string.IsNullOrEmpty(battle_token) && token != battle_token)
 				continue;
-			rewards[token] = player.PendingBattleRewards[token];
+			Dictionary<string, object> entry = (Dictionary<string, object>)ServerJson.copy(player.PendingBattleRewards[token]);
+			// The ranking, currencies and level as they stand now (PlayerRankingManager and PlayerResourceManager read them from the entry).
+			entry["ranking"] = ranking(player);
+			entry["currencies"] = currencies(player);
+			entry["leveling"] = leveling(player);
+			Dictionary<string, object> inventory = new Dictionary<string, object>();
+			foreach (string card_id in (PlainData.get_dictionary(entry, "cardInventory") ?? new Dictionary<string, object>()).Keys)
+			{
+				if (player.Cards.ContainsKey(card_id))
+					inventory[card_id] = card_inventory(player, card_id);
+			}
+			entry["cardInventory"] = inventory;
+			rewards[token] = entry;
 			player.PendingBattleRewards.Remove(token);
 		}
 		if (rewards.Count > 0)
 			reply["rewards"] = rewards;
 
 		string tutorial_id = request.get_string("tutorial_id");
-		if (!string.IsNullOrEmpty(tutorial_id))
+		if (!string.IsNullOrEmpty(tutorial_id) && !reply.ContainsKey("tutorial_id"))
 			reply["tutorial_id"] = tutorial_id;
 		return reply;
 	}
