@@ -191,26 +191,44 @@ namespace UnityEngine
 			JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new FieldResolver(), ObjectCreationHandling = ObjectCreationHandling.Replace };
 			settings.Converters.Add(new UnityObjectConverter(owner));
 			JsonConvert.PopulateObject(json, target, settings);
-			if (owner != null && JObject.Parse(json)[CHILDREN_KEY] is JObject children)
-				add_children(owner, children);
+			if (owner == null)
+				return;
+			JObject data = JObject.Parse(json);
+			if (data[COMPONENTS_KEY] is JArray components)
+			{
+				foreach (JObject component_data in components)
+					add_component(owner, component_data);
+			}
+			if (data[CHILDREN_KEY] is JArray children)
+			{
+				foreach (JObject child_data in children)
+				{
+					GameObject child = new GameObject((string)child_data[NAME_KEY] ?? (string)child_data[TYPE_KEY], false);
+					child.transform.SetParent(owner.transform, false);
+					add_component(child, child_data);
+				}
+			}
 		}
 
-		/// <summary>The key under which a component's JSON lists the children of its object that no field holds: type name -> that child's fields.</summary>
+		/// <summary>
+		/// The keys of a component's JSON that are not fields: "@components" lists the other components of its object, "@children" the
+		/// children of its object that no field holds; each entry names its component type ("@type"), a child its name ("@name", else the
+		/// type's), and gives that component's fields.
+		/// </summary>
+		private const string COMPONENTS_KEY = "@components";
 		private const string CHILDREN_KEY = "@children";
+		private const string TYPE_KEY = "@type";
+		private const string NAME_KEY = "@name";
 
-		private static void add_children(GameObject owner, JObject children)
+		private static void add_component(GameObject owner, JObject data)
 		{
-			foreach (JProperty child_data in children.Properties())
-			{
-				Type type = Resources.find_type(child_data.Name);
-				if (type == null || !typeof(Component).IsAssignableFrom(type))
-					throw new ArgumentException("No component type named " + child_data.Name + " for the children of " + owner.name);
-				GameObject child = new GameObject(child_data.Name, false);
-				child.transform.SetParent(owner.transform, false);
-				Component component = child.AddComponent(type);
-				fill_blank(component, child, new List<Type> { type });
-				fill_from_json(component, child_data.Value.ToString(), child);
-			}
+			string type_name = (string)data[TYPE_KEY];
+			Type type = type_name == null ? null : Resources.find_type(type_name);
+			if (type == null || !typeof(Component).IsAssignableFrom(type))
+				throw new ArgumentException("No component type named '" + type_name + "' for " + owner.name);
+			Component component = owner.AddComponent(type);
+			fill_blank(component, owner, new List<Type> { type });
+			fill_from_json(component, data.ToString(), owner);
 		}
 
 		private class UnityObjectConverter : JsonConverter
