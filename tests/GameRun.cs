@@ -1,36 +1,59 @@
 using System;
+using System.Diagnostics;
 using System.IO;
-using UnityEngine;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
-/// <summary>A run of the game through the Player, on saved data of its own.</summary>
+/// <summary>Starts of the game through the Player, as a person runs it, on saved data of their own (a fresh device).</summary>
 public sealed class GameRun : IDisposable
 {
-	private readonly StringWriter m_output = new StringWriter();
-	private readonly string m_data_path = Path.Combine(Path.GetTempPath(), "tacticz-tests-" + Guid.NewGuid().ToString("N"));
+	private const int TIMEOUT_MS = 180000;
 
 	public GameRun()
 	{
-		Application.persistentDataPath = m_data_path;
-		Player = new Player(m_output);
-		Player.start();
+		DataPath = Path.Combine(Path.GetTempPath(), "tacticz-tests-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(DataPath);
 	}
 
-	public Player Player { get; private set; }
-	public string Output { get { return m_output.ToString(); } }
+	/// <summary>The config folder of this device: the game's saved data is under unity3d/Tacticz.</summary>
+	public string DataPath { get; private set; }
 
-	/// <summary>Runs the Player's commands, one a line.</summary>
-	public string run(string commands)
+	/// <summary>One start of the program with these commands (one a line); returns what it printed.</summary>
+	public string run(string commands, bool game_server_up = true)
 	{
-		Player.run(new StringReader(commands));
-		return Output;
+		ProcessStartInfo start = new ProcessStartInfo("dotnet")
+		{
+			RedirectStandardInput = true,
+			RedirectStandardOutput = true,
+			RedirectStandardError = true,
+			UseShellExecute = false
+		};
+		start.ArgumentList.Add(typeof(Player).Assembly.Location);
+		if (!game_server_up)
+			start.ArgumentList.Add("--game-server-down");
+		start.Environment["XDG_CONFIG_HOME"] = DataPath;
+		using (Process process = Process.Start(start))
+		{
+			process.StandardInput.Write(commands);
+			process.StandardInput.Close();
+			string error = null;
+			process.ErrorDataReceived += (sender, line) => error += line.Data;
+			process.BeginErrorReadLine();
+			string output = process.StandardOutput.ReadToEnd();
+			Assert.True(process.WaitForExit(TIMEOUT_MS), "the program did not quit");
+			Assert.True(process.ExitCode == 0, "the program failed: " + error);
+			return output;
+		}
+	}
+
+	/// <summary>The server stand-in's state, as the program left it.</summary>
+	public JObject server_state()
+	{
+		return JObject.Parse(File.ReadAllText(Path.Combine(DataPath, "unity3d", "Tacticz", "ServerStandIn.json")));
 	}
 
 	public void Dispose()
 	{
-		if (Directory.Exists(m_data_path))
-			Directory.Delete(m_data_path, true);
+		Directory.Delete(DataPath, true);
 	}
 }

@@ -1,16 +1,56 @@
-using UnityEngine;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
+/// <summary>A1 start the game, A2 stay connected, H1 home and navigation.</summary>
 public class StartTests
 {
+	private const string SKIP_TUTORIALS = "wait 1\nclick TutorialManager.debug_toggle_all_tutorials true\nwait 5\nquit\n";
+
 	[Fact]
-	public void the_player_runs_the_commands_and_quits()
+	public void a_new_player_is_taken_to_the_first_tutorial_battle()
 	{
 		using (GameRun game = new GameRun())
 		{
-			string output = game.run("wait 1\nscreen\nquit\nwait 5\n");
-			Assert.Contains("screen: ", output);
-			Assert.True(Engine.QuitRequested);
+			string output = game.run("wait 20\nscreen\nquit\n");
+			Assert.Contains("screen: ScreenBattle", output);
+			Assert.Single((JObject)game.server_state()["Accounts"]);
+		}
+	}
+
+	[Fact]
+	public void a_returning_player_logs_the_same_account_in_and_starts_at_home()
+	{
+		using (GameRun game = new GameRun())
+		{
+			game.run(SKIP_TUTORIALS);
+			string output = game.run("wait 10\nscreen\nquit\n");
+			Assert.Contains("screen: ScreenHome", output);
+			Assert.Contains("ScreenHome/m_label_player_name: Player", output);
+			Assert.Contains("WidgetGold/m_label: 100", output);
+			Assert.Contains("WidgetGems/m_label: 100", output);
+			Assert.Single((JObject)game.server_state()["Accounts"]);
+		}
+	}
+
+	[Fact]
+	public void the_bottom_hud_navigates_between_the_main_screens()
+	{
+		using (GameRun game = new GameRun())
+		{
+			game.run(SKIP_TUTORIALS);
+			string output = game.run("wait 10\nclick WidgetNavigation#5.on_click\nwait 2\nscreen\nclick HUDBottom.on_settings_click\nwait 2\nscreen\nquit\n");
+			Assert.Contains("screen: ScreenLeaderboards", output);
+			Assert.Contains("popups: PopupSettings", output);
+		}
+	}
+
+	[Fact]
+	public void a_call_that_the_game_server_does_not_answer_shows_no_internet()
+	{
+		using (GameRun game = new GameRun())
+		{
+			string output = game.run("wait 30\nscreen\nquit\n", false);
+			Assert.Contains("popups: PopupNoInternet", output);
 		}
 	}
 }

@@ -91,19 +91,22 @@ public partial class GameServer
 		}
 	}
 
-	/// <summary>The server's clock (UTC).</summary>
+	/// <summary>The server's clock (UTC): the time the program started, run on by the game's simulated time, so that a wait runs the server's timers too.</summary>
 	public DateTime Now
 	{
-		get { return DateTime.UtcNow; }
+		get { return s_started.AddSeconds(UnityEngine.Time.realtimeSinceStartup); }
 	}
+
+	private static readonly DateTime s_started = DateTime.UtcNow;
 	#endregion
 
 	#region Public
-	/// <summary>Starts the REST game server and the accounts API at those base URLs.</summary>
+	/// <summary>Starts the REST game server (unless its URL is null: the game server is down) and the accounts API at those base URLs.</summary>
 	public static void register(string rest_url, string accounts_url)
 	{
 		GameServer server = Instance;
-		ServerStandIns.register_rest_server(rest_url, (url, controls, request) => server.handle(ServerApi.Rest, controls, request));
+		if (rest_url != null)
+			ServerStandIns.register_rest_server(rest_url, (url, controls, request) => server.handle(ServerApi.Rest, controls, request));
 		ServerStandIns.register_rest_server(accounts_url, (url, controls, request) => server.handle(ServerApi.Accounts, controls, request));
 	}
 

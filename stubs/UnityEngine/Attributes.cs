@@ -68,4 +68,12 @@ namespace UnityEngine
 		public string menuName { get; set; }
 		public string fileName { get; set; }
 	}
+
+	/// <summary>The components that AddComponent adds to the object first, where it lacks them.</summary>
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class RequireComponent : Attribute
+	{
+		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+		public readonly Type m_Type0;
+	}
 }

@@ -99,6 +99,11 @@ namespace UnityEngine
 
 		public Component AddComponent(Type type)
 		{
+			foreach (RequireComponent required in type.GetCustomAttributes(typeof(RequireComponent), true))
+			{
+				if (GetComponent(required.m_Type0) == null)
+					AddComponent(required.m_Type0);
+			}
 			Component component = (Component)Activator.CreateInstance(type, true);
 			component.attach(this);
 			m_components.Add(component);

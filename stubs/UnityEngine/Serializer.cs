@@ -289,6 +289,12 @@ namespace UnityEngine
 				return property;
 			}
 
+			/// <summary>A Unity object is filled field by field, even one that can be enumerated (Animation, Transform).</summary>
+			protected override JsonContract CreateContract(Type objectType)
+			{
+				return typeof(Object).IsAssignableFrom(objectType) ? CreateObjectContract(objectType) : base.CreateContract(objectType);
+			}
+
 			protected override JsonObjectContract CreateObjectContract(Type objectType)
 			{
 				JsonObjectContract contract = base.CreateObjectContract(objectType);
