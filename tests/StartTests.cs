@@ -53,4 +53,19 @@ public class StartTests
 			Assert.Contains("popups: PopupNoInternet", output);
 		}
 	}
+
+	[Fact]
+	public void each_server_data_manager_loads_once_the_managers_it_needs_are_set_up()
+	{
+		using (GameRun game = new GameRun())
+		{
+			string output = game.run("wait 5\nquit\n");
+			int friendly_battles = output.IndexOf("Load Started (FriendlyBattleManager)");
+			Assert.True(output.IndexOf("Load Succeeded (ClanManager)") < friendly_battles);
+			Assert.True(output.IndexOf("Load Succeeded (PlayerProfileManager)") < friendly_battles);
+			int battles = output.IndexOf("Load Started (BattleManager)");
+			Assert.True(battles > output.LastIndexOf("Load Succeeded (AchievementManager)") && battles > output.IndexOf("Load Succeeded (ChatManager)"));
+			Assert.Contains("--- Game Is Playable ---", output);
+		}
+	}
 }
