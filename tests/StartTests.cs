@@ -68,4 +68,23 @@ public class StartTests
 			Assert.Contains("--- Game Is Playable ---", output);
 		}
 	}
+
+	[Fact]
+	public void a_return_after_thirty_minutes_in_the_background_starts_a_new_session_and_the_save_keeps_it()
+	{
+		using (GameRun game = new GameRun())
+		{
+			game.run(SKIP_TUTORIALS);
+			int started = saved_session(game);
+			game.run("wait 10\npause 60\nwait 35\nquit\n");
+			Assert.Equal(started + 1, saved_session(game));
+			game.run("wait 10\npause 1801\nwait 35\nquit\n");
+			Assert.Equal(started + 3, saved_session(game));
+		}
+	}
+
+	private static int saved_session(GameRun game)
+	{
+		return (int)JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(game.DataPath, "unity3d", "Tacticz", "TacticzSave.json")))["Main::Session"];
+	}
 }

@@ -81,16 +81,25 @@ namespace UnityEngine
 		public static float realtimeSinceStartup { get { return time; } }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		internal static int frameCount { get; private set; }
+		private static double s_skipped;
 
 		internal static void advance(float seconds)
 		{
 			frameCount++;
 			deltaTime = seconds;
-			time = (float)(frameCount * (double)seconds);
+			time = (float)(frameCount * (double)seconds + s_skipped);
+		}
+
+		/// <summary>Time passing with no frame (the application in the background).</summary>
+		internal static void skip(float seconds)
+		{
+			time += seconds;
+			s_skipped += seconds;
 		}
 
 		internal static void reset()
 		{
+			s_skipped = 0.0;
 			frameCount = 0;
 			time = 0f;
 			deltaTime = 0f;

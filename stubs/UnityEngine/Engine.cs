@@ -93,6 +93,14 @@ namespace UnityEngine
 				send(behaviour, "OnApplicationPause", paused);
 		}
 
+		/// <summary>The application in the background for that long: paused, that much time passing with no frame run, then back.</summary>
+		public static void background(float seconds)
+		{
+			pause(true);
+			Time.skip(seconds);
+			pause(false);
+		}
+
 		/// <summary>Empties the scene and starts time again from zero, as a new start of the program does.</summary>
 		public static void reset()
 		{
