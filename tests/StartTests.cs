@@ -83,6 +83,20 @@ public class StartTests
 		}
 	}
 
+	[Fact]
+	public void a_session_token_that_expires_in_the_background_is_renewed_and_the_game_goes_on()
+	{
+		using (GameRun game = new GameRun())
+		{
+			game.run(SKIP_TUTORIALS);
+			string token = (string)game.server_state()["Accounts"].First.First["SessionToken"];
+			string output = game.run("wait 10\npause 90000\nwait 40\nscreen\nquit\n");
+			Assert.Contains("Response Error Code 16", output);
+			Assert.Contains("screen: ScreenHome", output);
+			Assert.NotEqual(token, (string)game.server_state()["Accounts"].First.First["SessionToken"]);
+		}
+	}
+
 	private static int saved_session(GameRun game)
 	{
 		return (int)JObject.Parse(System.IO.File.ReadAllText(System.IO.Path.Combine(game.DataPath, "unity3d", "Tacticz", "TacticzSave.json")))["Main::Session"];
