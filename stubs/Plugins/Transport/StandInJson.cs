@@ -11,9 +11,10 @@ using System.Numerics;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-internal static class StandInJson
+public static class StandInJson
 {
-	internal static string write(object value)
+	/// <summary>The JSON text of a value made of plain types (any IDictionary, IList, string, number, bool, DateTime, null).</summary>
+	public static string write(object value)
 	{
 		using (StringWriter text = new StringWriter(CultureInfo.InvariantCulture))
 		{
@@ -52,14 +53,14 @@ internal static class StandInJson
 			writer.WriteValue((ulong)value);
 		else if (value is int || value is long || value is short || value is sbyte || value is uint || value is ushort || value is byte)
 			writer.WriteValue(Convert.ToInt64(value, CultureInfo.InvariantCulture));
-		else if (value is DateTime)
-			writer.WriteValue(((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+		else if (value is DateTime date)
+			writer.WriteValue(date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
 		else
 			writer.WriteValue(Convert.ToString(value, CultureInfo.InvariantCulture));
 	}
 
 	/// <summary>The value of the JSON text; throws JsonException where the text is not JSON.</summary>
-	internal static object read(string json)
+	public static object read(string json)
 	{
 		using (JsonTextReader reader = new JsonTextReader(new StringReader(json)))
 		{
@@ -76,7 +77,8 @@ internal static class StandInJson
 		}
 	}
 
-	private static object plain(JToken token)
+	/// <summary>A JSON token as plain types.</summary>
+	public static object plain(JToken token)
 	{
 		switch (token.Type)
 		{
@@ -100,6 +102,8 @@ internal static class StandInJson
 			case JTokenType.Null:
 			case JTokenType.Undefined:
 				return null;
+			case JTokenType.Date:
+				return ((DateTime)token).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 			default:
 				return (string)token;
 		}
