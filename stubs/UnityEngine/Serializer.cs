@@ -251,8 +251,9 @@ namespace UnityEngine
 					return null;
 				if (reader.TokenType == JsonToken.String)
 					return Resources.Load((string)reader.Value, objectType);
-				string name = reader.Path.Substring(reader.Path.LastIndexOf('.') + 1);
-				string data = JObject.Load(reader).ToString();
+				JObject json = JObject.Load(reader);
+				string name = (string)json[NAME_KEY] ?? reader.Path.Substring(reader.Path.LastIndexOf('.') + 1);
+				string data = json.ToString();
 				Type type = concrete(objectType);
 				if (m_owner == null || type.IsAbstract || !(typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)))
 					return existingValue;

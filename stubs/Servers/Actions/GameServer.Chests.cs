@@ -1,8 +1,10 @@
 // Stand-in for the game server's chest actions: the chest definitions of each arena (chest/get_chests_info) and the player's chest slots
-// (chest/get_all_chests): the free chests, the ranked chests won in battles and the quest chest.
+// (chest/get_all_chests): the free chests, the ranked chests won in battles and the quest chest; a ranked chest's timer (chest/start_chest_timer)
+// or its unlock for gems (chest/unlock_chest), and the opening of a chest (chest/award_items) with contents drawn from its definition.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 
 public partial class GameServer
 {
@@ -38,9 +40,138 @@ public partial class GameServer
 			{ "current_server_time", to_unix(request.Now) }
 		};
 	}
+
+	/// <summary>Starts a locked ranked chest's timer, unless another ranked chest is unlocking (NOT_ALLOWED).</summary>
+	[ServerAction("chest/start_chest_timer")]
+	private Dictionary<string, object> chest_start_chest_timer(ServerRequest request)
+	{
+		PlayerState player = request.Player;
+		ChestState chest = find_chest(request, CHEST_CATEGORY_RANKED);
+		double now = to_unix(request.Now);
+		if (chest.OpensAt >= 0 || player.RankedChests.Exists(x => x != null && x.OpensAt > now))
+			throw request.error(ErrorCodes.NOT_ALLOWED, "The chest's timer cannot start now");
+		chest.OpensAt = now + PlainData.get_int(chest_definition(chest), "timer");
+		return new Dictionary<string, object> { { "chest", chest_reply(player, chest) } };
+	}
+
+	/// <summary>Opens a ranked chest's lock at once for gems: one for each started unlock_cost_time_interval of its time left (NOT_ALLOWED short of gems).</summary>
+	[ServerAction("chest/unlock_chest")]
+	private Dictionary<string, object> chest_unlock_chest(ServerRequest request)
+	{
+		PlayerState player = request.Player;
+		ChestState chest = find_chest(request, CHEST_CATEGORY_RANKED);
+		double now = to_unix(request.Now);
+		double seconds_left = chest.OpensAt < 0 ? PlainData.get_int(chest_definition(chest), "timer") : Math.Max(0, chest.OpensAt - now);
+		int cost = (int)Math.Ceiling(Math.Pow(seconds_left / PlainData.get_double(Data.Chests, "unlock_cost_time_interval", 1), 1 / PlainData.get_double(Data.Chests, "unlock_cost_exponent", 1)));
+		player.Currencies.TryGetValue("gems", out int gems);
+		if (gems < cost)
+			throw request.error(ErrorCodes.NOT_ALLOWED, "Not enough gems to unlock the chest");
+		player.Currencies["gems"] = gems - cost;
+		chest.OpensAt = now;
+		return new Dictionary<string, object> { { "chest", chest_reply(player, chest) }, { "currencies", currencies(player) } };
+	}
+
+	/// <summary>
+	/// Opens a chest whose time has come (a quest chest once its objectives are done; NOT_ALLOWED before): gold, gems and cards of the chest's
+	/// arena drawn within its definition's bounds. A free slot gets a new free chest on its timer; a quest chest comes again after the interval.
+	/// </summary>
+	[ServerAction("chest/award_items")]
+	private Dictionary<string, object> chest_award_items(ServerRequest request)
+	{
+		PlayerState player = request.Player;
+		ChestState chest = find_chest(request, request.require_string("category"));
+		double now = to_unix(request.Now);
+		if (chest.OpensAt < 0 || chest.OpensAt > now || chest.Objectives.Exists(x => x.Current < x.Target))
+			throw request.error(ErrorCodes.NOT_ALLOWED, "The chest is locked");
+
+		Dictionary<string, object> items = award_chest_items(player, chest_definition(chest), chest.Arena, out Dictionary<string, object> inventory);
+		if (chest.Category == CHEST_CATEGORY_FREE)
+		{
+			chest.ChestID = new_id();
+			chest.Arena = player.ArenaID;
+			chest.OpensAt = now + PlainData.get_int(chest_definition(chest), "timer");
+		}
+		else if (chest.Category == CHEST_CATEGORY_RANKED)
+		{
+			player.RankedChests[player.RankedChests.IndexOf(chest)] = null;
+		}
+		else
+		{
+			player.QuestChest = null;
+			player.QuestChestNextTime = now + PlainData.get_int(PlainData.get_dictionary(Data.Chests, "quest"), "interval");
+		}
+		return new Dictionary<string, object>
+		{
+			{ "currencies", currencies(player) },
+			{ "card_inventory", inventory },
+			{ "items", items }
+		};
+	}
 	#endregion
 
 	#region Helpers
+	/// <summary>
+	/// Gives the player a chest's contents: gold and gems between the definition's bounds, and its total_cards cards of the arenas up to that
+	/// one, as many rare, epic and legendary ones as drawn between their bounds, the rest common. Returns them as ChestRewardData reads them.
+	/// </summary>
+	public Dictionary<string, object> award_chest_items(PlayerState player, Dictionary<string, object> definition, int arena, out Dictionary<string, object> inventory)
+	{
+		int soft = Random.Next(PlainData.get_int(definition, "soft_min"), PlainData.get_int(definition, "soft_max") + 1);
+		int gems = Random.Next(PlainData.get_int(definition, "premium_min"), PlainData.get_int(definition, "premium_max") + 1);
+		player.Currencies["soft"] = player.Currencies.GetValueOrDefault("soft") + soft;
+		player.Currencies["gems"] = player.Currencies.GetValueOrDefault("gems") + gems;
+
+		List<string> pool = arena_cards(arena);
+		Dictionary<string, int> drawn = new Dictionary<string, int>();
+		int left = PlainData.get_int(definition, "total_cards");
+		foreach (string rarity in new[] { "legendary", "epic", "rare", "common" })
+		{
+			int count = rarity == "common" ? left : Math.Min(left, Random.Next(PlainData.get_int(definition, rarity + "_min_total"), PlainData.get_int(definition, rarity + "_max_total") + 1));
+			List<string> cards = pool.FindAll(x => PlainData.get_string(Data.get_card(x), "rarity") == rarity);
+			for (int i = 0; i < count && cards.Count > 0; ++i, --left)
+			{
+				string card_id = cards[Random.Next(cards.Count)];
+				drawn[card_id] = drawn.GetValueOrDefault(card_id) + 1;
+			}
+		}
+
+		List<object> card_items = new List<object>();
+		inventory = new Dictionary<string, object>();
+		foreach (KeyValuePair<string, int> card in drawn)
+		{
+			if (!player.Cards.TryGetValue(card.Key, out CardState state))
+				player.Cards[card.Key] = state = new CardState();
+			card_items.Add(new Dictionary<string, object> { { "id", card.Key }, { "amount", card.Value }, { "amount_before", state.Amount } });
+			state.Amount += card.Value;
+			inventory[card.Key] = card_inventory(player, card.Key);
+		}
+		return new Dictionary<string, object>
+		{
+			{ "currencies", new Dictionary<string, object> { { "soft", soft }, { "gems", gems } } },
+			{ "cards", card_items }
+		};
+	}
+
+	/// <summary>The player's chest of that category that the request's chest_id names (INVALID_DATA for none).</summary>
+	private ChestState find_chest(ServerRequest request, string category)
+	{
+		PlayerState player = request.Player;
+		string chest_id = request.require_string("chest_id");
+		IEnumerable<ChestState> chests = category == CHEST_CATEGORY_FREE ? player.FreeChests
+			: category == CHEST_CATEGORY_RANKED ? player.RankedChests : new List<ChestState> { player.QuestChest };
+		ChestState chest = chests.FirstOrDefault(x => x != null && x.ChestID == chest_id);
+		if (chest == null)
+			throw request.error(ErrorCodes.INVALID_DATA, "No " + category + " chest " + chest_id);
+		return chest;
+	}
+
+	/// <summary>The definition of a chest's type in its arena (the last arena's for arenas past the definitions).</summary>
+	private Dictionary<string, object> chest_definition(ChestState chest)
+	{
+		List<object> definitions = PlainData.get_list(Data.Chests, "definitions");
+		return PlainData.get_dictionary(definitions[Math.Min(chest.Arena, definitions.Count - 1)] as Dictionary<string, object>, chest.Type);
+	}
+
 	/// <summary>The player's chests as ChestManager reads them: { "free": { slot: chest }, "ranked": { slot: chest or null }, "quest": [ chest ] }.</summary>
 	public Dictionary<string, object> chest_slots(PlayerState player)
 	{

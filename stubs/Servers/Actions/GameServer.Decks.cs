@@ -1,4 +1,5 @@
-// Stand-in for the game server's deck actions: the player's deck slots (cards/deck_get_list) and one deck's cards (cards/deck_load).
+// Stand-in for the game server's deck actions: the player's deck slots (cards/deck_get_list), one deck's cards (cards/deck_load), the
+// deck for battles (cards/deck_activate) and a deck's new cards (cards/deck_save).
 using System.Collections.Generic;
 
 public partial class GameServer
@@ -30,6 +31,40 @@ public partial class GameServer
 		if (deck_id < 0 || deck_id >= request.Player.Decks.Count)
 			throw request.error(ErrorCodes.INVALID_DATA, "No deck " + deck_id);
 		return new Dictionary<string, object> { { "deck", deck(request.Player, deck_id) } };
+	}
+
+	[ServerAction("cards/deck_activate")]
+	private Dictionary<string, object> cards_deck_activate(ServerRequest request)
+	{
+		int deck_id = request.require_int("deck_id");
+		if (deck_id < 0 || deck_id >= request.Player.Decks.Count)
+			throw request.error(ErrorCodes.INVALID_DATA, "No deck " + deck_id);
+		request.Player.ActiveDeck = deck_id;
+		return new Dictionary<string, object> { { "active_deck_id", deck_id } };
+	}
+
+	/// <summary>
+	/// Takes a deck's new cards (a JSON list of { "id", "lvl" }): as many as the deck held, each a card the player owns, none twice, one
+	/// tower among them; else INVALID_DATA, and the deck keeps its cards.
+	/// </summary>
+	[ServerAction("cards/deck_save")]
+	private Dictionary<string, object> cards_deck_save(ServerRequest request)
+	{
+		PlayerState player = request.Player;
+		int deck_id = request.require_int("deck_id");
+		if (deck_id < 0 || deck_id >= player.Decks.Count)
+			throw request.error(ErrorCodes.INVALID_DATA, "No deck " + deck_id);
+		List<string> cards = new List<string>();
+		foreach (object card in ServerJson.read(request.require_string("cards")) as List<object> ?? new List<object>())
+			cards.Add(PlainData.get_string(card as Dictionary<string, object>, "id"));
+		int towers = cards.FindAll(x => PlainData.get_string(Data.get_card(x), "card_type") == "tower").Count;
+		if (cards.Count != player.Decks[deck_id].Cards.Count || towers != 1 || new HashSet<string>(cards).Count != cards.Count
+			|| !cards.TrueForAll(x => x != null && player.Cards.ContainsKey(x)))
+		{
+			throw request.error(ErrorCodes.INVALID_DATA, "Not a valid deck");
+		}
+		player.Decks[deck_id].Cards = cards;
+		return new Dictionary<string, object> { { "deck", deck(player, deck_id) } };
 	}
 	#endregion
 

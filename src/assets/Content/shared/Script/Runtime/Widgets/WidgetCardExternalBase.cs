@@ -99,12 +99,6 @@ public class WidgetCardExternalBase : WidgetCardBase
 		battle.play_card(CardReference, board_position, true, debug_force, debug_opponent);
 	}
 
-	public override void return_to_pool()
-	{
-		base.return_to_pool();
-		CardReference = null;
-	}
-
 	public void set_mana_cost_display_active(bool active)
 	{
 		NGUITools.SetActive(m_display_mana_cost, active);
