@@ -248,7 +248,13 @@ namespace UnityEngine
 			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
 			{
 				if (reader.TokenType == JsonToken.Null)
+				{
+					// A field given null holds nothing: the blank child that fill_blank made for it goes.
+					GameObject blank_held = existingValue is Component blank_component ? blank_component.gameObject : existingValue as GameObject;
+					if (m_owner != null && blank_held != null && blank_held.transform.parent == m_owner.transform)
+						Object.DestroyImmediate(blank_held);
 					return null;
+				}
 				if (reader.TokenType == JsonToken.String)
 					return Resources.Load((string)reader.Value, objectType);
 				JObject json = JObject.Load(reader);

@@ -1,5 +1,6 @@
 // Stand-in for the game server's shop actions: the shop's products for the player (shop/shop_info): the day's cards from the arenas the player
-// reached, chests, gold, gem IAPs and packs.
+// reached, chests, gold, gem IAPs and packs; buying cards, chests or gold with the game's currencies (shop/buy_item) and the day's cards seen
+// (shop/set_cards_flipped).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,9 +13,84 @@ public partial class GameServer
 	{
 		return new Dictionary<string, object> { { "shop_info", shop(request.Player, request.Now) } };
 	}
+
+	[ServerAction("shop/set_cards_flipped")]
+	private Dictionary<string, object> shop_set_cards_flipped(ServerRequest request)
+	{
+		request.Player.ShopCardsFlippedDay = day_of(request.Now);
+		return new Dictionary<string, object> { { "shop_info", shop(request.Player, request.Now) } };
+	}
+
+	/// <summary>
+	/// Buys "amount" of a product ("category" Cards, Chest or Gold; "package_id" the product, a day's card by its index): a day's card
+	/// costs its rarity's base price and the addend more for each copy bought today, while copies are left; NOT_ALLOWED short of the
+	/// currency or of copies.
+	/// </summary>
+	[ServerAction("shop/buy_item")]
+	private Dictionary<string, object> shop_buy_item(ServerRequest request)
+	{
+		PlayerState player = request.Player;
+		Dictionary<string, object> shop_info = shop(player, request.Now);
+		string category = request.require_string("category");
+		string package_id = request.require_string("package_id");
+		int amount = Math.Max(1, request.get_int("amount", 1));
+		Dictionary<string, object> reply = new Dictionary<string, object>();
+		Dictionary<string, object> product;
+		int price;
+		if (category == "Cards")
+		{
+			List<object> cards = PlainData.get_list(shop_info, "cards");
+			product = int.TryParse(package_id, out int index) && index >= 0 && index < cards.Count ? cards[index] as Dictionary<string, object> : null;
+			if (product == null || PlainData.get_int(product, "inventory") < amount)
+				throw request.error(ErrorCodes.NOT_ALLOWED, "No such card left in the shop");
+			Dictionary<string, object> settings = PlainData.get_dictionary(Data.Shop, "daily_cards");
+			string card_id = PlainData.get_string(product, "id");
+			string rarity = PlainData.get_string(Data.get_card(card_id), "rarity");
+			int bought = player.ShopCardsBought.GetValueOrDefault(card_id);
+			int addend = PlainData.get_int(PlainData.get_dictionary(settings, "price_addend"), rarity);
+			price = Enumerable.Range(bought, amount).Sum(x => PlainData.get_int(product, "price") + x * addend);
+			pay(request, PlainData.get_string(product, "currency", "soft"), price);
+			player.ShopCardsBought[card_id] = bought + amount;
+			if (!player.Cards.TryGetValue(card_id, out CardState card))
+				player.Cards[card_id] = card = new CardState();
+			card.Amount += amount;
+			reply["cardInventory"] = new Dictionary<string, object> { { card_id, card_inventory(player, card_id) } };
+		}
+		else
+		{
+			List<object> products = PlainData.get_list(shop_info, category == "Chest" ? "chests" : "gold") ?? new List<object>();
+			product = products.Cast<Dictionary<string, object>>().FirstOrDefault(x => category != "Cards" && PlainData.get_string(x, "package_id") == package_id);
+			if (product == null || category != "Chest" && category != "Gold")
+				throw request.error(ErrorCodes.INVALID_DATA, "No product " + category + "/" + package_id);
+			pay(request, PlainData.get_string(product, "currency", "soft"), PlainData.get_int(product, "price") * amount);
+			if (category == "Gold")
+			{
+				player.Currencies["soft"] = player.Currencies.GetValueOrDefault("soft") + PlainData.get_int(product, "amount") * amount;
+			}
+			else
+			{
+				List<object> definitions = PlainData.get_list(Data.Chests, "definitions");
+				Dictionary<string, object> definition = PlainData.get_dictionary(definitions[Math.Min(player.ArenaID, definitions.Count - 1)] as Dictionary<string, object>, PlainData.get_string(product, "type"));
+				reply["items"] = award_chest_items(player, definition, player.ArenaID, out Dictionary<string, object> inventory);
+				reply["cardInventory"] = inventory;
+			}
+		}
+		reply["currencies"] = currencies(player);
+		reply["shop_info"] = shop(player, request.Now);
+		return reply;
+	}
 	#endregion
 
 	#region Helpers
+	/// <summary>Takes a price in a currency from the player (NOT_ALLOWED when they have less).</summary>
+	private static void pay(ServerRequest request, string currency, int price)
+	{
+		int have = request.Player.Currencies.GetValueOrDefault(currency);
+		if (have < price)
+			throw request.error(ErrorCodes.NOT_ALLOWED, "Not enough " + currency);
+		request.Player.Currencies[currency] = have - price;
+	}
+
 	/// <summary>The shop as ProductManager reads it; each product entry in the form its Product class reads.</summary>
 	public Dictionary<string, object> shop(PlayerState player, DateTime now)
 	{

@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+/// <summary>C1-C3 cards and decks, R1-R2 chests, S1 and S4 the shop with the game's currencies.</summary>
+public class CardsShopTests
+{
+	private const string SKIP_TUTORIALS = "wait 1\nclick TutorialManager.debug_toggle_all_tutorials true\nwait 5\nquit\n";
+	private const string COLLECTION = "wait 10\nclick WidgetNavigation#2.on_click\nwait 3\n";
+	private const string SHOP = "wait 10\nclick WidgetNavigation#1.on_click\nwait 3\n";
+
+	/// <summary>A returning player, their server state changed as a test's case needs (their game data is "player").</summary>
+	private static JObject returning_player(GameRun game, Action<JObject> change = null)
+	{
+		game.run(SKIP_TUTORIALS);
+		string path = Path.Combine(game.DataPath, "unity3d", "Tacticz", "ServerStandIn.json");
+		JObject state = JObject.Parse(File.ReadAllText(path));
+		if (change != null)
+		{
+			change((JObject)((JProperty)state["Players"].First).Value);
+			File.WriteAllText(path, state.ToString());
+		}
+		return state;
+	}
+
+	private static JObject player(GameRun game)
+	{
+		return (JObject)((JProperty)game.server_state()["Players"].First).Value;
+	}
+
+	[Fact]
+	public void the_collection_shows_a_cards_details()
+	{
+		using (GameRun game = new GameRun())
+		{
+			returning_player(game);
+			string output = game.run(COLLECTION + "click WidgetCardSlotInventory.on_card_info_clicked\nwait 1\nscreen\nquit\n");
+			Assert.Contains("screen: ScreenCardCollection", output);
+			Assert.Contains("popups: PopupCardInfo", output);
+			Assert.Contains("PopupCardInfo/m_label_hp: 20", output);
+			Assert.DoesNotContain("[Exception]", output);
+		}
+	}
+
+	[Fact]
+	public void another_deck_is_activated_and_a_card_swapped_into_it()
+	{
+		using (GameRun game = new GameRun())
+		{
+			returning_player(game, x => x["Cards"]["U1006"] = new JObject { ["Level"] = 1, ["Amount"] = 1 });
+			game.run(COLLECTION + "click ScreenCardCollection.on_show_deck_button_click ButtonDeck2\nwait 2\nclick WidgetCardSlotNormal.on_use_button_click\nwait 1\nclick WidgetCardBase#2.OnClick\nwait 2\nquit\n");
+			JObject state = player(game);
+			Assert.Equal(1, (int)state["ActiveDeck"]);
+			Assert.Contains("U1006", state["Decks"][1]["Cards"].ToObject<string[]>());
+			Assert.DoesNotContain("U1006", state["Decks"][0]["Cards"].ToObject<string[]>());
+			Assert.Equal(6, ((JArray)state["Decks"][1]["Cards"]).Count);
+		}
+	}
+
+	[Fact]
+	public void a_card_is_upgraded_for_its_copies_and_gold_and_gives_xp()
+	{
+		using (GameRun game = new GameRun())
+		{
+			returning_player(game, x => x["Cards"]["U1001"]["Amount"] = 2);
+			string output = game.run(COLLECTION + "click WidgetCardSlotInventory.on_card_info_clicked\nwait 1\nclick PopupCardInfo.on_upgrade_click\nwait 3\nscreen\nquit\n");
+			Assert.Contains("screen: ScreenCardUpgrading", output);
+			JObject state = player(game);
+			Assert.Equal(2, (int)state["Cards"]["U1001"]["Level"]);
+			Assert.Equal(0, (int)state["Cards"]["U1001"]["Amount"]);
+			Assert.Equal(95, (int)state["Currencies"]["soft"]);
+			Assert.Equal(4, (int)state["XP"]);
+		}
+	}
+
+	[Fact]
+	public void short_of_gold_an_upgrade_offers_gems_for_the_rest_and_then_upgrades()
+	{
+		using (GameRun game = new GameRun())
+		{
+			returning_player(game, x => { x["Cards"]["U1001"]["Amount"] = 2; x["Currencies"]["soft"] = 2; });
+			string output = game.run(COLLECTION + "click WidgetCardSlotInventory.on_card_info_clicked\nwait 1\nclick PopupCardInfo.on_upgrade_click\nwait 2\nscreen\nclick PopupNotEnoughCurrency.on_soft_for_premium_click\nwait 3\nquit\n");
+			Assert.Contains("popups: PopupNotEnoughCurrency", output);
+			JObject state = player(game);
+			Assert.Equal(2, (int)state["Cards"]["U1001"]["Level"]);
+			Assert.Equal(0, (int)state["Currencies"]["soft"]);
+			Assert.Equal(99, (int)state["Currencies"]["gems"]);
+		}
+	}
+
+	[Fact]
+	public void a_ranked_chests_timer_starts_and_gems_open_it_at_once()
+	{
+		using (GameRun game = new GameRun())
+		{
+			returning_player(game, x => x["RankedChests"][0] = new JObject { ["ChestID"] = "c1", ["Category"] = "ranked", ["Type"] = "silver", ["Arena"] = 0, ["Index"] = "slot0", ["OpensAt"] = -1, ["BattleToken"] = "b1" });
+			string output = game.run("wait 10\nclick WidgetChestSlotRanked.on_click\nwait 1\nclick PopupChestRanked.on_unlock_timer_click\nwait 2\nscreen\nclick WidgetChestSlotRanked.on_click\nwait 1\nclick PopupChestRanked.on_unlock_premium_click\nwait 3\nscreen\nquit\n");
+			Assert.Contains("PopupChestRanked/m_label_unlock_cost: 18", output);
+			Assert.Contains("screen: ScreenChestOpen", output);
+			JObject state = player(game);
+			Assert.Equal(82, (int)state["Currencies"]["gems"]);
+			Assert.InRange((int)state["Currencies"]["soft"], 115, 121);
+			Assert.Equal(JTokenType.Null, state["RankedChests"][0].Type);
+		}
+	}
+
+	[Fact]
+	public void a_free_chest_opens_and_its_slot_waits_for_the_next()
+	{
+		using (GameRun game = new GameRun())
+		{
+			returning_player(game);
+			string output = game.run("wait 10\nclick WidgetChestSlotFree.on_click\nwait 3\nscreen\nquit\n");
+			Assert.Contains("screen: ScreenChestOpen", output);
+			JObject state = player(game);
+			Assert.InRange((int)state["Currencies"]["soft"], 121, 124);
+			Assert.Contains(state["FreeChests"], x => (double)x["OpensAt"] > (double)state["FreeChests"][1]["OpensAt"] + 14000);
+			int cards = 0;
+			foreach (JProperty card in state["Cards"])
+				cards += (int)card.Value["Amount"];
+			Assert.Equal(6 + 3, cards);
+		}
+	}
+
+	[Fact]
+	public void each_copy_of_a_shop_card_costs_more_than_the_last()
+	{
+		using (GameRun game = new GameRun())
+		{
+			returning_player(game, x => x["Currencies"]["soft"] = 10000);
+			game.run(SHOP + "click WidgetProductCard.on_purchase_click\nwait 1\nclick PopupProductCard.on_purchase_single\nwait 2\nclick PopupProductCard.on_purchase_single\nwait 2\nquit\n");
+			JObject state = player(game);
+			// The first copy costs its rarity's base price, the second twice that (common 10, rare 100, epic 1000).
+			Assert.Contains(10000 - (int)state["Currencies"]["soft"], new[] { 10 + 20, 100 + 200, 1000 + 2000 });
+			Assert.Equal(2, (int)((JProperty)state["ShopCardsBought"].First).Value);
+		}
+	}
+}
