@@ -3,7 +3,7 @@ using System.IO;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-/// <summary>C1-C3 cards and decks, R1-R2 chests, S1 and S4 the shop with the game's currencies.</summary>
+/// <summary>C1-C3 cards and decks, R1-R2 chests, S1 and S4 the shop with the game's currencies, S2 an unpaid store purchase.</summary>
 public class CardsShopTests
 {
 	private const string SKIP_TUTORIALS = "wait 1\nclick TutorialManager.debug_toggle_all_tutorials true\nwait 5\nquit\n";
@@ -134,6 +134,18 @@ public class CardsShopTests
 			// The first copy costs its rarity's base price, the second twice that (common 10, rare 100, epic 1000).
 			Assert.Contains(10000 - (int)state["Currencies"]["soft"], new[] { 10 + 20, 100 + 200, 1000 + 2000 });
 			Assert.Equal(2, (int)((JProperty)state["ShopCardsBought"].First).Value);
+		}
+	}
+
+	[Fact]
+	public void an_unpaid_store_purchase_fails_and_gives_nothing()
+	{
+		using (GameRun game = new GameRun())
+		{
+			returning_player(game);
+			string output = game.run(SHOP + "click WidgetProductIAP.on_purchase_click\nwait 5\nscreen\nquit\n");
+			Assert.Contains("popups: PopupPurchaseFailed", output);
+			Assert.Equal(100, (int)player(game)["Currencies"]["gems"]);
 		}
 	}
 }
