@@ -248,22 +248,29 @@ namespace UnityEngine
 			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
 			{
 				if (reader.TokenType == JsonToken.Null)
+				{
+					// A field given null holds nothing: the blank child that fill_blank made for it goes.
+					GameObject blank_held = existingValue is Component blank_component ? blank_component.gameObject : existingValue as GameObject;
+					if (m_owner != null && blank_held != null && blank_held.transform.parent == m_owner.transform)
+						Object.DestroyImmediate(blank_held);
 					return null;
+				}
 				if (reader.TokenType == JsonToken.String)
 					return Resources.Load((string)reader.Value, objectType);
-				string name = reader.Path.Substring(reader.Path.LastIndexOf('.') + 1);
-				string data = JObject.Load(reader).ToString();
+				JObject json = JObject.Load(reader);
+				string name = (string)json[NAME_KEY] ?? reader.Path.Substring(reader.Path.LastIndexOf('.') + 1);
+				string data = json.ToString();
 				Type type = concrete(objectType);
 				if (m_owner == null || type.IsAbstract || !(typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)))
 					return existingValue;
-				GameObject child = new GameObject(name, false);
+				// The field's blank child (fill_blank made it) is filled, rather than a second child made beside it.
+				GameObject blank = existingValue is Component held ? held.gameObject : existingValue as GameObject;
+				GameObject child = blank != null && blank.transform.parent == m_owner.transform ? blank : new GameObject(name, false);
 				child.transform.SetParent(m_owner.transform, false);
-				if (type == typeof(GameObject))
-					return child;
-				Component component = type == typeof(Transform) ? child.transform : child.AddComponent(type);
+				Component component = type == typeof(Transform) || type == typeof(GameObject) ? child.transform : child.GetComponent(type) ?? child.AddComponent(type);
 				fill_blank(component, child, new List<Type> { type });
 				fill_from_json(component, data, child);
-				return component;
+				return type == typeof(GameObject) ? (object)child : component;
 			}
 
 			public override bool CanWrite { get { return false; } }
