@@ -11,11 +11,14 @@ public static class ErrorCodes
 	public const int USER_NOT_EXISTS = 15;
 	public const int TOKEN_EXPIRED = 16;
 	public const int TOKEN_INVALID = 17;
+	public const int PROFANE_TEXT = 24;
 	public const int USER_DATA_EXISTS = 1001;
 	public const int USER_DATA_NOT_EXISTS = 1002;
 	public const int USER_CANCELED_MATCH = 1004;
 	public const int INVALID_VERSION = 1005;
 	public const int NOT_IN_CLAN = 2001;
+	public const int ALREADY_IN_CLAN = 2002;
+	public const int CLAN_IS_FULL = 2005;
 
 	// Accounts API (AccountsApiRelay.ErrorCode).
 	public const int SF_USER_ALREADY_REGISTERED = 1;

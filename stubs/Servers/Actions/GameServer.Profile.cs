@@ -1,13 +1,50 @@
-// Stand-in for the game server's profile actions: the player's level and XP (profile/get_level) and a player's profile (profile/get_profile).
+// Stand-in for the game server's profile actions: the player's level and XP (profile/get_level), completing a level reached
+// (profile/level_up), a player's profile (profile/get_profile) and the player's display name (profile/name_change, profanity refused).
 using System.Collections.Generic;
+using System.Linq;
 
 public partial class GameServer
 {
+	#region Constants
+	/// <summary>The words that a display name may not hold (whole words, any case).</summary>
+	private static readonly string[] PROFANE_WORDS = { "fuck", "shit", "bitch", "bastard", "crap", "damn" };
+	#endregion
+
 	#region Actions
 	[ServerAction("profile/get_level")]
 	private Dictionary<string, object> profile_get_level(ServerRequest request)
 	{
 		return new Dictionary<string, object> { { "leveling", leveling(request.Player) } };
+	}
+
+	/// <summary>The level that the player reached and has seen becomes the player's level; each level passed takes its XP from the level's XP.</summary>
+	[ServerAction("profile/level_up")]
+	private Dictionary<string, object> profile_level_up(ServerRequest request)
+	{
+		PlayerState player = request.Player;
+		if (player.PendingLevel <= player.Level)
+			throw request.error(ErrorCodes.NOT_ALLOWED, "No level to complete");
+		for (; player.Level < player.PendingLevel; player.Level++)
+			player.XP -= PlainData.get_int(Data.get_level(player.Level), "xp");
+		player.PendingLevel = 0;
+		return new Dictionary<string, object> { { "leveling", leveling(player) } };
+	}
+
+	/// <summary>The player's new display name; one holding a profane word is refused (PROFANE_TEXT), the error naming it with that word masked.</summary>
+	[ServerAction("profile/name_change")]
+	private Dictionary<string, object> profile_name_change(ServerRequest request)
+	{
+		string name = request.get_string("name", string.Empty).Trim();
+		if (name.Length == 0)
+			throw request.error(ErrorCodes.INVALID_DATA, "The name is empty");
+		string masked = string.Join(" ", name.Split(' ').Select(word => PROFANE_WORDS.Contains(word.Trim(',', '.', '!', '?').ToLowerInvariant()) ? new string('*', word.Length) : word));
+		if (masked != name)
+			throw request.error(ErrorCodes.PROFANE_TEXT, masked);
+
+		PlayerState player = request.Player;
+		player.DisplayName = name;
+		player.NameChanges++;
+		return new Dictionary<string, object> { { "profile", profile(player) } };
 	}
 
 	/// <summary>The profile of the player with the request's player_tag, or the player's own.</summary>
@@ -48,7 +85,7 @@ public partial class GameServer
 			level_up_data = new Dictionary<string, object>
 			{
 				{ "level", player.PendingLevel },
-				{ "tower_hp", PlainData.get_int(next, "tower_hp") },
+				{ "tower_base_hp", PlainData.get_int(next, "tower_hp") },
 				{ "coin_hp", PlainData.get_int(next, "coin_hp") }
 			};
 		}
