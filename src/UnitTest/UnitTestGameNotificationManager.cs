@@ -27,6 +27,7 @@ public class UnitTestGameNotificationManager : UnitTest.TestCase
 	public override void setup()
 	{
 		m_test_object = new GameObject();
+		MonoBehaviourSingleton<GameNotificationManager>.Instance.debug_set_unit_test_settings(BLACKOUT_HOURS_START, BLACKOUT_HOURS_END, MAX_PER_DAY, MIN_DELAY, MIN_HOURS_BETWEEN, NOW);
 	}
 
 	public override void shutdown()

@@ -1,10 +1,14 @@
-// Stand-in for the push-notifications plugin's NotificationsManager: whether this device takes the game's push notifications. No push service reaches this machine; the choice is kept.
+// Stand-in for the notifications plugin's NotificationsManager: whether this device takes the game's notifications (no push service reaches
+// this machine; the choice is kept), and the local notifications that the device is to fire, which it prints while they are enabled.
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class NotificationsManager
 {
 	private static NotificationsManager s_instance;
 	private bool m_enabled;
+	private readonly HashSet<string> m_local_notifications = new HashSet<string>();
 
 	public static NotificationsManager Instance
 	{
@@ -27,5 +31,21 @@ public class NotificationsManager
 			m_enabled = value;
 			Debug.Log("NotificationsManager: push notifications " + (value ? "enabled" : "disabled"));
 		}
+	}
+
+	/// <summary>Has the device fire a local notification at that time (one of the same name is replaced); none while notifications are disabled.</summary>
+	public void schedule_local_notification(string name, DateTime fire_time, string title, string body)
+	{
+		if (!m_enabled)
+			return;
+		m_local_notifications.Add(name);
+		Debug.Log("NotificationsManager: " + name + " at " + fire_time.ToString("yyyy-MM-dd HH:mm:ss") + ": " + title + ": " + body);
+	}
+
+	/// <summary>The device drops the local notification of that name, if it holds one.</summary>
+	public void cancel_local_notification(string name)
+	{
+		if (m_local_notifications.Remove(name))
+			Debug.Log("NotificationsManager: " + name + " cancelled");
 	}
 }

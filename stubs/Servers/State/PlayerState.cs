@@ -26,6 +26,8 @@ public class PlayerState
 	public int TotalXP;
 	/// <summary>A level reached that the player has not yet seen and completed (profile/level_up), or 0.</summary>
 	public int PendingLevel;
+	/// <summary>Currencies granted outside the game, by id, waiting for the client to consume them: { "type": server id, "amount": n }.</summary>
+	public Dictionary<string, Dictionary<string, object>> PendingCurrencies = new Dictionary<string, Dictionary<string, object>>();
 	#endregion
 
 	#region Ranking

@@ -26,4 +26,19 @@ public abstract class Notification : MonoBehaviour
 	#region Methods
 	public abstract void process_notification(Hashtable custom_data);
 	#endregion
+
+	#region Unity
+	/// <summary>Going to the background, the device is given the notification to fire at its time, if it is to be scheduled; coming back, it is taken back.</summary>
+	private void OnApplicationPause(bool paused)
+	{
+		if (!paused)
+		{
+			NotificationsManager.Instance.cancel_local_notification(Name);
+		}
+		else if (Schedulable)
+		{
+			NotificationsManager.Instance.schedule_local_notification(Name, FireTime, AlertTitleText, AlertBodyText);
+		}
+	}
+	#endregion
 }
