@@ -1,5 +1,6 @@
 // Stand-in for the GC accounts API: guest and social accounts (check, create, log in, renew the session token, attach and detach sign-in
-// services, find the accounts of signed-in services) and the start of a session, as AccountsManager and RESTfulServerCall.start_session call it.
+// services, find the accounts of signed-in services, a new one for a service's account that none has) and the start of a session, as
+// AccountsManager and RESTfulServerCall.start_session call it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -156,6 +157,9 @@ public partial class GameServer
 				{ KEY_EXTRA_DATA, player != null ? ServerJson.write(social_summary(player)) : string.Empty }
 			});
 		}
+		// A service's account that no account has yet is a new one, with no game to tell of.
+		foreach (KeyValuePair<string, object> pair in services.Where(pair => find_account_by_service(pair.Key, pair.Value as string) == null))
+			accounts.Add(new Dictionary<string, object> { { KEY_SERVICES, new List<object> { pair.Key } }, { KEY_EXTRA_DATA, string.Empty } });
 		return new Dictionary<string, object> { { KEY_ACCOUNTS, accounts } };
 	}
 
