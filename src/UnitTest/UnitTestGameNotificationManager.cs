@@ -27,6 +27,7 @@ public class UnitTestGameNotificationManager : UnitTest.TestCase
 	public override void setup()
 	{
 		m_test_object = new GameObject();
+		MonoBehaviourSingleton<GameNotificationManager>.Instance.debug_set_unit_test_settings(BLACKOUT_HOURS_START, BLACKOUT_HOURS_END, MAX_PER_DAY, MIN_DELAY, MIN_HOURS_BETWEEN, NOW);
 	}
 
 	public override void shutdown()
@@ -166,6 +167,7 @@ public class UnitTestGameNotificationManager : UnitTest.TestCase
 	public void test_ignore_daily_limit()
 	{
 		float sep = 1;	// 1 hour
+		MonoBehaviourSingleton<GameNotificationManager>.Instance.debug_set_unit_test_settings(BLACKOUT_HOURS_START, BLACKOUT_HOURS_END, MAX_PER_DAY, MIN_DELAY, sep, NOW);
 		// create a below enough notifications to cover all the day-time hours the same number of times
 		DateTime tomorrow = NOW.AddDays(1);
 		add_notif(tomorrow, null, null, false, true, false, true, null, 1);
@@ -257,6 +259,7 @@ public class UnitTestGameNotificationManager : UnitTest.TestCase
 	public void test_blackout()
 	{
 		// 23:54 is start of blackout period
+		MonoBehaviourSingleton<GameNotificationManager>.Instance.debug_set_unit_test_settings(23.9f, BLACKOUT_HOURS_END, MAX_PER_DAY, MIN_DELAY, MIN_HOURS_BETWEEN, NOW);
 
 		test_blackout_period();
 
@@ -267,6 +270,8 @@ public class UnitTestGameNotificationManager : UnitTest.TestCase
 		time = new DateTime(2018, 6, 28, 23, 54, 01, DateTimeKind.Local);
 		Assert.isTrue(MonoBehaviourSingleton<GameNotificationManager>.Instance.is_in_blackout_period(time));
 
+		// 23:06 is start of blackout period
+		MonoBehaviourSingleton<GameNotificationManager>.Instance.debug_set_unit_test_settings(23.1f, BLACKOUT_HOURS_END, MAX_PER_DAY, MIN_DELAY, MIN_HOURS_BETWEEN, NOW);
 		test_blackout_period();
 
 		time = new DateTime(2018, 6, 28, 23, 5, 59, DateTimeKind.Local);
