@@ -1,9 +1,13 @@
+using System.Linq;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>D1 the in-game unit tests at start, D2 the debug menu.</summary>
 public class DebugToolsTests
 {
+	private const string SKIP_TUTORIALS = "wait 1\nclick TutorialManager.debug_toggle_all_tutorials true\nwait 5\nquit\n";
+
 	[Fact]
 	public void every_in_game_unit_test_passes_at_start()
 	{
@@ -15,6 +19,23 @@ public class DebugToolsTests
 			Assert.DoesNotContain("[UnitTest] FAIL", output);
 			Assert.Equal("0", total.Groups[2].Value);
 			Assert.True(int.Parse(total.Groups[1].Value) >= 114);
+		}
+	}
+
+	[Fact]
+	public void the_debug_menu_lists_its_menus_and_its_items_change_the_player_settings()
+	{
+		using (GameRun game = new GameRun())
+		{
+			game.run(SKIP_TUTORIALS);
+			string output = game.run("wait 10\nclick DebugMenu.on_debug_click\nwait 1\nscreen\n"
+				+ "click GCPopupList.select_item Player Settings...\nwait 1\nclick GCPopupList.select_item SoundManager\nwait 1\n"
+				+ "click GCPopupList.select_item SoundManager::MuteMusic\nwait 1\nclick GCPopupList.select_item Value: False\nwait 2\nscreen\nquit\n");
+			Assert.Contains("Drop-down List/Cards...: Cards...", output);
+			Assert.Contains("Drop-down List/Resources...: Resources...", output);
+			Assert.Contains("Drop-down List/Value: True: Value: True", output);
+			JObject player = (JObject)((JObject)game.server_state()["Players"]).Properties().First().Value;
+			Assert.True((bool)player["Settings"]["SoundManager::MuteMusic"]);
 		}
 	}
 }

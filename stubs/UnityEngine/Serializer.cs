@@ -219,6 +219,8 @@ namespace UnityEngine
 		private const string CHILDREN_KEY = "@children";
 		private const string TYPE_KEY = "@type";
 		private const string NAME_KEY = "@name";
+		/// <summary>JSON text "@TYPE" for a Unity object field is the prefab's own component of that type: on the object filled or its nearest parent holding one (an EventDelegate's target).</summary>
+		private const string REFERENCE_PREFIX = "@";
 
 		private static void add_component(GameObject owner, JObject data)
 		{
@@ -229,6 +231,17 @@ namespace UnityEngine
 			Component component = owner.AddComponent(type);
 			fill_blank(component, owner, new List<Type> { type });
 			fill_from_json(component, data.ToString(), owner);
+		}
+
+		/// <summary>The component of that type on the object or its nearest parent holding one.</summary>
+		private static Component find_in_parents(Transform node, Type type)
+		{
+			for (; node != null; node = node.parent)
+			{
+				if (node.gameObject.GetComponent(type) != null)
+					return node.gameObject.GetComponent(type);
+			}
+			return null;
 		}
 
 		private class UnityObjectConverter : JsonConverter
@@ -247,23 +260,26 @@ namespace UnityEngine
 
 			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
 			{
+				if (reader.TokenType == JsonToken.String && m_owner != null && ((string)reader.Value).StartsWith(REFERENCE_PREFIX))
+					return find_in_parents(m_owner.transform, Resources.find_type(((string)reader.Value).Substring(REFERENCE_PREFIX.Length)));
 				if (reader.TokenType == JsonToken.Null)
 					return null;
 				if (reader.TokenType == JsonToken.String)
 					return Resources.Load((string)reader.Value, objectType);
-				string name = reader.Path.Substring(reader.Path.LastIndexOf('.') + 1);
-				string data = JObject.Load(reader).ToString();
+				JObject json = JObject.Load(reader);
+				string name = (string)json[NAME_KEY] ?? reader.Path.Substring(reader.Path.LastIndexOf('.') + 1);
+				string data = json.ToString();
 				Type type = concrete(objectType);
 				if (m_owner == null || type.IsAbstract || !(typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)))
 					return existingValue;
-				GameObject child = new GameObject(name, false);
+				// The field's blank child (fill_blank made it) is filled, rather than a second child made beside it.
+				GameObject blank = existingValue is Component held ? held.gameObject : existingValue as GameObject;
+				GameObject child = blank != null && blank.transform.parent == m_owner.transform ? blank : new GameObject(name, false);
 				child.transform.SetParent(m_owner.transform, false);
-				if (type == typeof(GameObject))
-					return child;
-				Component component = type == typeof(Transform) ? child.transform : child.AddComponent(type);
+				Component component = type == typeof(Transform) || type == typeof(GameObject) ? child.transform : child.GetComponent(type) ?? child.AddComponent(type);
 				fill_blank(component, child, new List<Type> { type });
 				fill_from_json(component, data, child);
-				return component;
+				return type == typeof(GameObject) ? (object)child : component;
 			}
 
 			public override bool CanWrite { get { return false; } }
