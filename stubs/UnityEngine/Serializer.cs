@@ -219,6 +219,8 @@ namespace UnityEngine
 		private const string CHILDREN_KEY = "@children";
 		private const string TYPE_KEY = "@type";
 		private const string NAME_KEY = "@name";
+		/// <summary>JSON text "@TYPE" for a Unity object field is the prefab's own component of that type: on the object filled or its nearest parent holding one (an EventDelegate's target).</summary>
+		private const string REFERENCE_PREFIX = "@";
 
 		private static void add_component(GameObject owner, JObject data)
 		{
@@ -229,6 +231,17 @@ namespace UnityEngine
 			Component component = owner.AddComponent(type);
 			fill_blank(component, owner, new List<Type> { type });
 			fill_from_json(component, data.ToString(), owner);
+		}
+
+		/// <summary>The component of that type on the object or its nearest parent holding one.</summary>
+		private static Component find_in_parents(Transform node, Type type)
+		{
+			for (; node != null; node = node.parent)
+			{
+				if (node.gameObject.GetComponent(type) != null)
+					return node.gameObject.GetComponent(type);
+			}
+			return null;
 		}
 
 		private class UnityObjectConverter : JsonConverter
@@ -247,6 +260,8 @@ namespace UnityEngine
 
 			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
 			{
+				if (reader.TokenType == JsonToken.String && m_owner != null && ((string)reader.Value).StartsWith(REFERENCE_PREFIX))
+					return find_in_parents(m_owner.transform, Resources.find_type(((string)reader.Value).Substring(REFERENCE_PREFIX.Length)));
 				if (reader.TokenType == JsonToken.Null)
 				{
 					// A field given null holds nothing: the blank child that fill_blank made for it goes.
