@@ -11,11 +11,26 @@ public static class ErrorCodes
 	public const int USER_NOT_EXISTS = 15;
 	public const int TOKEN_EXPIRED = 16;
 	public const int TOKEN_INVALID = 17;
+	public const int PROFANE_TEXT = 24;
 	public const int USER_DATA_EXISTS = 1001;
 	public const int USER_DATA_NOT_EXISTS = 1002;
 	public const int USER_CANCELED_MATCH = 1004;
 	public const int INVALID_VERSION = 1005;
 	public const int NOT_IN_CLAN = 2001;
+	public const int ALREADY_IN_CLAN = 2002;
+	public const int CLAN_IS_FULL = 2005;
+	public const int DONATION_SELF = 2010;
+	public const int DONATION_NO_SPARE_CARDS = 2011;
+	public const int DONATION_LIMIT_DAILY = 2012;
+	public const int CARD_REQUEST_COOLDOWN = 2013;
+	public const int CARD_REQUEST_FILLED = 2014;
+	public const int DONATION_NOT_IN_INVENTORY = 2015;
+	public const int DONATION_LIMIT_PER_REQUEST = 2016;
+	public const int BATTLE_CREATOR_NOT_ONLINE = 2017;
+	public const int CLAN_BATTLE_CANCELED = 2018;
+	public const int CLAN_STATUS_NOT_WAITING = 2019;
+	public const int JOIN_INVITE_PENDING = 2020;
+	public const int JOIN_REQUEST_COOLDOWN = 2021;
 
 	// Accounts API (AccountsApiRelay.ErrorCode).
 	public const int SF_USER_ALREADY_REGISTERED = 1;

@@ -256,14 +256,14 @@ namespace UnityEngine
 				Type type = concrete(objectType);
 				if (m_owner == null || type.IsAbstract || !(typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)))
 					return existingValue;
-				GameObject child = new GameObject(name, false);
+				// The field's blank child (fill_blank made it) is filled, rather than a second child made beside it.
+				GameObject blank = existingValue is Component held ? held.gameObject : existingValue as GameObject;
+				GameObject child = blank != null && blank.transform.parent == m_owner.transform ? blank : new GameObject(name, false);
 				child.transform.SetParent(m_owner.transform, false);
-				if (type == typeof(GameObject))
-					return child;
-				Component component = type == typeof(Transform) ? child.transform : child.AddComponent(type);
+				Component component = type == typeof(Transform) || type == typeof(GameObject) ? child.transform : child.GetComponent(type) ?? child.AddComponent(type);
 				fill_blank(component, child, new List<Type> { type });
 				fill_from_json(component, data, child);
-				return component;
+				return type == typeof(GameObject) ? (object)child : component;
 			}
 
 			public override bool CanWrite { get { return false; } }

@@ -5,17 +5,19 @@ using System.Collections.Generic;
 
 public class ClanState
 {
-	public string ClanID;
+	public int ClanID;
 	public string Tag;
 	public string Name;
 	public string Description = string.Empty;
 	public string Icon;
-	/// <summary>"Open", "InviteOnly" or "Closed".</summary>
+	/// <summary>"Open", "Invite" or "Closed".</summary>
 	public string Type = "Open";
 	public string Location = "INT";
 	public int RequiredTrophies;
 	public DateTime Created;
-	/// <summary>Members' gc_id to their role ("Leader", "CoLeader", "Elder", "Member").</summary>
+	/// <summary>When the leaders may send the members a message again.</summary>
+	public DateTime MessageAvailable;
+	/// <summary>Members' gc_id to their role ("Leader", "Co-leader", "Elder", "Member").</summary>
 	public Dictionary<string, string> Members = new Dictionary<string, string>();
 	/// <summary>The chat's messages, oldest first, each as the chat replies carry it (with its "id").</summary>
 	public List<Dictionary<string, object>> Messages = new List<Dictionary<string, object>>();

@@ -14,6 +14,8 @@ public class PlayerState
 	public string Continent = "INT";
 	public DateTime Created;
 	public DateTime LastActivity;
+	/// <summary>A clan mate that the server plays (an account it made): always online, it answers what the clans ask of it.</summary>
+	public bool IsMate;
 	#endregion
 
 	#region Resources
@@ -78,8 +80,10 @@ public class PlayerState
 	public int CardsDonatedToday;
 	public int CardsDonatedThisWeek;
 	public int CardsDonatedAllTime;
-	/// <summary>Cards that clan members gave the player, not yet claimed.</summary>
-	public int DonatedCardsToClaim;
+	/// <summary>The cards that clan members gave the player, not yet claimed, each as clans/trade/claim_donations carries it.</summary>
+	public List<Dictionary<string, object>> DonationsToClaim = new List<Dictionary<string, object>>();
+	/// <summary>When the player may kick a clan member again.</summary>
+	public DateTime KickAgain;
 	/// <summary>The inbox's messages, oldest first, each as the messaging replies carry it; "read" marks the read ones.</summary>
 	public List<Dictionary<string, object>> Inbox = new List<Dictionary<string, object>>();
 	/// <summary>The achievements (by identifier) whose rewards the player claimed.</summary>

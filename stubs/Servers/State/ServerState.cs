@@ -9,4 +9,6 @@ public class ServerState
 	public Dictionary<string, PlayerState> Players = new Dictionary<string, PlayerState>();
 	/// <summary>The clans by tag.</summary>
 	public Dictionary<string, ClanState> Clans = new Dictionary<string, ClanState>();
+	/// <summary>The clans and clan mates of Data/clans.json have been made.</summary>
+	public bool ClanMatesMade;
 }
