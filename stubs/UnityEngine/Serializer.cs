@@ -248,11 +248,18 @@ namespace UnityEngine
 			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
 			{
 				if (reader.TokenType == JsonToken.Null)
+				{
+					// A field given null holds nothing: the blank child that fill_blank made for it goes.
+					GameObject blank_held = existingValue is Component blank_component ? blank_component.gameObject : existingValue as GameObject;
+					if (m_owner != null && blank_held != null && blank_held.transform.parent == m_owner.transform)
+						Object.DestroyImmediate(blank_held);
 					return null;
+				}
 				if (reader.TokenType == JsonToken.String)
 					return Resources.Load((string)reader.Value, objectType);
-				string name = reader.Path.Substring(reader.Path.LastIndexOf('.') + 1);
-				string data = JObject.Load(reader).ToString();
+				JObject json = JObject.Load(reader);
+				string name = (string)json[NAME_KEY] ?? reader.Path.Substring(reader.Path.LastIndexOf('.') + 1);
+				string data = json.ToString();
 				Type type = concrete(objectType);
 				if (m_owner == null || type.IsAbstract || !(typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)))
 					return existingValue;

@@ -84,7 +84,7 @@ public partial class GameServer
 	/// invite in their inbox and joins that clan.
 	/// </summary>
 	[ServerAction("clans/membership/accept_invite")]
-	private Dictionary<string, object> clans_accept_invite(ServerRequest request)
+	private Dictionary<string, object> clans_membership_accept_invite(ServerRequest request)
 	{
 		PlayerState player = request.Player;
 		string token = request.require_string("token");
@@ -114,7 +114,7 @@ public partial class GameServer
 
 	/// <summary>By its token: the leader or a co-leader turns down a join request (the player hears of it in their inbox), or the player an invite.</summary>
 	[ServerAction("clans/membership/reject_invite")]
-	private Dictionary<string, object> clans_reject_invite(ServerRequest request)
+	private Dictionary<string, object> clans_membership_reject_invite(ServerRequest request)
 	{
 		PlayerState player = request.Player;
 		string token = request.require_string("token");

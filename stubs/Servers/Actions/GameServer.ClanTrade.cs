@@ -60,7 +60,7 @@ public partial class GameServer
 		string card_id = PlainData.get_string(card_request, "card_id");
 		string rarity = card_rarity(card_id);
 		count_donation_day(player, request.Now);
-		if (player.CardsDonatedToday + amount * PlainData.get_int(PlainData.get_dictionary(Data.Clans, "donation_values"), rarity) > PlainData.get_int(Data.Clans, "donations_per_day"))
+		if (player.CardsDonatedToday >= PlainData.get_int(Data.Clans, "donations_per_day"))
 			throw request.error(ErrorCodes.DONATION_LIMIT_DAILY, "The day's donations are done");
 		if (PlainData.get_int(PlainData.get_dictionary(card_request, "donations"), player.PlayerTag) + amount > donation_limit(player, card_id))
 			throw request.error(ErrorCodes.DONATION_LIMIT_PER_REQUEST, "The player gave this request all they may");

@@ -84,7 +84,7 @@ public partial class GameServer
 			{ "trophies", player.Trophies },
 			{ "arena_id", player.ArenaID },
 			{ "max_arena_id", player.MaxArenaID },
-			{ "clan", player_clan_info(player) },
+			{ "clan", player_clan_info(player) ?? new Dictionary<string, object>() },
 			{ "deck", deck_cards(player, player.Decks[player.ActiveDeck]) },
 			{ "stats", new Dictionary<string, object>
 				{
