@@ -55,6 +55,7 @@ public class ClanTests
 			returning_player(game);
 			string output = game.run(CLANS + "screen\ninput WidgetClanRecommendations.m_input_clan_search_phrase crown\nclick WidgetClanRecommendations.on_search_click\nwait 3\nscreen\n"
 				+ "click WidgetClanRecommendations.on_clear_search_click\nwait 3\nclick WidgetScrollableClan.on_click\nwait 3\nclick PopupClanInfo.on_join_click\nwait 5\nscreen\nquit\n");
+			Assert.DoesNotContain("[Exception]", output);
 			string[] screens = output.Split("screen: ");
 			Assert.Contains("Clan00/m_clan_name: Iron Wolves", screens[1]);
 			Assert.Contains("Clan01/m_clan_name: Ember Court", screens[1]);
@@ -77,6 +78,7 @@ public class ClanTests
 				+ "click WidgetScrollableClan.on_click\nwait 3\nclick PopupClanInfo.on_join_click\nwait 3\nclick PopupClanInfo.dismiss\nwait 1\n"
 				+ "click WidgetClanRecommendations.on_clear_search_click\nwait 3\nclick WidgetScrollableClan#2.on_click\nwait 3\nclick PopupClanInfo.on_join_click\nwait 3\n"
 				+ "click PopupClanInfo.on_join_request_click\nwait 1\nclick PopupClanRequest.on_send_click\nwait 1\nscreen\nclick PopupClanInfo.on_join_request_click\nwait 1\nscreen\nquit\n");
+			Assert.DoesNotContain("[Exception]", output);
 			Assert.Contains("FlyoffScreenTextUpLarge/m_label: PHRASE_REQUEST_SENT", output);
 			Assert.Contains("FlyoffScreenTextUpLarge/m_label: DESCRIPTION_CLAN_REQUEST_COOLDOWN", output);
 			JObject state = game.server_state();
@@ -96,6 +98,7 @@ public class ClanTests
 				+ "input PopupClanSettings.m_input_description Owls at night\nclick PopupClanSettings.on_save_click\nwait 3\n"
 				+ "click PopupClanInfo.on_message_click\nwait 1\ninput PopupClanLeaderMessage.m_input_title War\ninput PopupClanLeaderMessage.m_input_message At nine\n"
 				+ "click PopupClanLeaderMessage.on_ok_click\nwait 3\nclick PopupClanInfo.on_leave_click\nwait 1\nclick PopupConfirmation.on_decline_click\nwait 5\nscreen\nquit\n");
+			Assert.DoesNotContain("[Exception]", output);
 			Assert.Contains("m_input_clan_name/label: **** Owls", output);
 			Assert.Contains("m_widget_tab_01/m_label: LABEL_CREATE", output.Split("screen: ").Last());
 			JObject state = game.server_state();
@@ -141,6 +144,7 @@ public class ClanTests
 			string output = game.run(JOIN_IRON_WOLVES + "click WidgetScrollableClan.on_click\nwait 3\nclick PopupClanInfo.on_settings_click\nwait 1\nscreen\n"
 				+ "click WidgetScrollableClanMember#5.on_click\nwait 3\nclick WidgetPlayerProfile.on_clan_kick_click\nwait 1\nclick PopupConfirmation.on_decline_click\nwait 3\n"
 				+ "click WidgetPlayerProfile.on_clan_promote_click\nwait 1\nclick PopupConfirmation.on_decline_click\nwait 3\nquit\n");
+			Assert.DoesNotContain("[Exception]", output);
 			Assert.Contains("popups: PopupClanInfo", output);
 			Assert.Contains("Response Error Code 13 from ClansMembershipKickPlayer", output);
 			Assert.Contains("Response Error Code 13 from ClansMembershipPromotePlayer", output);
@@ -157,6 +161,7 @@ public class ClanTests
 			string output = game.run(JOIN_IRON_WOLVES + "click WidgetClanChat.on_chat_input_clicked\nwait 1\ninput PopupClanChatMessage.m_input_message Hello wolves\n"
 				+ "click PopupClanChatMessage.on_ok_click\nwait 10\nclick WidgetClanChat.on_chat_input_clicked\nwait 1\ninput PopupClanChatMessage.m_input_message darn it\n"
 				+ "click PopupClanChatMessage.on_ok_click\nwait 3\nscreen\nquit\n");
+			Assert.DoesNotContain("[Exception]", output);
 			Assert.Contains("WidgetChatMessageNormal/m_label_message: Welcome to the Iron Wolves!", output);
 			Assert.Contains("WidgetChatMessageNormalSelf/m_label_message: Hello wolves", output);
 			Assert.Contains("popups: PopupClanChatMessage", output);
@@ -179,6 +184,7 @@ public class ClanTests
 			string output = game.run(JOIN_IRON_WOLVES + "click WidgetCardRequest.on_click_donate\nwait 3\nclick WidgetCardRequest.on_click_donate\nwait 0.5\nscreen\n"
 				+ "click WidgetCardRequestQueue.on_click_request_cards\nwait 3\nclick WidgetCardSlotInventory.on_use_button_click\nwait 12\nclick ToastClanCardReceived.on_click\nwait 3\nscreen\n"
 				+ "click PopupClanCardReceived.dismiss\nwait 1\nclick WidgetCardRequestQueue.on_click_request_cards\nwait 3\nclick WidgetCardSlotInventory.on_use_button_click\nwait 0.5\nscreen\nquit\n");
+			Assert.DoesNotContain("[Exception]", output);
 			Assert.Contains("ERROR_DONATION_LIMIT_DAILY", output);
 			Assert.Contains("m_widget_clan_card_received/m_label_total_received: +6", output);
 			Assert.Contains("DESCRIPTION_CARD_REQUEST_COOLDOWN", output);
@@ -234,6 +240,7 @@ public class ClanTests
 			string output = game.run(create_clan("Night Owls", "click WidgetClanSettingType.on_clan_type_next_click\n")
 				+ "click WidgetClanFriendlyBattles.on_friendly_battle_clicked\nwait 2\nclick PopupClanFriendlyBattleCreate.on_battle_click\nwait 8\nscreen\n"
 				+ "click WidgetFriendlyBattleWaitingSelf.on_cancel_clicked\nwait 5\nscreen\nquit\n");
+			Assert.DoesNotContain("[Exception]", output);
 			string[] screens = output.Split("screen: ");
 			Assert.Contains("ScreenClans", screens[1]);
 			Assert.Contains("WidgetFriendlyBattleWaitingSelf/m_label_player_display_name: Player", screens[1]);
