@@ -54,7 +54,9 @@ public class ClanTests
 		{
 			returning_player(game);
 			string output = game.run(CLANS + "screen\ninput WidgetClanRecommendations.m_input_clan_search_phrase crown\nclick WidgetClanRecommendations.on_search_click\nwait 3\nscreen\n"
-				+ "click WidgetClanRecommendations.on_clear_search_click\nwait 3\nclick WidgetScrollableClan.on_click\nwait 3\nclick PopupClanInfo.on_join_click\nwait 5\nscreen\nquit\n");
+				+ "click WidgetClanRecommendations.on_clear_search_click\nwait 3\nclick WidgetClanRecommendations.on_show_advanced_search_click\n"
+				+ "click WidgetClanSettingTrophy.on_required_trophies_next_click\nclick WidgetClanSettingJoinableClans.on_joinable_clans_click\nclick WidgetClanRecommendations.on_search_click\nwait 3\nscreen\n"
+				+ "click WidgetScrollableClan.on_click\nwait 3\nclick PopupClanInfo.on_join_click\nwait 5\nscreen\nquit\n");
 			Assert.DoesNotContain("[Exception]", output);
 			string[] screens = output.Split("screen: ");
 			Assert.Contains("Clan00/m_clan_name: Iron Wolves", screens[1]);
@@ -62,8 +64,10 @@ public class ClanTests
 			Assert.DoesNotContain("Frost Crown", screens[1]);
 			Assert.DoesNotContain("Silent Order", screens[1]);
 			Assert.Contains("Clan00/m_clan_name: Frost Crown", screens[2]);
-			Assert.Contains("m_widget_tab_00/m_label: LABEL_CHAT", screens[3]);
-			Assert.Contains("m_widget_scrollable_clan/m_clan_name: Iron Wolves", screens[3]);
+			Assert.Contains("Clan00/m_clan_name: Iron Wolves", screens[3]);
+			Assert.DoesNotContain("Clan01", screens[3]);
+			Assert.Contains("m_widget_tab_00/m_label: LABEL_CHAT", screens[4]);
+			Assert.Contains("m_widget_scrollable_clan/m_clan_name: Iron Wolves", screens[4]);
 			Assert.Equal(IRON_WOLVES, (string)player(game.server_state())["ClanTag"]);
 		}
 	}
