@@ -19,7 +19,7 @@ public partial class GameServer
 		if (friendly_battle_of(clan, player) != null)
 			throw request.error(ErrorCodes.NOT_ALLOWED, "The player has a friendly battle already");
 		Dictionary<string, object> battle = add_friendly_battle(clan, player, request.get_string("message", string.Empty), request.get_int("arena_id", player.ArenaID), request.Now);
-		PlayerState mate = clan.Members.Keys.Select(x => State.Players[x]).FirstOrDefault(x => x.IsMate && friendly_battle_of(clan, x) == null);
+		PlayerState mate = clan_members(clan).FirstOrDefault(x => x.IsMate && friendly_battle_of(clan, x) == null);
 		if (mate != null)
 			take_up_friendly_battle(battle, mate);
 		return friendly_battles_reply(clan, player, request.Now);
@@ -106,7 +106,7 @@ public partial class GameServer
 			{ "online", new Dictionary<string, object>
 				{
 					{ "member_count", clan.Members.Count },
-					{ "members_online", clan.Members.Keys.Count(x => is_online(State.Players[x], now)) }
+					{ "members_online", clan_members(clan).Count(x => is_online(x, now)) }
 				}
 			}
 		};

@@ -161,13 +161,13 @@ public partial class GameServer
 		require_clan_role(request, clan, ROLE_LEADER);
 		PlayerState target = require_clan_member(request, clan);
 		int rank = Array.IndexOf(CLAN_ROLES, clan.Members[target.GCID]);
-		if (rank <= Array.IndexOf(CLAN_ROLES, ROLE_MEMBER) || (target == request.Player && clan.Members.Count < 2))
+		if (rank <= Array.IndexOf(CLAN_ROLES, ROLE_MEMBER) || (target == request.Player && clan_members(clan).Count() < 2))
 			throw request.error(ErrorCodes.NOT_ALLOWED, "The player may not be demoted");
 		clan.Members[target.GCID] = CLAN_ROLES[rank - 1];
 		if (target == request.Player)
 		{
-			string heir = clan.Members.Keys.Where(x => x != target.GCID).OrderByDescending(x => Array.IndexOf(CLAN_ROLES, clan.Members[x])).ThenByDescending(x => State.Players[x].Trophies).First();
-			clan.Members[heir] = ROLE_LEADER;
+			PlayerState heir = clan_members(clan).Where(x => x != target).OrderByDescending(x => Array.IndexOf(CLAN_ROLES, clan.Members[x.GCID])).ThenByDescending(x => x.Trophies).First();
+			clan.Members[heir.GCID] = ROLE_LEADER;
 		}
 		add_role_message(clan, "demoted", request.Player, target, request.Now);
 		return new Dictionary<string, object> { { "clan", clan_data(clan, request.Player) } };

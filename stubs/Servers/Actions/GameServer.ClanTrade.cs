@@ -26,9 +26,8 @@ public partial class GameServer
 		clan.CardRequests.RemoveAll(x => PlainData.get_string(x, "player_tag") == player.PlayerTag);
 		Dictionary<string, object> card_request = add_card_request(clan, player, card_id, request.Now);
 		player.CardRequestAgain = request.Now.AddSeconds(PlainData.get_int(Data.Clans, "card_request_cooldown"));
-		foreach (string member in clan.Members.Keys)
+		foreach (PlayerState mate in clan_members(clan))
 		{
-			PlayerState mate = State.Players[member];
 			if (!mate.IsMate || !mate.Cards.TryGetValue(card_id, out CardState copies))
 				continue;
 			int amount = Math.Min(Math.Min(donation_limit(mate, card_id), PlainData.get_int(card_request, "card_limit") - cards_donated(card_request)), copies.Amount);

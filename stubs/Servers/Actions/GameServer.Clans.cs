@@ -103,7 +103,7 @@ public partial class GameServer
 		return new Dictionary<string, object>
 		{
 			{ "clan", clan_data(clan, request.Player) },
-			{ "clan_members", clan.Members.Keys.Select(x => (object)clan_member_data(clan, State.Players[x], request.Now)).ToList() }
+			{ "clan_members", clan_members(clan).Select(x => (object)clan_member_data(clan, x, request.Now)).ToList() }
 		};
 	}
 
@@ -243,8 +243,8 @@ public partial class GameServer
 		{
 			return refusal(error);
 		}
-		foreach (string member in clan.Members.Keys)
-			add_inbox_message(State.Players[member], clan, "message", request.Player, subject, message, request.Now);
+		foreach (PlayerState member in clan_members(clan))
+			add_inbox_message(member, clan, "message", request.Player, subject, message, request.Now);
 		clan.MessageAvailable = request.Now.AddSeconds(PlainData.get_int(Data.Clans, "leader_message_cooldown"));
 		return new Dictionary<string, object> { { "clan", clan_data(clan, request.Player) } };
 	}
@@ -308,7 +308,7 @@ public partial class GameServer
 			{ "created", clan.Created },
 			{ "member_count", clan.Members.Count },
 			{ "clan_score", clan_score(clan) },
-			{ "weekly_donations", clan.Members.Keys.Sum(x => State.Players[x].CardsDonatedThisWeek) }
+			{ "weekly_donations", clan_members(clan).Sum(x => x.CardsDonatedThisWeek) }
 		};
 		if (clan.Members.TryGetValue(viewer.GCID, out string role))
 		{
@@ -350,7 +350,13 @@ public partial class GameServer
 	/// <summary>The clan's score: its members' trophies together.</summary>
 	private int clan_score(ClanState clan)
 	{
-		return clan.Members.Keys.Sum(x => State.Players[x].Trophies);
+		return clan_members(clan).Sum(x => x.Trophies);
+	}
+
+	/// <summary>The clan's members that have game data.</summary>
+	private IEnumerable<PlayerState> clan_members(ClanState clan)
+	{
+		return clan.Members.Keys.Where(State.Players.ContainsKey).Select(x => State.Players[x]);
 	}
 
 	private static string display_name(PlayerState player)
@@ -428,8 +434,9 @@ public partial class GameServer
 		}
 		if (was_leader)
 		{
-			string heir = clan.Members.Keys.OrderByDescending(x => Array.IndexOf(CLAN_ROLES, clan.Members[x])).ThenByDescending(x => State.Players[x].Trophies).First();
-			clan.Members[heir] = ROLE_LEADER;
+			PlayerState heir = clan_members(clan).OrderByDescending(x => Array.IndexOf(CLAN_ROLES, clan.Members[x.GCID])).ThenByDescending(x => x.Trophies).FirstOrDefault();
+			if (heir != null)
+				clan.Members[heir.GCID] = ROLE_LEADER;
 		}
 	}
 
