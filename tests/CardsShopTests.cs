@@ -3,7 +3,7 @@ using System.IO;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-/// <summary>C1-C3 cards and decks, R1-R2 chests, S1 and S4 the shop with the game's currencies, S2 an unpaid store purchase.</summary>
+/// <summary>C1-C3 cards and decks, R1-R2 chests, S1 and S4 the shop with the game's currencies, S2 store purchases.</summary>
 public class CardsShopTests
 {
 	private const string SKIP_TUTORIALS = "wait 1\nclick TutorialManager.debug_toggle_all_tutorials true\nwait 5\nquit\n";
@@ -144,8 +144,22 @@ public class CardsShopTests
 		{
 			returning_player(game);
 			string output = game.run(SHOP + "click WidgetProductIAP.on_purchase_click\nwait 5\nscreen\nquit\n");
+			Assert.Contains("cancelled (not paid)", output);
 			Assert.Contains("popups: PopupPurchaseFailed", output);
 			Assert.Equal(100, (int)player(game)["Currencies"]["gems"]);
+		}
+	}
+
+	[Fact]
+	public void a_paid_store_purchase_gives_its_gems_once_even_after_a_restore()
+	{
+		using (GameRun game = new GameRun())
+		{
+			returning_player(game);
+			string output = game.run(SHOP + "click WidgetProductIAP.on_purchase_click\nwait 5\nscreen\nclick PopupPurchaseSuccessful.on_continue_click\nwait 2\nclick HUDBottom.on_settings_click\nwait 1\nclick PopupSettings.on_restore_click\nwait 3\nquit\n", store_pays: true);
+			Assert.Contains("popups: PopupPurchaseSuccessful", output);
+			Assert.Contains("m_label_amount: +80", output);
+			Assert.Equal(180, (int)player(game)["Currencies"]["gems"]);
 		}
 	}
 }

@@ -108,6 +108,12 @@ public static class AppStore
 		return false;
 	}
 
+	/// <summary>For a server stand-in: the sku of the paid purchase of that transaction (the store's transaction lookup), or null where none was paid.</summary>
+	public static string paid_sku(string transaction_id)
+	{
+		return transaction_id != null && s_paid.TryGetValue(transaction_id, out AppStoreReceipt receipt) ? receipt.Sku : null;
+	}
+
 	/// <summary>For tests only: the person pays for the next purchase (each call pays for one more).</summary>
 	public static void pay_next_purchase()
 	{

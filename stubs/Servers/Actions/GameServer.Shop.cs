@@ -1,6 +1,6 @@
 // Stand-in for the game server's shop actions: the shop's products for the player (shop/shop_info): the day's cards from the arenas the player
 // reached, chests, gold, gem IAPs and packs; buying cards, chests or gold with the game's currencies (shop/buy_item) and the day's cards seen
-// (shop/set_cards_flipped).
+// (shop/set_cards_flipped); the gems of real-money purchases that the store says were paid (shop/consume_iap).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -78,6 +78,38 @@ public partial class GameServer
 		reply["currencies"] = currencies(player);
 		reply["shop_info"] = shop(player, request.Now);
 		return reply;
+	}
+
+	/// <summary>
+	/// Gives the player the gems of each store purchase ("guids", the store's transaction ids) that the store says was paid for a gem
+	/// product of the shop: Consumed with the gems given, AlreadyConsumed for a transaction given before, Bad for one the store did not pay.
+	/// </summary>
+	[ServerAction("shop/consume_iap")]
+	private Dictionary<string, object> shop_consume_iap(ServerRequest request)
+	{
+		PlayerState player = request.Player;
+		Dictionary<string, object> results = new Dictionary<string, object>();
+		foreach (string transaction_id in (request.get_list("guids") ?? new List<object>()).Cast<string>())
+		{
+			string sku = AppStore.paid_sku(transaction_id);
+			Dictionary<string, object> product = (PlainData.get_list(Data.Shop, "iap") ?? new List<object>()).Cast<Dictionary<string, object>>()
+				.FirstOrDefault(x => sku != null && PlainData.get_string(x, "offer_id") == sku);
+			if (player.ConsumedIAPs.Contains(transaction_id))
+			{
+				results[transaction_id] = new Dictionary<string, object> { { "status", "AlreadyConsumed" } };
+				continue;
+			}
+			if (product == null)
+			{
+				results[transaction_id] = new Dictionary<string, object> { { "status", "Bad" } };
+				continue;
+			}
+			int gems = PlainData.get_int(product, "gems");
+			player.Currencies["gems"] = player.Currencies.GetValueOrDefault("gems") + gems;
+			player.ConsumedIAPs.Add(transaction_id);
+			results[transaction_id] = new Dictionary<string, object> { { "status", "Consumed" }, { "currencyType", "gems" }, { "amount", gems } };
+		}
+		return new Dictionary<string, object> { { "guids", results } };
 	}
 	#endregion
 

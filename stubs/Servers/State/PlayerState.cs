@@ -66,6 +66,8 @@ public class PlayerState
 	public string ShopDay = string.Empty;
 	/// <summary>Card id to the copies bought in the shop on ShopDay.</summary>
 	public Dictionary<string, int> ShopCardsBought = new Dictionary<string, int>();
+	/// <summary>The store transactions whose purchases the player was given (shop/consume_iap).</summary>
+	public List<string> ConsumedIAPs = new List<string>();
 	#endregion
 
 	#region Clan, inbox, achievements, tutorials, settings
