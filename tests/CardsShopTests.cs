@@ -3,7 +3,7 @@ using System.IO;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-/// <summary>C1-C3 cards and decks, R1-R2 chests, S1 and S4 the shop with the game's currencies, S2 store purchases.</summary>
+/// <summary>C1-C3 cards and decks, R1-R2 chests, S1 and S4 the shop with the game's currencies, S2 store purchases, S3 videos.</summary>
 public class CardsShopTests
 {
 	private const string SKIP_TUTORIALS = "wait 1\nclick TutorialManager.debug_toggle_all_tutorials true\nwait 5\nquit\n";
@@ -160,6 +160,19 @@ public class CardsShopTests
 			Assert.Contains("popups: PopupPurchaseSuccessful", output);
 			Assert.Contains("m_label_amount: +80", output);
 			Assert.Equal(180, (int)player(game)["Currencies"]["gems"]);
+		}
+	}
+
+	[Fact]
+	public void a_watched_shop_video_gives_its_gems()
+	{
+		using (GameRun game = new GameRun())
+		{
+			returning_player(game);
+			string output = game.run(SHOP + "click WidgetProductVideoOffer.on_purchase_click\nwait 40\nscreen\nclick PopupOfferClaimReward.on_confirm_click\nwait 2\nquit\n");
+			Assert.Contains("popups: PopupOfferClaimReward", output);
+			Assert.DoesNotContain("[Exception]", output);
+			Assert.Equal(110, (int)player(game)["Currencies"]["gems"]);
 		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for the game server's shop actions: the shop's products for the player (shop/shop_info): the day's cards from the arenas the player
-// reached, chests, gold, gem IAPs and packs; buying cards, chests or gold with the game's currencies (shop/buy_item) and the day's cards seen
+// reached, chests, gold, gem IAPs and packs, the video offer and the offer wall; buying cards, chests or gold with the game's currencies (shop/buy_item) and the day's cards seen
 // (shop/set_cards_flipped); the gems of real-money purchases that the store says were paid (shop/consume_iap).
 using System;
 using System.Collections.Generic;
@@ -133,9 +133,14 @@ public partial class GameServer
 			player.ShopCardsBought.Clear();
 		}
 
+		// The shop's video offer, complete once the day's shop videos are watched.
+		Dictionary<string, object> video_offer = (Dictionary<string, object>)ServerJson.copy(PlainData.get_dictionary(Data.ExternalOffers, "shop_video_offer"));
+		video_offer["is_complete"] = videos_left(player, PLACEMENT_SHOP, now) < 1;
 		return new Dictionary<string, object>
 		{
 			{ "cards", daily_cards(player, today) },
+			{ "video_offer", video_offer },
+			{ "offer_wall", ServerJson.copy(PlainData.get_dictionary(Data.ExternalOffers, "offer_wall")) },
 			{ "chests", ServerJson.copy(PlainData.get_list(Data.Shop, "chests")) },
 			{ "gold", ServerJson.copy(PlainData.get_list(Data.Shop, "gold")) },
 			{ "iap", ServerJson.copy(PlainData.get_list(Data.Shop, "iap")) },
