@@ -183,7 +183,7 @@ namespace UnityEngine
 		#region JSON
 		/// <summary>
 		/// Sets the serialized fields from JSON whose keys are the field names. JSON text given for a Unity object field is the path of a
-		/// resource; where the target belongs to a GameObject (a prefab's or the scene's component), a JSON object given for a component
+		/// resource, or, starting with "/", the path of an object inside the prefab being filled ("/" its root); where the target belongs to a GameObject (a prefab's or the scene's component), a JSON object given for a component
 		/// field is a child holding that type, its fields filled from that object the same way.
 		/// </summary>
 		internal static void fill_from_json(object target, string json, GameObject owner = null)
@@ -256,7 +256,7 @@ namespace UnityEngine
 					return null;
 				}
 				if (reader.TokenType == JsonToken.String)
-					return Resources.Load((string)reader.Value, objectType);
+					return ((string)reader.Value).StartsWith("/") && m_owner != null ? find_in_prefab((string)reader.Value, objectType) : Resources.Load((string)reader.Value, objectType);
 				JObject json = JObject.Load(reader);
 				string name = (string)json[NAME_KEY] ?? reader.Path.Substring(reader.Path.LastIndexOf('.') + 1);
 				string data = json.ToString();
@@ -271,6 +271,18 @@ namespace UnityEngine
 				fill_blank(component, child, new List<Type> { type });
 				fill_from_json(component, data, child);
 				return type == typeof(GameObject) ? (object)child : component;
+			}
+
+			/// <summary>A reference inside the prefab (or scene object) being filled, as Unity keeps one: "/" its root, "/a/b" the object at that path under the root; the object's component of the field's type.</summary>
+			private Object find_in_prefab(string path, Type objectType)
+			{
+				Transform root = m_owner.transform;
+				while (root.parent != null)
+					root = root.parent;
+				Transform found = path == "/" ? root : root.Find(path.Substring(1));
+				if (found == null || objectType == typeof(GameObject))
+					return found == null ? null : found.gameObject;
+				return found.GetComponent(objectType);
 			}
 
 			public override bool CanWrite { get { return false; } }
