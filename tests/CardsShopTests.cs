@@ -3,7 +3,7 @@ using System.IO;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-/// <summary>C1-C3 cards and decks, R1-R2 chests, S1 and S4 the shop with the game's currencies, S2 store purchases, S3 videos.</summary>
+/// <summary>C1-C3 cards and decks, R1-R2 chests, S1 and S4 the shop with the game's currencies, S2 store purchases, S3 videos, R2 the quest chest and the chest opening screen.</summary>
 public class CardsShopTests
 {
 	private const string SKIP_TUTORIALS = "wait 1\nclick TutorialManager.debug_toggle_all_tutorials true\nwait 5\nquit\n";
@@ -173,6 +173,23 @@ public class CardsShopTests
 			Assert.Contains("popups: PopupOfferClaimReward", output);
 			Assert.DoesNotContain("[Exception]", output);
 			Assert.Equal(110, (int)player(game)["Currencies"]["gems"]);
+		}
+	}
+
+	[Fact]
+	public void a_finished_quest_chest_opens_its_rewards_one_tap_at_a_time_then_closes()
+	{
+		using (GameRun game = new GameRun())
+		{
+			returning_player(game, x => x["QuestChest"]["Objectives"][0]["Current"] = 3);
+			string taps = string.Concat(System.Linq.Enumerable.Repeat("click ScreenChestOpen.on_background_click\nwait 3\nscreen\n", 8));
+			string output = game.run("wait 10\nclick WidgetChestSlotQuest.on_click\nwait 3\n" + taps + "quit\n");
+			Assert.Contains("ScreenChestOpen/m_label_name: DISPLAY_NAME_PLAYER_RESOURCE_CURRENCY_SOFT_PLURAL", output);
+			Assert.Contains("ScreenChestOpen/m_label_name: DISPLAY_NAME_CARD_", output);
+			Assert.EndsWith("screen: ScreenHome", output.Substring(0, output.LastIndexOf("\npopups:")));
+			JObject state = player(game);
+			Assert.Equal(JTokenType.Null, state["QuestChest"].Type);
+			Assert.InRange((int)state["Currencies"]["soft"], 100 + 154, 100 + 176);
 		}
 	}
 }

@@ -1,5 +1,6 @@
 // Stand-in for Unity's animation types: Animation, AnimationClip, AnimationState, AnimationEvent, Animator and its state info, StateMachineBehaviour.
 // The art is missing, so every clip is blank (length 0, no events) unless the game sets one: the components record what is played and report it back.
+// An Animator whose controller's data is given (states, their clips' lengths and events, transitions) runs it frame by frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -217,8 +218,40 @@ namespace UnityEngine
 		public int nameHash { get; internal set; }
 	}
 
-	public class RuntimeAnimatorController : Object
+	/// <summary>
+	/// An animator controller (Unity's AnimatorController asset, which the stand-in fills from JSON like the game's data assets): its states,
+	/// the first being the default one, each with its clip's length and events and the transitions out of it: on a trigger, or at the end of
+	/// the clip, where an integer parameter, if named, has that value. A blank controller has no states.
+	/// </summary>
+	public class RuntimeAnimatorController : ScriptableObject
 	{
+		public List<State> states = new List<State>();
+
+		[Serializable]
+		public class State
+		{
+			public string name = "";
+			public float length;
+			public List<Event> events = new List<Event>();
+			public List<Transition> transitions = new List<Transition>();
+		}
+
+		[Serializable]
+		public class Event
+		{
+			public float time;
+			public string functionName = "";
+			public string stringParameter = "";
+		}
+
+		[Serializable]
+		public class Transition
+		{
+			public string to = "";
+			public string trigger = "";
+			public string parameter = "";
+			public int equals;
+		}
 	}
 
 	public abstract class StateMachineBehaviour : ScriptableObject
@@ -229,28 +262,40 @@ namespace UnityEngine
 		public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
 	}
 
-	/// <summary>An Animator with a blank controller: it takes any state and parameter, records them and reports them back.</summary>
+	/// <summary>
+	/// An Animator: it takes any state and parameter, records them and reports them back; where its controller has states, it enters the default
+	/// one when enabled, and each frame runs the state's clip, sends the clip's events to its object as they pass and takes the transitions.
+	/// </summary>
 	public sealed class Animator : Behaviour
 	{
+		private static readonly List<Animator> s_enabled = new List<Animator>();
 		private readonly Dictionary<int, object> m_parameters = new Dictionary<int, object>();
 		private readonly List<StateMachineBehaviour> m_behaviours = new List<StateMachineBehaviour>();
+		[SerializeField] private RuntimeAnimatorController m_Controller;
+		private RuntimeAnimatorController.State m_state;
+		private float m_state_time;
 		private int m_state_hash;
 		private float m_state_started_at = -1f;
 
-		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+		public RuntimeAnimatorController runtimeAnimatorController { get { return m_Controller; } set { m_Controller = value; } }
 		public AnimatorCullingMode cullingMode { get; set; }
 		public float speed { get; set; } = 1f;
 		public bool isInitialized { get { return gameObject != null && gameObject.activeInHierarchy; } }
 		public AnimatorControllerParameter[] parameters { get { return new AnimatorControllerParameter[0]; } }
 
+		/// <summary>The name's hash as Unity computes it (CRC-32 of its UTF-8 bytes), so that the hashes the scripts keep as constants name the same states.</summary>
 		public static int StringToHash(string name)
 		{
 			unchecked
 			{
-				uint hash = 2166136261;
-				foreach (char c in name)
-					hash = (hash ^ c) * 16777619;
-				return (int)hash;
+				uint crc = 0xFFFFFFFF;
+				foreach (byte b in System.Text.Encoding.UTF8.GetBytes(name))
+				{
+					crc ^= b;
+					for (int i = 0; i < 8; i++)
+						crc = (crc >> 1) ^ (0xEDB88320 & (uint)-(int)(crc & 1));
+				}
+				return (int)~crc;
 			}
 		}
 
@@ -264,6 +309,8 @@ namespace UnityEngine
 		{
 			m_state_hash = stateNameHash;
 			m_state_started_at = Time.time;
+			m_state = m_Controller != null ? m_Controller.states.Find(state => StringToHash(state.name) == stateNameHash) : null;
+			m_state_time = m_state != null ? normalizedTime * m_state.length : 0f;
 		}
 
 		public bool HasState(int layerIndex, int stateID)
@@ -271,15 +318,20 @@ namespace UnityEngine
 			return true;
 		}
 
-		/// <summary>The state last played; a blank state has no length, so it is done (normalized time 1) once played.</summary>
+		/// <summary>The state last played or entered; a blank state has no length, so it is done (normalized time 1) once played.</summary>
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
-			return new AnimatorStateInfo { fullPathHash = m_state_hash, shortNameHash = m_state_hash, normalizedTime = m_state_started_at < 0f ? 0f : 1f };
+			float normalized_time = m_state != null && m_state.length > 0f ? m_state_time / m_state.length : m_state_started_at < 0f ? 0f : 1f;
+			return new AnimatorStateInfo { fullPathHash = m_state_hash, shortNameHash = m_state_hash, normalizedTime = normalized_time };
 		}
 
+		/// <summary>The current state's clip, none for a blank state.</summary>
 		public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
 		{
-			return new AnimatorClipInfo[0];
+			if (m_state == null)
+				return new AnimatorClipInfo[0];
+			AnimationEvent[] events = m_state.events.ConvertAll(x => new AnimationEvent { time = x.time, functionName = x.functionName, stringParameter = x.stringParameter }).ToArray();
+			return new[] { new AnimatorClipInfo { clip = new AnimationClip { name = m_state.name, length = m_state.length, events = events } } };
 		}
 
 		/// <summary>The controller's behaviour of that type; the blank controller holds one of each type the scripts ask for.</summary>
@@ -307,9 +359,50 @@ namespace UnityEngine
 		public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
 		public float GetFloat(int id) { return m_parameters.TryGetValue(id, out object value) && value is float f ? f : 0f; }
 
-		/// <summary>Evaluates the controller now: a blank controller has nothing to pose.</summary>
+		public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
+		public int GetInteger(int id) { return m_parameters.TryGetValue(id, out object value) && value is int i ? i : 0; }
+
+		/// <summary>Runs the current state's clip on by that time: the events it passes go to the object (SendMessage), then the first transition whose trigger is set (taking it) or whose clip has ended, where its parameter matches.</summary>
 		public void Update(float deltaTime)
 		{
+			if (m_state == null)
+				return;
+			float from = m_state_time;
+			m_state_time += deltaTime;
+			foreach (RuntimeAnimatorController.Event clip_event in m_state.events.ToArray())
+			{
+				if (clip_event.time >= from && clip_event.time < m_state_time)
+					gameObject.SendMessage(clip_event.functionName, clip_event.stringParameter);
+			}
+			foreach (RuntimeAnimatorController.Transition transition in m_state.transitions)
+			{
+				bool ready = transition.trigger.Length > 0 ? GetBool(transition.trigger) : m_state_time >= m_state.length;
+				if (!ready || transition.parameter.Length > 0 && GetInteger(transition.parameter) != transition.equals)
+					continue;
+				if (transition.trigger.Length > 0)
+					m_parameters[StringToHash(transition.trigger)] = false;
+				Play(transition.to);
+				return;
+			}
+		}
+
+		/// <summary>The enabled animators run each frame, after the scripts' Update and coroutines (see Engine.step).</summary>
+		internal static void update_enabled(float deltaTime)
+		{
+			foreach (Animator animator in s_enabled.ToArray())
+				animator.Update(deltaTime * animator.speed);
+		}
+
+		private void OnEnable()
+		{
+			s_enabled.Add(this);
+			if (m_Controller != null && m_Controller.states.Count > 0)
+				Play(m_Controller.states[0].name);
+		}
+
+		private void OnDisable()
+		{
+			s_enabled.Remove(this);
 		}
 	}
 }

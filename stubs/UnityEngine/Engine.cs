@@ -21,7 +21,7 @@ namespace UnityEngine
 		internal static bool InEndOfFrame { get; private set; }
 
 		#region Loop
-		/// <summary>Runs one frame: Start, Update, coroutines, LateUpdate, end-of-frame coroutines, then the objects destroyed in the frame.</summary>
+		/// <summary>Runs one frame: Start, Update, coroutines, the animators, LateUpdate, end-of-frame coroutines, then the objects destroyed in the frame.</summary>
 		public static void step()
 		{
 			Time.advance(FRAME_SECONDS);
@@ -41,6 +41,7 @@ namespace UnityEngine
 			}
 			foreach (Coroutine coroutine in s_coroutines.ToArray())
 				coroutine.tick(false);
+			Animator.update_enabled(FRAME_SECONDS);
 			foreach (MonoBehaviour behaviour in live_behaviours())
 			{
 				if (behaviour.m_started && behaviour.m_on && !behaviour.m_destroyed)

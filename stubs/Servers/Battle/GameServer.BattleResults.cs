@@ -237,7 +237,7 @@ public partial class GameServer
 		return chest;
 	}
 
-	/// <summary>The quest chest's objectives count the ranked battle (won battles for "battlesWon").</summary>
+	/// <summary>The quest chest's objectives count the ranked battle (won battles for "BattlesWon").</summary>
 	private static void advance_quest(PlayerState player, bool win)
 	{
 		if (player.QuestChest == null)
@@ -245,7 +245,7 @@ public partial class GameServer
 		foreach (QuestObjectiveState objective in player.QuestChest.Objectives)
 		{
 			objective.MatchesPlayed++;
-			if (win && objective.Type == "battlesWon")
+			if (win && objective.Type == "BattlesWon")
 				objective.Current = Math.Min(objective.Target, objective.Current + 1);
 		}
 	}
