@@ -195,7 +195,7 @@ public class CardsShopTests
 		using (GameRun game = new GameRun())
 		{
 			returning_player(game, x => x["QuestChest"]["Objectives"][0]["Current"] = 3);
-			string taps = string.Concat(System.Linq.Enumerable.Repeat("click ScreenChestOpen.on_background_click\nwait 3\nscreen\n", 8));
+			string taps = string.Concat(System.Linq.Enumerable.Repeat("click ScreenChestOpen.on_background_click\nwait 3\nscreen\n", 12));
 			string output = game.run("wait 10\nclick WidgetChestSlotQuest.on_click\nwait 3\n" + taps + "quit\n");
 			Assert.Contains("ScreenChestOpen/m_label_name: DISPLAY_NAME_PLAYER_RESOURCE_CURRENCY_SOFT_PLURAL", output);
 			Assert.Contains("ScreenChestOpen/m_label_name: DISPLAY_NAME_CARD_", output);
