@@ -4,6 +4,7 @@
 // did not show (external_offers/cancel_rewards).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 public partial class GameServer
@@ -55,7 +56,7 @@ public partial class GameServer
 			{ "item_name", item_name },
 			{ "offer_type", request.require_int("offer_type") },
 			{ "status", OFFER_STATUS_PENDING },
-			{ "offer_datetime", request.Now.ToString("o") },
+			{ "offer_datetime", request.Now.ToString("o", CultureInfo.InvariantCulture) },
 			{ "game_data", new Dictionary<string, object> { { "rewards", new Dictionary<string, object> { { "amount", PlainData.get_int(video_offer, "amount") } } } } }
 		};
 		player.ExternalOffers[id] = offer;
@@ -80,7 +81,7 @@ public partial class GameServer
 		{
 			Dictionary<string, object> offer = player.ExternalOffers.GetValueOrDefault(id);
 			int status = offer == null ? 0 : PlainData.get_int(offer, "status");
-			bool auto_award = status == OFFER_STATUS_PENDING && (request.Now - DateTime.Parse(PlainData.get_string(offer, "offer_datetime")).ToUniversalTime()).TotalSeconds >= auto_award_seconds;
+			bool auto_award = status == OFFER_STATUS_PENDING && (request.Now - DateTime.Parse(PlainData.get_string(offer, "offer_datetime"), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind)).TotalSeconds >= auto_award_seconds;
 			if (status != OFFER_STATUS_READY_TO_CONSUME && !auto_award)
 				throw request.error(ErrorCodes.NOT_ALLOWED, "The reward " + id + " cannot be given");
 		}
