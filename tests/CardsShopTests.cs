@@ -3,7 +3,7 @@ using System.IO;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-/// <summary>C1-C3 cards and decks, R1-R2 chests, S1 and S4 the shop with the game's currencies, S2 an unpaid store purchase.</summary>
+/// <summary>C1-C3 cards and decks, R1-R2 chests, S1 and S4 the shop with the game's currencies, S2 store purchases, S3 videos, R2 the quest chest and the chest opening screen.</summary>
 public class CardsShopTests
 {
 	private const string SKIP_TUTORIALS = "wait 1\nclick TutorialManager.debug_toggle_all_tutorials true\nwait 5\nquit\n";
@@ -75,6 +75,19 @@ public class CardsShopTests
 	}
 
 	[Fact]
+	public void a_card_at_its_last_level_is_not_upgraded()
+	{
+		using (GameRun game = new GameRun())
+		{
+			returning_player(game, x => { x["Cards"]["U1001"]["Level"] = 13; x["Cards"]["U1001"]["Amount"] = 9999; x["Currencies"]["soft"] = 1000000; });
+			game.run(COLLECTION + "click WidgetCardSlotInventory.on_card_info_clicked\nwait 1\nclick PopupCardInfo.on_upgrade_click\nwait 3\nquit\n");
+			JObject state = player(game);
+			Assert.Equal(13, (int)state["Cards"]["U1001"]["Level"]);
+			Assert.Equal(1000000, (int)state["Currencies"]["soft"]);
+		}
+	}
+
+	[Fact]
 	public void short_of_gold_an_upgrade_offers_gems_for_the_rest_and_then_upgrades()
 	{
 		using (GameRun game = new GameRun())
@@ -86,6 +99,24 @@ public class CardsShopTests
 			Assert.Equal(2, (int)state["Cards"]["U1001"]["Level"]);
 			Assert.Equal(0, (int)state["Currencies"]["soft"]);
 			Assert.Equal(99, (int)state["Currencies"]["gems"]);
+		}
+	}
+
+	[Fact]
+	public void a_deck_is_copied_from_another_players_profile_into_the_deck_slot_chosen()
+	{
+		using (GameRun game = new GameRun())
+		{
+			JObject state = returning_player(game, x => x["Cards"]["U1006"] = new JObject { ["Level"] = 1, ["Amount"] = 1 });
+			JObject rival = (JObject)((JProperty)state["Players"].First).Value.DeepClone();
+			rival["GCID"] = "gcrival";
+			rival["PlayerTag"] = "RIVAL";
+			rival["Trophies"] = 500;
+			rival["Decks"][0]["Cards"] = new JArray("U1006", "U1002", "U1003", "U1004", "S1002", "T1001");
+			((JObject)state["Players"]).Add("gcrival", rival);
+			File.WriteAllText(Path.Combine(game.DataPath, "unity3d", "Tacticz", "ServerStandIn.json"), state.ToString());
+			game.run("wait 10\nclick ScreenHome.on_leaderboards_click\nwait 2\nclick WidgetScrollableLeaderboardPlayer.on_click\nwait 2\nclick WidgetPlayerProfile.on_copy_deck_click\nwait 1\nclick UIButton#ButtonCopyDeck2.OnClick\nwait 3\nquit\n");
+			Assert.Equal(new[] { "U1006", "U1002", "U1003", "U1004", "S1002", "T1001" }, player(game)["Decks"][1]["Cards"].ToObject<string[]>());
 		}
 	}
 
@@ -144,8 +175,52 @@ public class CardsShopTests
 		{
 			returning_player(game);
 			string output = game.run(SHOP + "click WidgetProductIAP.on_purchase_click\nwait 5\nscreen\nquit\n");
+			Assert.Contains("cancelled (not paid)", output);
 			Assert.Contains("popups: PopupPurchaseFailed", output);
 			Assert.Equal(100, (int)player(game)["Currencies"]["gems"]);
+		}
+	}
+
+	[Fact]
+	public void a_paid_store_purchase_gives_its_gems_once_even_after_a_restore()
+	{
+		using (GameRun game = new GameRun())
+		{
+			returning_player(game);
+			string output = game.run(SHOP + "click WidgetProductIAP.on_purchase_click\nwait 5\nscreen\nclick PopupPurchaseSuccessful.on_continue_click\nwait 2\nclick HUDBottom.on_settings_click\nwait 1\nclick PopupSettings.on_restore_click\nwait 3\nquit\n", store_pays: true);
+			Assert.Contains("popups: PopupPurchaseSuccessful", output);
+			Assert.Contains("m_label_amount: +80", output);
+			Assert.Equal(180, (int)player(game)["Currencies"]["gems"]);
+		}
+	}
+
+	[Fact]
+	public void a_watched_shop_video_gives_its_gems()
+	{
+		using (GameRun game = new GameRun())
+		{
+			returning_player(game);
+			string output = game.run(SHOP + "click WidgetProductVideoOffer.on_purchase_click\nwait 40\nscreen\nclick PopupOfferClaimReward.on_confirm_click\nwait 2\nquit\n");
+			Assert.Contains("popups: PopupOfferClaimReward", output);
+			Assert.DoesNotContain("[Exception]", output);
+			Assert.Equal(110, (int)player(game)["Currencies"]["gems"]);
+		}
+	}
+
+	[Fact]
+	public void a_finished_quest_chest_opens_its_rewards_one_tap_at_a_time_then_closes()
+	{
+		using (GameRun game = new GameRun())
+		{
+			returning_player(game, x => x["QuestChest"]["Objectives"][0]["Current"] = 3);
+			string taps = string.Concat(System.Linq.Enumerable.Repeat("click ScreenChestOpen.on_background_click\nwait 3\nscreen\n", 12));
+			string output = game.run("wait 10\nclick WidgetChestSlotQuest.on_click\nwait 3\n" + taps + "quit\n");
+			Assert.Contains("ScreenChestOpen/m_label_name: DISPLAY_NAME_PLAYER_RESOURCE_CURRENCY_SOFT_PLURAL", output);
+			Assert.Contains("ScreenChestOpen/m_label_name: DISPLAY_NAME_CARD_", output);
+			Assert.EndsWith("screen: ScreenHome", output.Substring(0, output.LastIndexOf("\npopups:")));
+			JObject state = player(game);
+			Assert.Equal(JTokenType.Null, state["QuestChest"].Type);
+			Assert.InRange((int)state["Currencies"]["soft"], 100 + 154, 100 + 176);
 		}
 	}
 }
