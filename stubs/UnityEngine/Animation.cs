@@ -229,11 +229,21 @@ namespace UnityEngine
 		public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
 	}
 
-	/// <summary>An Animator with a blank controller: it takes any state and parameter, records them and reports them back.</summary>
+	/// <summary>
+	/// An Animator with a blank controller: it takes any state and parameter, records them and reports them back. A state played is
+	/// entered at once and, its clip being blank, left on the next frame for the controller's looping idle state (m_idle_state, where
+	/// the prefab's data names one); the controller's behaviours (the types that the data names in m_behaviour_types) hear both, and
+	/// its entry state (m_entry_state) is played whenever the Animator is enabled.
+	/// </summary>
 	public sealed class Animator : Behaviour
 	{
+		private static readonly List<Animator> s_in_state = new List<Animator>();
+		[SerializeField] private string m_entry_state;
+		[SerializeField] private string m_idle_state;
+		[SerializeField] private string[] m_behaviour_types;
 		private readonly Dictionary<int, object> m_parameters = new Dictionary<int, object>();
-		private readonly List<StateMachineBehaviour> m_behaviours = new List<StateMachineBehaviour>();
+		private List<StateMachineBehaviour> m_behaviours;
+		private readonly List<StateMachineBehaviour> m_blank_behaviours = new List<StateMachineBehaviour>();
 		private int m_state_hash;
 		private float m_state_started_at = -1f;
 
@@ -262,8 +272,57 @@ namespace UnityEngine
 
 		public void Play(int stateNameHash, int layer, float normalizedTime)
 		{
+			leave_state();
 			m_state_hash = stateNameHash;
 			m_state_started_at = Time.time;
+			s_in_state.Add(this);
+			foreach (StateMachineBehaviour behaviour in behaviours().ToArray())
+				behaviour.OnStateEnter(this, GetCurrentAnimatorStateInfo(0), 0);
+		}
+
+		/// <summary>A frame of the engine: the states entered in an earlier frame are left for the idle state (their blank clips are over).</summary>
+		internal static void advance()
+		{
+			foreach (Animator animator in s_in_state.ToArray())
+			{
+				bool is_idle = !string.IsNullOrEmpty(animator.m_idle_state) && animator.m_state_hash == StringToHash(animator.m_idle_state);
+				if (animator.m_state_started_at >= Time.time || is_idle)
+					continue;
+				animator.leave_state();
+				if (!string.IsNullOrEmpty(animator.m_idle_state))
+					animator.Play(animator.m_idle_state);
+			}
+		}
+
+		private void leave_state()
+		{
+			if (!s_in_state.Remove(this))
+				return;
+			AnimatorStateInfo info = new AnimatorStateInfo { fullPathHash = m_state_hash, shortNameHash = m_state_hash, normalizedTime = 1f };
+			foreach (StateMachineBehaviour behaviour in behaviours().ToArray())
+				behaviour.OnStateExit(this, info, 0);
+		}
+
+		private List<StateMachineBehaviour> behaviours()
+		{
+			if (m_behaviours == null)
+			{
+				m_behaviours = new List<StateMachineBehaviour>();
+				foreach (string type_name in m_behaviour_types ?? new string[0])
+					m_behaviours.Add((StateMachineBehaviour)ScriptableObject.CreateInstance(Resources.find_type(type_name)));
+			}
+			return m_behaviours;
+		}
+
+		private void OnEnable()
+		{
+			if (!string.IsNullOrEmpty(m_entry_state))
+				Play(m_entry_state);
+		}
+
+		private void OnDisable()
+		{
+			s_in_state.Remove(this);
 		}
 
 		public bool HasState(int layerIndex, int stateID)
@@ -282,14 +341,14 @@ namespace UnityEngine
 			return new AnimatorClipInfo[0];
 		}
 
-		/// <summary>The controller's behaviour of that type; the blank controller holds one of each type the scripts ask for.</summary>
+		/// <summary>The controller's behaviour of that type; the blank controller holds one of each other type the scripts ask for (which hears no state).</summary>
 		public T GetBehaviour<T>() where T : StateMachineBehaviour
 		{
-			T behaviour = m_behaviours.Find(existing => existing is T) as T;
+			T behaviour = (behaviours().Find(existing => existing is T) ?? m_blank_behaviours.Find(existing => existing is T)) as T;
 			if (behaviour == null)
 			{
 				behaviour = ScriptableObject.CreateInstance<T>();
-				m_behaviours.Add(behaviour);
+				m_blank_behaviours.Add(behaviour);
 			}
 			return behaviour;
 		}

@@ -39,6 +39,7 @@ namespace UnityEngine
 				if (behaviour.m_started && behaviour.m_on && !behaviour.m_destroyed)
 					send(behaviour, "Update");
 			}
+			Animator.advance();
 			foreach (Coroutine coroutine in s_coroutines.ToArray())
 				coroutine.tick(false);
 			foreach (MonoBehaviour behaviour in live_behaviours())

@@ -208,17 +208,20 @@ namespace UnityEngine
 					add_component(child, child_data);
 				}
 			}
+			if (data[ACTIVE_KEY] != null)
+				owner.SetActive((bool)data[ACTIVE_KEY]);
 		}
 
 		/// <summary>
 		/// The keys of a component's JSON that are not fields: "@components" lists the other components of its object, "@children" the
 		/// children of its object that no field holds; each entry names its component type ("@type"), a child its name ("@name", else the
-		/// type's), and gives that component's fields.
+		/// type's), and gives that component's fields; "@active": false saves its object inactive.
 		/// </summary>
 		private const string COMPONENTS_KEY = "@components";
 		private const string CHILDREN_KEY = "@children";
 		private const string TYPE_KEY = "@type";
 		private const string NAME_KEY = "@name";
+		private const string ACTIVE_KEY = "@active";
 
 		private static void add_component(GameObject owner, JObject data)
 		{
@@ -249,6 +252,8 @@ namespace UnityEngine
 			{
 				if (reader.TokenType == JsonToken.Null)
 					return null;
+				if (reader.TokenType == JsonToken.String && m_owner != null && ((string)reader.Value).StartsWith("/"))
+					return find_in_prefab(((string)reader.Value).Substring(1), objectType);
 				if (reader.TokenType == JsonToken.String)
 					return Resources.Load((string)reader.Value, objectType);
 				string name = reader.Path.Substring(reader.Path.LastIndexOf('.') + 1);
@@ -256,14 +261,33 @@ namespace UnityEngine
 				Type type = concrete(objectType);
 				if (m_owner == null || type.IsAbstract || !(typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)))
 					return existingValue;
+				// The blank child that the placeholder gave this field makes way for the one the data describes.
+				Transform blank = existingValue is Component old ? old.transform : (existingValue as GameObject)?.transform;
+				if (blank != null && blank.parent == m_owner.transform)
+					blank.SetParent(null, false);
 				GameObject child = new GameObject(name, false);
 				child.transform.SetParent(m_owner.transform, false);
 				if (type == typeof(GameObject))
+				{
+					fill_from_json(child, data, child);
 					return child;
+				}
 				Component component = type == typeof(Transform) ? child.transform : child.AddComponent(type);
 				fill_blank(component, child, new List<Type> { type });
 				fill_from_json(component, data, child);
 				return component;
+			}
+
+			/// <summary>"/a/b" names the object at that path from the root of the prefab (or scene object) being built, made before this field.</summary>
+			private object find_in_prefab(string path, Type objectType)
+			{
+				Transform root = m_owner.transform;
+				while (root.parent != null)
+					root = root.parent;
+				Transform found = root.Find(path);
+				if (found == null)
+					return null;
+				return objectType == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(objectType);
 			}
 
 			public override bool CanWrite { get { return false; } }
