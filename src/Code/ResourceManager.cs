@@ -121,7 +121,9 @@ public static class ResourceManager
 		}
 		else
 		{
-			instance = parent != null ? Object.Instantiate(prefab, parent, false) : Object.Instantiate(prefab);
+			// Instantiated in the scene's root first, so that it wakes up even under an inactive parent.
+			instance = Object.Instantiate(prefab);
+			instance.transform.SetParent(parent, false);
 			instance.name = prefab.name;
 			s_instances[instance] = path;
 		}
