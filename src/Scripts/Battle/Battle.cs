@@ -2520,7 +2520,10 @@ public class Battle
                 BattlePlayerType.Enemy :
                 BattlePlayerType.Local;
             m_winner = get_player(winner_type);
-            end_battle(false);
+            if (BattleState == BattleState.BattleEnding)
+            {
+                end_battle(false);
+            }
         }
     }
 }
