@@ -2928,7 +2928,7 @@ public class ScreenBattle : ScreenWorldBase
     {
         if (m_has_shown_tutorial_damage_shake == false &&
             BattleTutorial.is_battle_tutorial<TutorialBattle01>(m_battle) &&
-            action.PerformerUnit.CardID == TUTORIAL_DAMAGE_SHAKE_CARD_ID)
+            action.PerformerUnit?.CardID == TUTORIAL_DAMAGE_SHAKE_CARD_ID)
         {
             MonoBehaviourSingleton<CameraShaker>.Instance.shake(m_tutorial_damage_shake_definition);
             m_has_shown_tutorial_damage_shake = true;

@@ -1,6 +1,7 @@
 // Stand-in for the game server's side of a finished battle: the battle server (BattleGame) hands over how it ended, and the player's
 // rewards are computed, applied to their state and kept for battles/get_battle_status — trophies won or lost (ranked battles, by the
-// client's own formulas), a ranked chest into a free ranked slot, gold and XP, the cards and gold of the loot drops, the battle record
+// client's own formulas), a ranked chest (or a battle tutorial's chest, the first time it is won) into a free ranked slot, gold
+// and XP, the cards and gold of the loot drops, the battle record
 // and the quest chest's progress. Also the loot that a battle's first kill may drop, chosen when the match is made.
 using System;
 using System.Collections.Generic;
@@ -17,6 +18,8 @@ public partial class GameServer
 	private const double LOSS_EASED_BASE = 40;
 	private const double TROPHY_COEFFICIENT = 0.005;
 	private const int FRIENDLY_BATTLE_OVER = 4;
+	/// <summary>The client's tutorial key of a battle tutorial, less its number (TutorialManager's key of TutorialBattle01...).</summary>
+	private const string TUTORIAL_BATTLE_KEY_PREFIX = "TutorialManager::TutorialBattle";
 	#endregion
 
 	#region Public
@@ -93,6 +96,12 @@ public partial class GameServer
 						reward["chest"] = chest_reply(player, chest);
 				}
 				advance_quest(player, win);
+			}
+			else if (win && match.IsTutorial)
+			{
+				ChestState chest = award_tutorial_chest(player, match);
+				if (chest != null)
+					reward["chest"] = chest_reply(player, chest);
 			}
 			reward["trophies"] = trophies;
 			reward["gold"] = gold;
@@ -234,6 +243,30 @@ public partial class GameServer
 		};
 		player.RankedChests[slot] = chest;
 		player.RankedChestsWon++;
+		return chest;
+	}
+
+	/// <summary>
+	/// The chest of a battle tutorial won for the first time (Chest1 for the first tutorial script, and so on) into the first free
+	/// ranked slot; null for a tutorial the player completed before, or when the slots are taken.
+	/// </summary>
+	private ChestState award_tutorial_chest(PlayerState player, BattleMatch match)
+	{
+		int index = (PlainData.get_list(Data.Tutorials, "tutorial_scripts") ?? new List<object>()).IndexOf(match.TutorialID);
+		int slot = player.RankedChests.FindIndex(x => x == null);
+		if (index < 0 || slot < 0 || (player.Ftue.TryGetValue(TUTORIAL_BATTLE_KEY_PREFIX + (index + 1).ToString("00"), out bool completed) && completed))
+			return null;
+		ChestState chest = new ChestState
+		{
+			ChestID = new_id(),
+			Category = CHEST_CATEGORY_RANKED,
+			Type = "Chest" + (index + 1),
+			Arena = player.ArenaID,
+			Index = slot_name(slot),
+			OpensAt = -1,
+			BattleToken = match.Token
+		};
+		player.RankedChests[slot] = chest;
 		return chest;
 	}
 
