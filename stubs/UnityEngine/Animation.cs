@@ -31,21 +31,30 @@ namespace UnityEngine
 
 	public sealed class AnimationEvent
 	{
-		public string functionName { get; set; } = "";
-		public string stringParameter { get; set; } = "";
-		public float time { get; set; }
+		[SerializeField] private string m_function_name = "";
+		[SerializeField] private string m_string_parameter = "";
+		[SerializeField] private float m_time;
+
+		public string functionName { get { return m_function_name; } set { m_function_name = value; } }
+		public string stringParameter { get { return m_string_parameter; } set { m_string_parameter = value; } }
+		public float time { get { return m_time; } set { m_time = value; } }
 	}
 
+	/// <summary>A clip: blank art, but the prefab's data may give its length and the events it calls (on the Animation's object) as it plays.</summary>
 	public sealed class AnimationClip : Object
 	{
-		public float length { get; set; }
-		public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+		[SerializeField] private float m_length;
+		[SerializeField] private AnimationEvent[] m_events = new AnimationEvent[0];
+
+		public float length { get { return m_length; } set { m_length = value; } }
+		public AnimationEvent[] events { get { return m_events; } set { m_events = value; } }
 	}
 
 	public sealed class AnimationState
 	{
 		private float m_time;
 		private float m_started_at = -1f;
+		private float m_events_until = -1f;
 
 		internal AnimationState(AnimationClip clip, string name)
 		{
@@ -62,17 +71,31 @@ namespace UnityEngine
 		public WrapMode wrapMode { get; set; }
 		public float length { get { return clip.length; } }
 
-		/// <summary>The play time: it runs with the game's time while the state plays.</summary>
+		/// <summary>The play time: it runs with the game's time while the state plays; set, it jumps (the events it passes over are not called).</summary>
 		public float time
 		{
 			get { return m_started_at < 0f ? m_time : m_time + (Time.time - m_started_at) * speed; }
-			set { m_time = value; m_started_at = m_started_at < 0f ? -1f : Time.time; }
+			set { m_time = value; m_started_at = m_started_at < 0f ? -1f : Time.time; m_events_until = value; }
 		}
 
 		public float normalizedTime
 		{
 			get { return length > 0f ? time / length : (m_started_at < 0f ? 0f : 1f); }
 			set { time = value * length; }
+		}
+
+		/// <summary>The events of the clip between the time last asked and now, in order; they are not given again.</summary>
+		internal List<AnimationEvent> take_events()
+		{
+			float now = time;
+			List<AnimationEvent> due = new List<AnimationEvent>();
+			foreach (AnimationEvent animation_event in clip.events)
+			{
+				if (m_started_at >= 0f && animation_event.time > m_events_until && animation_event.time <= now)
+					due.Add(animation_event);
+			}
+			m_events_until = Math.Max(m_events_until, now);
+			return due;
 		}
 
 		internal bool IsPlaying
@@ -85,6 +108,7 @@ namespace UnityEngine
 			enabled = true;
 			m_time = 0f;
 			m_started_at = Time.time;
+			m_events_until = -1f;
 		}
 
 		internal void stop()
@@ -97,8 +121,11 @@ namespace UnityEngine
 
 	public sealed class Animation : Behaviour, IEnumerable
 	{
+		private static readonly List<Animation> s_playing = new List<Animation>();
 		private readonly List<AnimationState> m_states = new List<AnimationState>();
-		private AnimationClip m_clip;
+		[SerializeField] private AnimationClip m_clip;
+		/// <summary>The clips added to the component (Unity's list of Animations), which the game plays by name.</summary>
+		[SerializeField] private AnimationClip[] m_clips = new AnimationClip[0];
 
 		/// <summary>The default clip: a blank one named after the object until the game sets one.</summary>
 		public AnimationClip clip
@@ -119,7 +146,7 @@ namespace UnityEngine
 			get { return m_states.Exists(state => state.IsPlaying); }
 		}
 
-		/// <summary>The state of that name; a blank clip's state where the (missing) art would have had one.</summary>
+		/// <summary>The state of that name: of the default clip or of a clip of the component's list; a blank clip's state where the (missing) art would have had one.</summary>
 		public AnimationState this[string name]
 		{
 			get
@@ -127,7 +154,8 @@ namespace UnityEngine
 				AnimationState state = m_states.Find(existing => existing.name == name);
 				if (state == null)
 				{
-					state = new AnimationState(name == clip.name ? clip : new AnimationClip { name = name }, name) { wrapMode = wrapMode };
+					AnimationClip listed = Array.Find(m_clips, existing => existing != null && existing.name == name);
+					state = new AnimationState(listed ?? (name == clip.name ? clip : new AnimationClip { name = name }), name) { wrapMode = wrapMode };
 					m_states.Add(state);
 				}
 				return state;
@@ -150,7 +178,27 @@ namespace UnityEngine
 			foreach (AnimationState state in m_states)
 				state.stop();
 			this[animation].play();
+			if (!s_playing.Contains(this))
+				s_playing.Add(this);
 			return true;
+		}
+
+		/// <summary>A frame of the engine: the playing clips' events that came due are sent to the Animation's object.</summary>
+		internal static void advance()
+		{
+			foreach (Animation animation in s_playing.ToArray())
+			{
+				if (animation == null || !animation.isActiveAndEnabled)
+				{
+					s_playing.Remove(animation);
+					continue;
+				}
+				foreach (AnimationState state in animation.m_states.ToArray())
+				{
+					foreach (AnimationEvent animation_event in state.take_events())
+						animation.gameObject.SendMessage(animation_event.functionName, SendMessageOptions.DontRequireReceiver);
+				}
+			}
 		}
 
 		public void CrossFade(string animation)

@@ -40,6 +40,7 @@ namespace UnityEngine
 					send(behaviour, "Update");
 			}
 			Animator.advance();
+			Animation.advance();
 			foreach (Coroutine coroutine in s_coroutines.ToArray())
 				coroutine.tick(false);
 			foreach (MonoBehaviour behaviour in live_behaviours())

@@ -190,10 +190,17 @@ namespace UnityEngine
 		{
 			JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new FieldResolver(), ObjectCreationHandling = ObjectCreationHandling.Replace };
 			settings.Converters.Add(new UnityObjectConverter(owner));
-			JsonConvert.PopulateObject(json, target, settings);
-			if (owner == null)
-				return;
 			JObject data = JObject.Parse(json);
+			if (owner != null)
+				add_components_and_children(owner, data);
+			JsonConvert.PopulateObject(json, target, settings);
+			if (owner != null && data[ACTIVE_KEY] != null)
+				owner.SetActive((bool)data[ACTIVE_KEY]);
+		}
+
+		/// <summary>The other components and the children of an object that its data lists, made before its fields (which may name them).</summary>
+		private static void add_components_and_children(GameObject owner, JObject data)
+		{
 			if (data[COMPONENTS_KEY] is JArray components)
 			{
 				foreach (JObject component_data in components)
@@ -208,8 +215,6 @@ namespace UnityEngine
 					add_component(child, child_data);
 				}
 			}
-			if (data[ACTIVE_KEY] != null)
-				owner.SetActive((bool)data[ACTIVE_KEY]);
 		}
 
 		/// <summary>
@@ -257,8 +262,18 @@ namespace UnityEngine
 				if (reader.TokenType == JsonToken.String)
 					return Resources.Load((string)reader.Value, objectType);
 				string name = reader.Path.Substring(reader.Path.LastIndexOf('.') + 1);
-				string data = JObject.Load(reader).ToString();
+				JObject json = JObject.Load(reader);
+				name = (string)json[NAME_KEY] ?? name;
+				string data = json.ToString();
 				Type type = concrete(objectType);
+				// An asset that is no object of the scene (an AnimationClip): its fields from the data, its name the data's "@name" (else the field's).
+				if (!type.IsAbstract && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject) && type.GetConstructor(Type.EmptyTypes) != null)
+				{
+					Object asset = existingValue as Object ?? (Object)Activator.CreateInstance(type);
+					asset.name = name;
+					fill_from_json(asset, data);
+					return asset;
+				}
 				if (m_owner == null || type.IsAbstract || !(typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)))
 					return existingValue;
 				// The blank child that the placeholder gave this field makes way for the one the data describes.
@@ -278,13 +293,13 @@ namespace UnityEngine
 				return component;
 			}
 
-			/// <summary>"/a/b" names the object at that path from the root of the prefab (or scene object) being built, made before this field.</summary>
+			/// <summary>"/a/b" names the object at that path from the root of the prefab (or scene object) being built, made before this field ("/" the root).</summary>
 			private object find_in_prefab(string path, Type objectType)
 			{
 				Transform root = m_owner.transform;
 				while (root.parent != null)
 					root = root.parent;
-				Transform found = root.Find(path);
+				Transform found = path.Length == 0 ? root : root.Find(path);
 				if (found == null)
 					return null;
 				return objectType == typeof(GameObject) ? found.gameObject : (object)found.GetComponent(objectType);
