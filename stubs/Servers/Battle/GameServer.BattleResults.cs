@@ -139,6 +139,7 @@ public partial class GameServer
 			if (match.BattleType == BattleMatch.TYPE_CLAN)
 				finish_friendly_battle(player, match.Token, outcome.Result);
 
+			record_battle(player, match, outcome, trophies, now);
 			player.PendingBattleRewards[match.Token] = new Dictionary<string, object>
 			{
 				{ "reward", reward },

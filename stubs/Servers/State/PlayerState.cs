@@ -108,5 +108,7 @@ public class PlayerState
 	public string MatchToken;
 	/// <summary>The rewards of finished battles not yet collected (battles/get_battle_status), by battle token, as the reply carries them.</summary>
 	public Dictionary<string, Dictionary<string, object>> PendingBattleRewards = new Dictionary<string, Dictionary<string, object>>();
+	/// <summary>The player's last finished battles, oldest first, as activity/get_battle_history hands them.</summary>
+	public List<Dictionary<string, object>> BattleHistory = new List<Dictionary<string, object>>();
 	#endregion
 }
