@@ -211,7 +211,7 @@ public partial class AutomationManager : MonoBehaviourSingleton<AutomationManage
 						cards_in_hand[j] = swap;
 					}
 
-					foreach (CardReferenceBase cur_card in cards_in_hand)
+					foreach (CardReferenceBase cur_card in cards_in_hand.ToList())
 					{
 						CardReferenceBase random_card = cur_card;
 						IntVector2 random_card_position = random_card.ValidCardPlayLocations[UnityEngine.Random.Range(0, random_card.ValidCardPlayLocations.Count)];
@@ -233,6 +233,7 @@ public partial class AutomationManager : MonoBehaviourSingleton<AutomationManage
 								}
 								else
 								{
+									cards_in_hand.Remove(random_card);
 									random_card = cards_in_hand[UnityEngine.Random.Range(0, cards_in_hand.Count)];
 									random_card_position = random_card.ValidCardPlayLocations[UnityEngine.Random.Range(0, random_card.ValidCardPlayLocations.Count)];
 								}
@@ -303,6 +304,7 @@ public partial class AutomationManager : MonoBehaviourSingleton<AutomationManage
 									}
 								}
 
+								cards_in_hand.Remove(random_card);
 								random_card = cards_in_hand[UnityEngine.Random.Range(0, cards_in_hand.Count)];
 								random_card_position = random_card.ValidCardPlayLocations[UnityEngine.Random.Range(0, random_card.ValidCardPlayLocations.Count)];
 							}
@@ -318,6 +320,7 @@ public partial class AutomationManager : MonoBehaviourSingleton<AutomationManage
 									break;
 								}
 
+								cards_in_hand.Remove(random_card);
 								random_card = cards_in_hand[UnityEngine.Random.Range(0, cards_in_hand.Count)];
 								random_card_position = random_card.ValidCardPlayLocations[UnityEngine.Random.Range(0, random_card.ValidCardPlayLocations.Count)];
 							}
@@ -424,6 +427,8 @@ public partial class AutomationManager : MonoBehaviourSingleton<AutomationManage
 		}
 
 		Status = "Match Making";
+
+		Main.BattleManager.find_battle("Automation");
 	}
 
 	/// <summary>
