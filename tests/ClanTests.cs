@@ -210,7 +210,7 @@ public class ClanTests
 		{
 			returning_player(game);
 			string output = game.run(JOIN_IRON_WOLVES + "click WidgetClanFriendlyBattles.on_friendly_battle_clicked\nwait 2\nclick PopupClanFriendlyBattleCreate.on_battle_click\nwait 8\nscreen\nquit\n");
-			Assert.Contains("screen: ScreenBattleIntro", output);
+			Assert.Contains("screen: ScreenBattle\n", output);
 			JObject state = game.server_state();
 			JToken battle = clan(state, "Iron Wolves")["FriendlyBattles"].Values().First(x => (string)x["creator"]["display_name"] == "Player");
 			Assert.Equal(3, (int)battle["state"]);
@@ -226,7 +226,7 @@ public class ClanTests
 		{
 			returning_player(game);
 			string output = game.run(JOIN_IRON_WOLVES + "click WidgetFriendlyBattleWaiting.on_battle_clicked\nwait 8\nscreen\nquit\n");
-			Assert.Contains("screen: ScreenBattleIntro", output);
+			Assert.Contains("screen: ScreenBattle\n", output);
 			JObject state = game.server_state();
 			JToken battle = clan(state, "Iron Wolves")["FriendlyBattles"].Values().Single();
 			Assert.Equal("Brakka", (string)battle["creator"]["display_name"]);

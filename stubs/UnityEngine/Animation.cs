@@ -32,21 +32,30 @@ namespace UnityEngine
 
 	public sealed class AnimationEvent
 	{
-		public string functionName { get; set; } = "";
-		public string stringParameter { get; set; } = "";
-		public float time { get; set; }
+		[SerializeField] private string m_function_name = "";
+		[SerializeField] private string m_string_parameter = "";
+		[SerializeField] private float m_time;
+
+		public string functionName { get { return m_function_name; } set { m_function_name = value; } }
+		public string stringParameter { get { return m_string_parameter; } set { m_string_parameter = value; } }
+		public float time { get { return m_time; } set { m_time = value; } }
 	}
 
+	/// <summary>A clip: blank art, but the prefab's data may give its length and the events it calls (on the Animation's object) as it plays.</summary>
 	public sealed class AnimationClip : Object
 	{
-		public float length { get; set; }
-		public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+		[SerializeField] private float m_length;
+		[SerializeField] private AnimationEvent[] m_events = new AnimationEvent[0];
+
+		public float length { get { return m_length; } set { m_length = value; } }
+		public AnimationEvent[] events { get { return m_events; } set { m_events = value; } }
 	}
 
 	public sealed class AnimationState
 	{
 		private float m_time;
 		private float m_started_at = -1f;
+		private float m_events_until = -1f;
 
 		internal AnimationState(AnimationClip clip, string name)
 		{
@@ -63,17 +72,31 @@ namespace UnityEngine
 		public WrapMode wrapMode { get; set; }
 		public float length { get { return clip.length; } }
 
-		/// <summary>The play time: it runs with the game's time while the state plays.</summary>
+		/// <summary>The play time: it runs with the game's time while the state plays; set, it jumps (the events it passes over are not called).</summary>
 		public float time
 		{
 			get { return m_started_at < 0f ? m_time : m_time + (Time.time - m_started_at) * speed; }
-			set { m_time = value; m_started_at = m_started_at < 0f ? -1f : Time.time; }
+			set { m_time = value; m_started_at = m_started_at < 0f ? -1f : Time.time; m_events_until = value; }
 		}
 
 		public float normalizedTime
 		{
 			get { return length > 0f ? time / length : (m_started_at < 0f ? 0f : 1f); }
 			set { time = value * length; }
+		}
+
+		/// <summary>The events of the clip between the time last asked and now, in order; they are not given again.</summary>
+		internal List<AnimationEvent> take_events()
+		{
+			float now = time;
+			List<AnimationEvent> due = new List<AnimationEvent>();
+			foreach (AnimationEvent animation_event in clip.events)
+			{
+				if (m_started_at >= 0f && animation_event.time > m_events_until && animation_event.time <= now)
+					due.Add(animation_event);
+			}
+			m_events_until = Math.Max(m_events_until, now);
+			return due;
 		}
 
 		internal bool IsPlaying
@@ -86,6 +109,7 @@ namespace UnityEngine
 			enabled = true;
 			m_time = 0f;
 			m_started_at = Time.time;
+			m_events_until = -1f;
 		}
 
 		internal void stop()
@@ -98,8 +122,11 @@ namespace UnityEngine
 
 	public sealed class Animation : Behaviour, IEnumerable
 	{
+		private static readonly List<Animation> s_playing = new List<Animation>();
 		private readonly List<AnimationState> m_states = new List<AnimationState>();
-		private AnimationClip m_clip;
+		[SerializeField] private AnimationClip m_clip;
+		/// <summary>The clips added to the component (Unity's list of Animations), which the game plays by name.</summary>
+		[SerializeField] private AnimationClip[] m_clips = new AnimationClip[0];
 
 		/// <summary>The default clip: a blank one named after the object until the game sets one.</summary>
 		public AnimationClip clip
@@ -120,7 +147,7 @@ namespace UnityEngine
 			get { return m_states.Exists(state => state.IsPlaying); }
 		}
 
-		/// <summary>The state of that name; a blank clip's state where the (missing) art would have had one.</summary>
+		/// <summary>The state of that name: of the default clip or of a clip of the component's list; a blank clip's state where the (missing) art would have had one.</summary>
 		public AnimationState this[string name]
 		{
 			get
@@ -128,7 +155,8 @@ namespace UnityEngine
 				AnimationState state = m_states.Find(existing => existing.name == name);
 				if (state == null)
 				{
-					state = new AnimationState(name == clip.name ? clip : new AnimationClip { name = name }, name) { wrapMode = wrapMode };
+					AnimationClip listed = Array.Find(m_clips, existing => existing != null && existing.name == name);
+					state = new AnimationState(listed ?? (name == clip.name ? clip : new AnimationClip { name = name }), name) { wrapMode = wrapMode };
 					m_states.Add(state);
 				}
 				return state;
@@ -151,7 +179,27 @@ namespace UnityEngine
 			foreach (AnimationState state in m_states)
 				state.stop();
 			this[animation].play();
+			if (!s_playing.Contains(this))
+				s_playing.Add(this);
 			return true;
+		}
+
+		/// <summary>A frame of the engine: the playing clips' events that came due are sent to the Animation's object.</summary>
+		internal static void advance()
+		{
+			foreach (Animation animation in s_playing.ToArray())
+			{
+				if (animation == null || !animation.isActiveAndEnabled)
+				{
+					s_playing.Remove(animation);
+					continue;
+				}
+				foreach (AnimationState state in animation.m_states.ToArray())
+				{
+					foreach (AnimationEvent animation_event in state.take_events())
+						animation.gameObject.SendMessage(animation_event.functionName, SendMessageOptions.DontRequireReceiver);
+				}
+			}
 		}
 
 		public void CrossFade(string animation)
@@ -226,6 +274,10 @@ namespace UnityEngine
 	public class RuntimeAnimatorController : ScriptableObject
 	{
 		public List<State> states = new List<State>();
+		/// <summary>Where the data names one, the looping state that a state is left for once its clip is over and no transition is taken (a state that the controller does not list is blank: over at once).</summary>
+		public string idle = "";
+		/// <summary>The types of the controller's StateMachineBehaviours: each hears every state entered and left.</summary>
+		public List<string> behaviours = new List<string>();
 
 		[Serializable]
 		public class State
@@ -263,21 +315,37 @@ namespace UnityEngine
 	}
 
 	/// <summary>
-	/// An Animator: it takes any state and parameter, records them and reports them back; where its controller has states, it enters the default
-	/// one when enabled, and each frame runs the state's clip, sends the clip's events to its object as they pass and takes the transitions.
+	/// An Animator: it takes any state and parameter, records them and reports them back. Where its controller's data is given, it enters the
+	/// controller's first state when enabled, and each frame runs the state's clip (a state that the controller does not list is blank: its clip
+	/// is over at once), sends the clip's events to its object as they pass, takes the transitions, and leaves a state whose clip is over for the
+	/// controller's idle state; the controller's behaviours hear each state entered and left.
 	/// </summary>
 	public sealed class Animator : Behaviour
 	{
 		private static readonly List<Animator> s_enabled = new List<Animator>();
 		private readonly Dictionary<int, object> m_parameters = new Dictionary<int, object>();
-		private readonly List<StateMachineBehaviour> m_behaviours = new List<StateMachineBehaviour>();
+		private List<StateMachineBehaviour> m_behaviours;
+		private readonly List<StateMachineBehaviour> m_blank_behaviours = new List<StateMachineBehaviour>();
 		[SerializeField] private RuntimeAnimatorController m_Controller;
 		private RuntimeAnimatorController.State m_state;
 		private float m_state_time;
 		private int m_state_hash;
 		private float m_state_started_at = -1f;
+		private bool m_in_state;
 
-		public RuntimeAnimatorController runtimeAnimatorController { get { return m_Controller; } set { m_Controller = value; } }
+		/// <summary>The controller; given a new one, the Animator starts it over from its first state, as Unity does.</summary>
+		public RuntimeAnimatorController runtimeAnimatorController
+		{
+			get { return m_Controller; }
+			set
+			{
+				leave_state();
+				m_Controller = value;
+				m_behaviours = null;
+				if (s_enabled.Contains(this))
+					enter_first_state();
+			}
+		}
 		public AnimatorCullingMode cullingMode { get; set; }
 		public float speed { get; set; } = 1f;
 		public bool isInitialized { get { return gameObject != null && gameObject.activeInHierarchy; } }
@@ -307,10 +375,14 @@ namespace UnityEngine
 
 		public void Play(int stateNameHash, int layer, float normalizedTime)
 		{
+			leave_state();
 			m_state_hash = stateNameHash;
 			m_state_started_at = Time.time;
 			m_state = m_Controller != null ? m_Controller.states.Find(state => StringToHash(state.name) == stateNameHash) : null;
 			m_state_time = m_state != null ? normalizedTime * m_state.length : 0f;
+			m_in_state = true;
+			foreach (StateMachineBehaviour behaviour in behaviours().ToArray())
+				behaviour.OnStateEnter(this, GetCurrentAnimatorStateInfo(0), 0);
 		}
 
 		public bool HasState(int layerIndex, int stateID)
@@ -334,14 +406,14 @@ namespace UnityEngine
 			return new[] { new AnimatorClipInfo { clip = new AnimationClip { name = m_state.name, length = m_state.length, events = events } } };
 		}
 
-		/// <summary>The controller's behaviour of that type; the blank controller holds one of each type the scripts ask for.</summary>
+		/// <summary>The controller's behaviour of that type; the blank controller holds one of each other type the scripts ask for (which hears no state).</summary>
 		public T GetBehaviour<T>() where T : StateMachineBehaviour
 		{
-			T behaviour = m_behaviours.Find(existing => existing is T) as T;
+			T behaviour = (behaviours().Find(existing => existing is T) ?? m_blank_behaviours.Find(existing => existing is T)) as T;
 			if (behaviour == null)
 			{
 				behaviour = ScriptableObject.CreateInstance<T>();
-				m_behaviours.Add(behaviour);
+				m_blank_behaviours.Add(behaviour);
 			}
 			return behaviour;
 		}
@@ -362,21 +434,25 @@ namespace UnityEngine
 		public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
 		public int GetInteger(int id) { return m_parameters.TryGetValue(id, out object value) && value is int i ? i : 0; }
 
-		/// <summary>Runs the current state's clip on by that time: the events it passes go to the object (SendMessage), then the first transition whose trigger is set (taking it) or whose clip has ended, where its parameter matches.</summary>
+		/// <summary>
+		/// Runs the current state's clip on by that time: the events it passes go to the object (SendMessage), then the first transition whose
+		/// trigger is set (taking it) or whose clip is over, where its parameter matches; a state whose clip is over goes on to the idle state.
+		/// </summary>
 		public void Update(float deltaTime)
 		{
-			if (m_state == null)
+			if (!m_in_state || m_Controller == null || m_state_started_at >= Time.time)
 				return;
 			float from = m_state_time;
 			m_state_time += deltaTime;
-			foreach (RuntimeAnimatorController.Event clip_event in m_state.events.ToArray())
+			float length = m_state != null ? m_state.length : 0f;
+			foreach (RuntimeAnimatorController.Event clip_event in m_state != null ? m_state.events.ToArray() : new RuntimeAnimatorController.Event[0])
 			{
 				if (clip_event.time >= from && clip_event.time < m_state_time)
 					gameObject.SendMessage(clip_event.functionName, clip_event.stringParameter);
 			}
-			foreach (RuntimeAnimatorController.Transition transition in m_state.transitions)
+			foreach (RuntimeAnimatorController.Transition transition in m_state != null ? m_state.transitions : new List<RuntimeAnimatorController.Transition>())
 			{
-				bool ready = transition.trigger.Length > 0 ? GetBool(transition.trigger) : m_state_time >= m_state.length;
+				bool ready = transition.trigger.Length > 0 ? GetBool(transition.trigger) : m_state_time >= length;
 				if (!ready || transition.parameter.Length > 0 && GetInteger(transition.parameter) != transition.equals)
 					continue;
 				if (transition.trigger.Length > 0)
@@ -384,6 +460,8 @@ namespace UnityEngine
 				Play(transition.to);
 				return;
 			}
+			if (m_state_time >= length && m_Controller.idle.Length > 0 && m_state_hash != StringToHash(m_Controller.idle))
+				Play(m_Controller.idle);
 		}
 
 		/// <summary>The enabled animators run each frame, after the scripts' Update and coroutines (see Engine.step).</summary>
@@ -393,9 +471,35 @@ namespace UnityEngine
 				animator.Update(deltaTime * animator.speed);
 		}
 
+		private void leave_state()
+		{
+			if (!m_in_state)
+				return;
+			m_in_state = false;
+			AnimatorStateInfo info = new AnimatorStateInfo { fullPathHash = m_state_hash, shortNameHash = m_state_hash, normalizedTime = 1f };
+			foreach (StateMachineBehaviour behaviour in behaviours().ToArray())
+				behaviour.OnStateExit(this, info, 0);
+		}
+
+		private List<StateMachineBehaviour> behaviours()
+		{
+			if (m_behaviours == null)
+			{
+				m_behaviours = new List<StateMachineBehaviour>();
+				foreach (string type_name in m_Controller != null ? m_Controller.behaviours : new List<string>())
+					m_behaviours.Add((StateMachineBehaviour)ScriptableObject.CreateInstance(Resources.find_type(type_name)));
+			}
+			return m_behaviours;
+		}
+
 		private void OnEnable()
 		{
 			s_enabled.Add(this);
+			enter_first_state();
+		}
+
+		private void enter_first_state()
+		{
 			if (m_Controller != null && m_Controller.states.Count > 0)
 				Play(m_Controller.states[0].name);
 		}
@@ -403,6 +507,7 @@ namespace UnityEngine
 		private void OnDisable()
 		{
 			s_enabled.Remove(this);
+			m_in_state = false;
 		}
 	}
 }

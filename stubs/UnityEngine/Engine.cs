@@ -39,6 +39,7 @@ namespace UnityEngine
 				if (behaviour.m_started && behaviour.m_on && !behaviour.m_destroyed)
 					send(behaviour, "Update");
 			}
+			Animation.advance();
 			foreach (Coroutine coroutine in s_coroutines.ToArray())
 				coroutine.tick(false);
 			Animator.update_enabled(FRAME_SECONDS);

@@ -190,10 +190,17 @@ namespace UnityEngine
 		{
 			JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new FieldResolver(), ObjectCreationHandling = ObjectCreationHandling.Replace };
 			settings.Converters.Add(new UnityObjectConverter(owner));
-			JsonConvert.PopulateObject(json, target, settings);
-			if (owner == null)
-				return;
 			JObject data = JObject.Parse(json);
+			if (owner != null)
+				add_components_and_children(owner, data);
+			JsonConvert.PopulateObject(json, target, settings);
+			if (owner != null && data[ACTIVE_KEY] != null)
+				owner.SetActive((bool)data[ACTIVE_KEY]);
+		}
+
+		/// <summary>The other components and the children of an object that its data lists, made before its fields (which may name them).</summary>
+		private static void add_components_and_children(GameObject owner, JObject data)
+		{
 			if (data[COMPONENTS_KEY] is JArray components)
 			{
 				foreach (JObject component_data in components)
@@ -213,14 +220,13 @@ namespace UnityEngine
 		/// <summary>
 		/// The keys of a component's JSON that are not fields: "@components" lists the other components of its object, "@children" the
 		/// children of its object that no field holds; each entry names its component type ("@type"), a child its name ("@name", else the
-		/// type's), and gives that component's fields.
+		/// type's), and gives that component's fields; "@active": false saves its object inactive.
 		/// </summary>
 		private const string COMPONENTS_KEY = "@components";
 		private const string CHILDREN_KEY = "@children";
 		private const string TYPE_KEY = "@type";
 		private const string NAME_KEY = "@name";
-		/// <summary>JSON text "@TYPE" for a Unity object field is the prefab's own component of that type: on the object filled or its nearest parent holding one (an EventDelegate's target).</summary>
-		private const string REFERENCE_PREFIX = "@";
+		private const string ACTIVE_KEY = "@active";
 
 		private static void add_component(GameObject owner, JObject data)
 		{
@@ -231,17 +237,6 @@ namespace UnityEngine
 			Component component = owner.AddComponent(type);
 			fill_blank(component, owner, new List<Type> { type });
 			fill_from_json(component, data.ToString(), owner);
-		}
-
-		/// <summary>The component of that type on the object or its nearest parent holding one.</summary>
-		private static Component find_in_parents(Transform node, Type type)
-		{
-			for (; node != null; node = node.parent)
-			{
-				if (node.gameObject.GetComponent(type) != null)
-					return node.gameObject.GetComponent(type);
-			}
-			return null;
 		}
 
 		private class UnityObjectConverter : JsonConverter
@@ -260,35 +255,50 @@ namespace UnityEngine
 
 			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
 			{
-				if (reader.TokenType == JsonToken.String && m_owner != null && ((string)reader.Value).StartsWith(REFERENCE_PREFIX))
-					return find_in_parents(m_owner.transform, Resources.find_type(((string)reader.Value).Substring(REFERENCE_PREFIX.Length)));
+				// The blank child that fill_blank made for this field, where it has one.
+				GameObject blank = existingValue is Component held ? held.gameObject : existingValue as GameObject;
+				if (m_owner == null || blank == null || blank.transform.parent != m_owner.transform)
+					blank = null;
 				if (reader.TokenType == JsonToken.Null)
 				{
-					// A field given null holds nothing: the blank child that fill_blank made for it goes.
-					GameObject blank_held = existingValue is Component blank_component ? blank_component.gameObject : existingValue as GameObject;
-					if (m_owner != null && blank_held != null && blank_held.transform.parent == m_owner.transform)
-						Object.DestroyImmediate(blank_held);
+					// A field given null holds nothing: its blank child goes.
+					if (blank != null)
+						Object.DestroyImmediate(blank);
 					return null;
 				}
 				if (reader.TokenType == JsonToken.String)
 					return ((string)reader.Value).StartsWith("/") && m_owner != null ? find_in_prefab((string)reader.Value, objectType) : Resources.Load((string)reader.Value, objectType);
+				string name = reader.Path.Substring(reader.Path.LastIndexOf('.') + 1);
 				JObject json = JObject.Load(reader);
-				string name = (string)json[NAME_KEY] ?? reader.Path.Substring(reader.Path.LastIndexOf('.') + 1);
+				name = (string)json[NAME_KEY] ?? name;
 				string data = json.ToString();
 				Type type = concrete(objectType);
+				// An asset that is no object of the scene (an AnimationClip): its fields from the data, its name the data's "@name" (else the field's).
+				if (!type.IsAbstract && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject) && type.GetConstructor(Type.EmptyTypes) != null)
+				{
+					Object asset = existingValue as Object ?? (Object)Activator.CreateInstance(type);
+					asset.name = name;
+					fill_from_json(asset, data);
+					return asset;
+				}
 				if (m_owner == null || type.IsAbstract || !(typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)))
 					return existingValue;
-				// The field's blank child (fill_blank made it) is filled, rather than a second child made beside it.
-				GameObject blank = existingValue is Component held ? held.gameObject : existingValue as GameObject;
-				GameObject child = blank != null && blank.transform.parent == m_owner.transform ? blank : new GameObject(name, false);
+				// The field's blank child is filled, rather than a second child made beside it.
+				GameObject child = blank ?? new GameObject(name, false);
+				child.name = name;
 				child.transform.SetParent(m_owner.transform, false);
-				Component component = type == typeof(Transform) || type == typeof(GameObject) ? child.transform : child.GetComponent(type) ?? child.AddComponent(type);
+				if (type == typeof(GameObject))
+				{
+					fill_from_json(child, data, child);
+					return child;
+				}
+				Component component = type == typeof(Transform) ? child.transform : child.GetComponent(type) ?? child.AddComponent(type);
 				fill_blank(component, child, new List<Type> { type });
 				fill_from_json(component, data, child);
-				return type == typeof(GameObject) ? (object)child : component;
+				return component;
 			}
 
-			/// <summary>A reference inside the prefab (or scene object) being filled, as Unity keeps one: "/" its root, "/a/b" the object at that path under the root; the object's component of the field's type.</summary>
+			/// <summary>A reference inside the prefab (or scene object) being filled, as Unity keeps one: "/" its root, "/a/b" the object at that path under the root (made before this field); the object's component of the field's type.</summary>
 			private Object find_in_prefab(string path, Type objectType)
 			{
 				Transform root = m_owner.transform;
