@@ -220,18 +220,18 @@ public class ClanTests
 	}
 
 	[Fact]
-	public void a_member_takes_up_a_clan_mates_waiting_battle()
+	public void a_member_takes_up_a_clan_mates_waiting_battle_and_posts_its_result_to_the_clan_chat()
 	{
 		using (GameRun game = new GameRun())
 		{
 			returning_player(game);
-			string output = game.run(JOIN_IRON_WOLVES + "click WidgetFriendlyBattleWaiting.on_battle_clicked\nwait 8\nscreen\nquit\n");
+			string output = game.run(JOIN_IRON_WOLVES + "click WidgetFriendlyBattleWaiting.on_battle_clicked\nwait 8\nscreen\nclick ScreenBattle.on_surrender_click\nwait 1\n"
+				+ "click PopupSurrender.on_confirm_click\nwait 10\nclick ScreenBattleOutro.on_home_click\nwait 8\nscreen\nclick PopupClanPostBattleResults.on_confirm_click\nwait 5\nquit\n");
 			Assert.Contains("screen: ScreenBattle\n", output);
-			JObject state = game.server_state();
-			JToken battle = clan(state, "Iron Wolves")["FriendlyBattles"].Values().Single();
-			Assert.Equal("Brakka", (string)battle["creator"]["display_name"]);
-			Assert.Equal("Player", (string)battle["opponent"]["display_name"]);
-			Assert.Equal(3, (int)battle["state"]);
+			Assert.Contains("PopupClanPostBattleResults/m_label_p2_name: Brakka", output);
+			JObject iron_wolves = clan(game.server_state(), "Iron Wolves");
+			Assert.Contains(iron_wolves["Messages"], x => (string)x["main_type"] == "battle replay" && (string)x["sub_type"] == "clan friendly");
+			Assert.Empty(iron_wolves["FriendlyBattles"].Values());
 		}
 	}
 
