@@ -33,14 +33,22 @@ public class StartTests
 	}
 
 	[Fact]
-	public void the_bottom_hud_navigates_between_the_main_screens()
+	public void the_bottom_hud_navigates_between_the_main_screens_and_back_goes_home()
 	{
 		using (GameRun game = new GameRun())
 		{
 			game.run(SKIP_TUTORIALS);
-			string output = game.run("wait 10\nclick WidgetNavigation#5.on_click\nwait 2\nscreen\nclick HUDBottom.on_settings_click\nwait 2\nscreen\nquit\n");
-			Assert.Contains("screen: ScreenLeaderboards", output);
-			Assert.Contains("popups: PopupSettings", output);
+			string output = game.run("wait 10\nclick WidgetNavigation#1.on_click\nwait 2\nscreen\nclick WidgetNavigation#2.on_click\nwait 2\nscreen\n"
+				+ "click WidgetNavigation#4.on_click\nwait 2\nscreen\nclick WidgetNavigation#5.on_click\nwait 2\nscreen\nclick HUDBottom.on_settings_click\nwait 2\nscreen\n"
+				+ "click UIManager.navigate_backwards\nwait 2\nclick UIManager.navigate_backwards\nwait 2\nscreen\nquit\n");
+			string[] screens = output.Split("screen: ");
+			Assert.StartsWith("ScreenShop\n", screens[1]);
+			Assert.StartsWith("ScreenCardCollection\n", screens[2]);
+			Assert.StartsWith("ScreenClans\n", screens[3]);
+			Assert.StartsWith("ScreenLeaderboards\n", screens[4]);
+			Assert.Contains("popups: PopupSettings", screens[5]);
+			Assert.StartsWith("ScreenHome\npopups: (none)", screens[6]);
+			Assert.DoesNotContain("[Exception]", output);
 		}
 	}
 
