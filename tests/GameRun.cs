@@ -41,10 +41,14 @@ public sealed class GameRun : IDisposable
 			string error = null;
 			process.ErrorDataReceived += (sender, line) => error += line.Data;
 			process.BeginErrorReadLine();
-			string output = process.StandardOutput.ReadToEnd();
-			Assert.True(process.WaitForExit(TIMEOUT_MS), "the program did not quit");
+			System.Threading.Tasks.Task<string> output = process.StandardOutput.ReadToEndAsync();
+			if (!process.WaitForExit(TIMEOUT_MS))
+			{
+				process.Kill(true);
+				Assert.Fail("the program did not quit");
+			}
 			Assert.True(process.ExitCode == 0, "the program failed: " + error);
-			return output;
+			return output.Result;
 		}
 	}
 
