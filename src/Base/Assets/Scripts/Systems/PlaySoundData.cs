@@ -43,43 +43,12 @@ public class PlaySoundData : MonoBehaviour, ISoundItem
 	public bool IsLooping { get { return m_is_looping; } }
 	public TransitionMusicData TransitionMusicData { get { return m_transition_music_data; } }
 
-	public AudioClip AudioClip { get { return get_first_clip(); } }
-	public AudioClip AudioClipToPlay { get { return pick_clip(); } }
+	public AudioClip AudioClip { get { return SoundItemBase.get_first_clip(m_audio_clips); } }
+	public AudioClip AudioClipToPlay { get { return SoundItemBase.pick_clip(m_audio_clips); } }
 	public float DelayBetweenPlays { get { return m_delay_between_plays; } }
 	public float LastPlayTime { get; set; } = float.NegativeInfinity;
 	public bool PauseWithWorld { get { return m_pause_with_world; } }
 	public float PitchAdjustmentMax { get { return m_pitch_adjustment_max; } }
 	public float Volume { get { return m_volume; } }
-	#endregion
-
-	#region Private
-	private AudioClip get_first_clip()
-	{
-		if (m_audio_clips == null)
-		{
-			return null;
-		}
-
-		for (int i = 0; i < m_audio_clips.Length; ++i)
-		{
-			if (m_audio_clips[i] != null)
-			{
-				return m_audio_clips[i];
-			}
-		}
-
-		return null;
-	}
-
-	private AudioClip pick_clip()
-	{
-		if (m_audio_clips == null || m_audio_clips.Length == 0)
-		{
-			return null;
-		}
-
-		AudioClip clip = m_audio_clips[UnityEngine.Random.Range(0, m_audio_clips.Length)];
-		return clip != null ? clip : get_first_clip();
-	}
 	#endregion
 }

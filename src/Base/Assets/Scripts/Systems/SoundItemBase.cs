@@ -18,8 +18,8 @@ public class SoundItemBase : MonoBehaviour, ISoundItem
 
 	#region Properties
 	public SoundType SoundType { get { return m_sound_type; } }
-	public AudioClip AudioClip { get { return get_first_clip(); } }
-	public AudioClip AudioClipToPlay { get { return pick_clip(); } }
+	public AudioClip AudioClip { get { return get_first_clip(m_audio_clips); } }
+	public AudioClip AudioClipToPlay { get { return pick_clip(m_audio_clips); } }
 	public float DelayBetweenPlays { get { return m_delay_between_plays; } }
 	public float LastPlayTime { get; set; } = float.NegativeInfinity;
 	public bool PauseWithWorld { get { return m_pause_with_world; } }
@@ -27,34 +27,36 @@ public class SoundItemBase : MonoBehaviour, ISoundItem
 	public float Volume { get { return m_volume; } }
 	#endregion
 
-	#region Private
-	private AudioClip get_first_clip()
+	#region Clip variations
+	/// <summary>The first clip of the variations: the one that identifies the sound (also for PlaySoundData).</summary>
+	public static AudioClip get_first_clip(AudioClip[] audio_clips)
 	{
-		if (m_audio_clips == null)
+		if (audio_clips == null)
 		{
 			return null;
 		}
 
-		for (int i = 0; i < m_audio_clips.Length; ++i)
+		for (int i = 0; i < audio_clips.Length; ++i)
 		{
-			if (m_audio_clips[i] != null)
+			if (audio_clips[i] != null)
 			{
-				return m_audio_clips[i];
+				return audio_clips[i];
 			}
 		}
 
 		return null;
 	}
 
-	private AudioClip pick_clip()
+	/// <summary>A variation picked at random for a play (also for PlaySoundData).</summary>
+	public static AudioClip pick_clip(AudioClip[] audio_clips)
 	{
-		if (m_audio_clips == null || m_audio_clips.Length == 0)
+		if (audio_clips == null || audio_clips.Length == 0)
 		{
 			return null;
 		}
 
-		AudioClip clip = m_audio_clips[Random.Range(0, m_audio_clips.Length)];
-		return clip != null ? clip : get_first_clip();
+		AudioClip clip = audio_clips[Random.Range(0, audio_clips.Length)];
+		return clip != null ? clip : get_first_clip(audio_clips);
 	}
 	#endregion
 }
