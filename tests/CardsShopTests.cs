@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -174,9 +175,12 @@ public class CardsShopTests
 		using (GameRun game = new GameRun())
 		{
 			returning_player(game);
-			string output = game.run(SHOP + "click WidgetProductIAP.on_purchase_click\nwait 5\nscreen\nquit\n");
-			Assert.Contains("cancelled (not paid)", output);
-			Assert.Contains("popups: PopupPurchaseFailed", output);
+			string output = game.run(SHOP + "click WidgetProductIAP@WidgetShopRowCurrencyPremium.on_purchase_click\nwait 5\nscreen\nclick PopupPurchaseFailed.on_retry_click\nwait 5\nscreen\n"
+				+ "click PopupPurchaseFailed.dismiss\nwait 2\nclick WidgetProductPack.on_purchase_click\nwait 5\nscreen\nquit\n");
+			string[] screens = output.Split("\nscreen: ");
+			Assert.Equal(4, screens.Length);
+			Assert.All(screens.Skip(1), x => Assert.Contains("popups: PopupPurchaseFailed", x));
+			Assert.Contains("purchase of com.tacticz.pack.starter cancelled (not paid)", output);
 			Assert.Equal(100, (int)player(game)["Currencies"]["gems"]);
 		}
 	}
@@ -187,10 +191,14 @@ public class CardsShopTests
 		using (GameRun game = new GameRun())
 		{
 			returning_player(game);
-			string output = game.run(SHOP + "click WidgetProductIAP.on_purchase_click\nwait 5\nscreen\nclick PopupPurchaseSuccessful.on_continue_click\nwait 2\nclick HUDBottom.on_settings_click\nwait 1\nclick PopupSettings.on_restore_click\nwait 3\nquit\n", store_pays: true);
+			string output = game.run(SHOP + "click WidgetProductIAP@WidgetShopRowCurrencyPremium.on_purchase_click\nwait 5\nscreen\nclick PopupPurchaseSuccessful.on_continue_click\nwait 2\n"
+				+ "click WidgetProductPack.on_purchase_click\nwait 5\nscreen\nclick PopupPurchaseSuccessful.on_continue_click\nwait 2\n"
+				+ "click HUDBottom.on_settings_click\nwait 1\nclick PopupSettings.on_restore_click\nwait 3\nquit\n", store_pays: true);
 			Assert.Contains("popups: PopupPurchaseSuccessful", output);
 			Assert.Contains("m_label_amount: +80", output);
-			Assert.Equal(180, (int)player(game)["Currencies"]["gems"]);
+			Assert.Contains("m_label_amount: +250", output);
+			Assert.Equal(100 + 80 + 250, (int)player(game)["Currencies"]["gems"]);
+			Assert.Equal(new[] { "com.tacticz.pack.starter" }, player(game)["PacksBought"].ToObject<string[]>());
 		}
 	}
 

@@ -18,7 +18,7 @@ public sealed class GameRun : IDisposable
 	/// <summary>The config folder of this device: the game's saved data is under unity3d/Tacticz.</summary>
 	public string DataPath { get; private set; }
 
-	/// <summary>One start of the program with these commands (one a line); returns what it printed. store_pays: the test pays for the run's first store purchase.</summary>
+	/// <summary>One start of the program with these commands (one a line); returns what it printed. store_pays: the test's own StartupHook pays for the run's first two store purchases.</summary>
 	public string run(string commands, bool game_server_up = true, bool store_pays = false)
 	{
 		ProcessStartInfo start = new ProcessStartInfo("dotnet")
@@ -32,7 +32,7 @@ public sealed class GameRun : IDisposable
 		if (!game_server_up)
 			start.ArgumentList.Add("--game-server-down");
 		if (store_pays)
-			start.ArgumentList.Add("--store-pays");
+			start.Environment["DOTNET_STARTUP_HOOKS"] = typeof(StartupHook).Assembly.Location;
 		start.Environment["XDG_CONFIG_HOME"] = DataPath;
 		using (Process process = Process.Start(start))
 		{

@@ -1,7 +1,8 @@
 // Stand-in for the platform's app store (Google Play / App Store billing) that the game's IAPManager calls: the products listed in the store's
-// console (list_product) with their prices, purchases and restores, each answered on a later frame. A purchase answers UNPAID (it fails as
-// cancelled by the person) unless a test paid for it beforehand (pay_next_purchase); a paid one succeeds with a receipt that the store can verify
-// for a server (verify_receipt) and that stays restorable until the game finishes (consumes) it.
+// console (list_product) with their prices, purchases and restores, each answered on a later frame; a purchase once the person has had the store's
+// purchase sheet for a while. A purchase answers UNPAID (it fails as cancelled by the person) unless a test's own code paid for it beforehand
+// (pay_next_purchase, which nothing outside the tests calls); a paid one succeeds with a receipt that the store can verify for a server
+// (verify_receipt) and that stays restorable until the game finishes (consumes) it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,6 +13,8 @@ public static class AppStore
 	public const string CURRENCY_CODE = "USD";
 	public const string REASON_CANCELLED = "cancelled";
 	public const string REASON_UNKNOWN_PRODUCT = "unknown product";
+	/// <summary>How long the person has the store's purchase sheet before it answers (the game waits in the meantime).</summary>
+	public const float PURCHASE_SHEET_SECONDS = 1f;
 
 	private static readonly Dictionary<string, AppStoreProduct> s_products = new Dictionary<string, AppStoreProduct>();
 	// Paid purchases by transaction id, and those that the game has not finished (consumed) yet.
@@ -81,7 +84,7 @@ public static class AppStore
 			s_unfinished.Add(receipt);
 			Debug.Log("AppStore: purchase of " + sku + " paid, transaction " + transaction_id);
 			on_success(receipt);
-		});
+		}, PURCHASE_SHEET_SECONDS);
 	}
 
 	/// <summary>The paid purchases that the game has not finished yet, on a later frame.</summary>
@@ -114,7 +117,7 @@ public static class AppStore
 		return transaction_id != null && s_paid.TryGetValue(transaction_id, out AppStoreReceipt receipt) ? receipt.Sku : null;
 	}
 
-	/// <summary>For tests only: the person pays for the next purchase (each call pays for one more).</summary>
+	/// <summary>For a test's own code only: the person pays for the next purchase (each call pays for one more).</summary>
 	public static void pay_next_purchase()
 	{
 		s_paid_ahead++;

@@ -1,8 +1,10 @@
 // Stand-in for the game server's shop actions: the shop's products for the player (shop/shop_info): the day's cards from the arenas the player
 // reached, chests, gold, gem IAPs and packs, the video offer and the offer wall; buying cards, chests or gold with the game's currencies (shop/buy_item) and the day's cards seen
-// (shop/set_cards_flipped); the gems of real-money purchases that the store says were paid (shop/consume_iap).
+// (shop/set_cards_flipped); the packs' offer timers (shop/shop_activate_offers_timer); the gems of real-money purchases that the store says were
+// paid, a gem product's or a pack's contents (shop/consume_iap).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 public partial class GameServer
@@ -81,8 +83,36 @@ public partial class GameServer
 	}
 
 	/// <summary>
+	/// Starts the offer timers of the packs that the shop shows ("offers", by offer_id): each pack's offer runs for its "duration" from the first
+	/// time; is_valid while it runs.
+	/// </summary>
+	[ServerAction("shop/shop_activate_offers_timer")]
+	private Dictionary<string, object> shop_activate_offers_timer(ServerRequest request)
+	{
+		PlayerState player = request.Player;
+		List<object> offers = new List<object>();
+		foreach (Dictionary<string, object> offer in request.get_list("offers").Cast<Dictionary<string, object>>())
+		{
+			string offer_id = PlainData.get_string(offer, "offer_id");
+			Dictionary<string, object> pack = PlainData.get_list(Data.Shop, "offers").Cast<Dictionary<string, object>>().FirstOrDefault(x => PlainData.get_string(x, "offer_id") == offer_id);
+			if (pack == null)
+				continue;
+			if (!player.PackTimers.ContainsKey(offer_id))
+				player.PackTimers[offer_id] = request.Now.AddSeconds(PlainData.get_double(pack, "duration"));
+			offers.Add(new Dictionary<string, object>
+			{
+				{ "offer_id", offer_id },
+				{ "is_valid", player.PackTimers[offer_id] > request.Now },
+				{ "expires_at", player.PackTimers[offer_id].ToString("o", CultureInfo.InvariantCulture) }
+			});
+		}
+		return new Dictionary<string, object> { { "offers", offers } };
+	}
+
+	/// <summary>
 	/// Gives the player the gems of each store purchase ("guids", the store's transaction ids) that the store says was paid for a gem
-	/// product of the shop: Consumed with the gems given, AlreadyConsumed for a transaction given before, Bad for one the store did not pay.
+	/// product or a pack of the shop: Consumed with the gems given (a pack's by its contents, "gems-0", and the pack is then sold out),
+	/// AlreadyConsumed for a transaction given before, Bad for one the store did not pay.
 	/// </summary>
 	[ServerAction("shop/consume_iap")]
 	private Dictionary<string, object> shop_consume_iap(ServerRequest request)
@@ -92,7 +122,7 @@ public partial class GameServer
 		foreach (string transaction_id in (request.get_list("guids") ?? new List<object>()).Cast<string>())
 		{
 			string sku = AppStore.paid_sku(transaction_id);
-			Dictionary<string, object> product = (PlainData.get_list(Data.Shop, "iap") ?? new List<object>()).Cast<Dictionary<string, object>>()
+			Dictionary<string, object> product = PlainData.get_list(Data.Shop, "iap").Concat(PlainData.get_list(Data.Shop, "offers")).Cast<Dictionary<string, object>>()
 				.FirstOrDefault(x => sku != null && PlainData.get_string(x, "offer_id") == sku);
 			if (player.ConsumedIAPs.Contains(transaction_id))
 			{
@@ -104,10 +134,23 @@ public partial class GameServer
 				results[transaction_id] = new Dictionary<string, object> { { "status", "Bad" } };
 				continue;
 			}
-			int gems = PlainData.get_int(product, "gems");
+			List<object> contents = PlainData.get_list(product, "contents");
+			int gems = contents == null ? PlainData.get_int(product, "gems") : contents.Sum(x => PlainData.get_int((Dictionary<string, object>)x, "amount"));
 			player.Currencies["gems"] = player.Currencies.GetValueOrDefault("gems") + gems;
 			player.ConsumedIAPs.Add(transaction_id);
-			results[transaction_id] = new Dictionary<string, object> { { "status", "Consumed" }, { "currencyType", "gems" }, { "amount", gems } };
+			Dictionary<string, object> result = new Dictionary<string, object> { { "status", "Consumed" } };
+			if (contents == null)
+			{
+				result["currencyType"] = "gems";
+				result["amount"] = gems;
+			}
+			else
+			{
+				player.PacksBought.Add(sku);
+				for (int i = 0; i < contents.Count; i++)
+					result["gems-" + i] = new Dictionary<string, object> { { "currencyType", "gems" }, { "amount", PlainData.get_int((Dictionary<string, object>)contents[i], "amount") } };
+			}
+			results[transaction_id] = result;
 		}
 		return new Dictionary<string, object> { { "guids", results } };
 	}
@@ -136,6 +179,14 @@ public partial class GameServer
 		// The shop's video offer, complete once the day's shop videos are watched.
 		Dictionary<string, object> video_offer = (Dictionary<string, object>)ServerJson.copy(PlainData.get_dictionary(Data.ExternalOffers, "shop_video_offer"));
 		video_offer["is_complete"] = videos_left(player, PLACEMENT_SHOP, now) < 1;
+		// The packs, each sold out once the player bought it, and with the end of its offer once its timer started.
+		List<object> packs = (List<object>)ServerJson.copy(PlainData.get_list(Data.Shop, "offers"));
+		foreach (Dictionary<string, object> pack in packs)
+		{
+			pack["has_been_purchased"] = player.PacksBought.Contains(PlainData.get_string(pack, "offer_id"));
+			if (player.PackTimers.TryGetValue(PlainData.get_string(pack, "offer_id"), out DateTime expires_at))
+				pack["expires_at"] = expires_at.ToString("o", CultureInfo.InvariantCulture);
+		}
 		return new Dictionary<string, object>
 		{
 			{ "cards", daily_cards(player, today) },
@@ -144,7 +195,7 @@ public partial class GameServer
 			{ "chests", ServerJson.copy(PlainData.get_list(Data.Shop, "chests")) },
 			{ "gold", ServerJson.copy(PlainData.get_list(Data.Shop, "gold")) },
 			{ "iap", ServerJson.copy(PlainData.get_list(Data.Shop, "iap")) },
-			{ "offers", ServerJson.copy(PlainData.get_list(Data.Shop, "offers")) },
+			{ "offers", packs },
 			{ "cards_flipped", player.ShopCardsFlippedDay == today }
 		};
 	}

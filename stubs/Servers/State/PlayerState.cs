@@ -72,6 +72,10 @@ public class PlayerState
 	public Dictionary<string, int> ShopCardsBought = new Dictionary<string, int>();
 	/// <summary>The store transactions whose purchases the player was given (shop/consume_iap).</summary>
 	public List<string> ConsumedIAPs = new List<string>();
+	/// <summary>The store skus of the packs that the player bought (a pack sells once).</summary>
+	public List<string> PacksBought = new List<string>();
+	/// <summary>The end of each pack's offer (by its sku), from the first time the shop showed it.</summary>
+	public Dictionary<string, DateTime> PackTimers = new Dictionary<string, DateTime>();
 	#endregion
 
 	#region Clan, inbox, achievements, tutorials, settings
