@@ -100,6 +100,7 @@ public class StartTests
 			string token = (string)game.server_state()["Accounts"].First.First["SessionToken"];
 			string output = game.run("wait 10\npause 90000\nwait 40\nscreen\nquit\n");
 			Assert.Contains("Response Error Code 16", output);
+			Assert.DoesNotContain("DESCRIPTION_MULTIPLE_LOGINS", output);
 			Assert.Contains("screen: ScreenHome", output);
 			Assert.NotEqual(token, (string)game.server_state()["Accounts"].First.First["SessionToken"]);
 		}

@@ -226,13 +226,18 @@ public partial class GameServer
 		return reply;
 	}
 
-	/// <summary>The account whose valid session the request carries (TOKEN_INVALID for another device's old token, TOKEN_EXPIRED for an old one).</summary>
+	/// <summary>
+	/// The account whose valid session the request carries (TOKEN_INVALID for another device's old token, TOKEN_EXPIRED for an old one or for
+	/// the token that the account's renewal replaced).
+	/// </summary>
 	private AccountRecord authenticate(ServerRequest request)
 	{
 		string gc_id = request.get_string(KEY_GC_ID);
 		if (string.IsNullOrEmpty(gc_id) || !State.Accounts.TryGetValue(gc_id, out AccountRecord account))
 			throw new ServerError(ErrorCodes.USER_NOT_EXISTS, "No such account");
 		string session_token = request.get_string(KEY_SESSION_TOKEN);
+		if (!string.IsNullOrEmpty(session_token) && session_token == account.RenewedToken)
+			throw new ServerError(ErrorCodes.TOKEN_EXPIRED, "The session token was renewed");
 		if (string.IsNullOrEmpty(session_token) || session_token != account.SessionToken)
 			throw new ServerError(ErrorCodes.TOKEN_INVALID, "The session token is not the account's");
 		if (request.Now > account.SessionTokenExpires)

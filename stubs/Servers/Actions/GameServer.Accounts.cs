@@ -89,7 +89,10 @@ public partial class GameServer
 		return log_in(request, account, false);
 	}
 
-	/// <summary>A new session token for the account, given its credentials.</summary>
+	/// <summary>
+	/// A new session token for the account in place of its expired one, given its credentials; a token that has not expired is handed back (a
+	/// second renewal, for the calls that went with the token that the first one replaced).
+	/// </summary>
 	[ServerAction("account/renew_token", Api = ServerApi.Accounts, NeedsSession = false)]
 	private Dictionary<string, object> account_renew_token(ServerRequest request)
 	{
@@ -98,7 +101,11 @@ public partial class GameServer
 		if (account.Username != request.get_string(KEY_USERNAME) || account.PasswordHash != request.get_string(KEY_PASSWORD_HASH))
 			throw request.error(ErrorCodes.SF_WRONG_PASSWORD, "Wrong credentials");
 
-		give_session_token(account, request.Now);
+		if (request.Now > account.SessionTokenExpires)
+		{
+			account.RenewedToken = account.SessionToken;
+			give_session_token(account, request.Now);
+		}
 		return new Dictionary<string, object> { { KEY_SESSION_TOKEN, account.SessionToken } };
 	}
 
@@ -192,6 +199,7 @@ public partial class GameServer
 	private Dictionary<string, object> log_in(ServerRequest request, AccountRecord account, bool give_password)
 	{
 		give_session_token(account, request.Now);
+		account.RenewedToken = null;
 		account.LastLogin = request.Now;
 		Dictionary<string, object> reply = new Dictionary<string, object>
 		{

@@ -10,6 +10,8 @@ public class AccountRecord
 	/// <summary>The one valid session token: each log-in makes a new one, so the account's other devices lose theirs.</summary>
 	public string SessionToken;
 	public DateTime SessionTokenExpires;
+	/// <summary>The token that the account's last renewal replaced (null once a log-in replaced it): its device's calls sent before the new one came are expired, not logged in elsewhere.</summary>
+	public string RenewedToken;
 	/// <summary>The attached sign-in services: service name ("facebook", "game_center", "google_play") to the player's id there.</summary>
 	public Dictionary<string, string> Services = new Dictionary<string, string>();
 	public int Sessions;
