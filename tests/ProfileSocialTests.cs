@@ -182,12 +182,13 @@ public class ProfileSocialTests
 	}
 
 	[Fact]
-	public void a_profane_display_name_is_refused_and_a_clean_one_kept()
+	public void a_profane_display_name_is_refused_a_clean_one_kept_and_a_second_change_refused()
 	{
 		using (GameRun game = returning_player())
 		{
 			string output = game.run(SETTINGS + "click PopupSettings.on_change_name_click\nwait 1\ninput PopupDisplayName.m_input_display_name Damn it\nclick PopupDisplayName.on_ok_click\nwait 2\nscreen\n"
-				+ "input PopupDisplayName.m_input_display_name Sir Lancelot\nclick PopupDisplayName.on_ok_click\nwait 2\nscreen\nquit\n");
+				+ "input PopupDisplayName.m_input_display_name Sir Lancelot\nclick PopupDisplayName.on_ok_click\nwait 2\nscreen\n"
+				+ "click PopupSettings.on_change_name_click\nwait 1\ninput PopupDisplayName.m_input_display_name Sir Galahad\nclick PopupDisplayName.on_ok_click\nwait 2\nquit\n");
 			Assert.Contains("m_input_display_name/label: **** it", output);
 			Assert.Contains("ScreenHome/m_label_player_name: Sir Lancelot", output);
 			Assert.Equal("Sir Lancelot", (string)player(game.server_state())["DisplayName"]);

@@ -30,13 +30,18 @@ public partial class GameServer
 		return new Dictionary<string, object> { { "leveling", leveling(player) } };
 	}
 
-	/// <summary>The player's new display name; one holding a profane word is refused (PROFANE_TEXT), the error naming it with that word masked.</summary>
+	/// <summary>
+	/// The player's new display name; one holding a profane word is refused (PROFANE_TEXT), the error naming it with that word masked, and a
+	/// change past the profile's change_max too (NOT_ALLOWED).
+	/// </summary>
 	[ServerAction("profile/name_change")]
 	private Dictionary<string, object> profile_name_change(ServerRequest request)
 	{
 		string name = request.get_string("name", string.Empty).Trim();
 		if (name.Length == 0)
 			throw request.error(ErrorCodes.INVALID_DATA, "The name is empty");
+		if (request.Player.NameChanges >= PlainData.get_int(Data.NewPlayer, "name_changes_max", 1))
+			throw request.error(ErrorCodes.NOT_ALLOWED, "No name change left");
 		string masked = string.Join(" ", name.Split(' ').Select(word => PROFANE_WORDS.Contains(word.Trim(',', '.', '!', '?').ToLowerInvariant()) ? new string('*', word.Length) : word));
 		if (masked != name)
 			throw request.error(ErrorCodes.PROFANE_TEXT, masked);
