@@ -68,16 +68,24 @@ public class ProfileSocialTests
 	}
 
 	[Fact]
-	public void background_updates_bring_pending_gems_and_pausing_schedules_local_notifications()
+	public void background_updates_bring_pending_gems_and_a_pending_quest_chest_and_pausing_schedules_local_notifications()
 	{
-		using (GameRun game = returning_player(s => player(s)["PendingCurrencies"] = JObject.Parse("{ \"grant1\": { \"type\": \"gems\", \"amount\": 50 } }")))
+		using (GameRun game = returning_player(s =>
 		{
-			string output = game.run("wait 12\nscreen\npause 1\nwait 1\nquit\n");
+			player(s)["PendingCurrencies"] = JObject.Parse("{ \"grant1\": { \"type\": \"gems\", \"amount\": 50 } }");
+			player(s)["PendingChests"] = JObject.Parse("{ \"grant2\": { \"type\": \"quest\", \"battle_token\": \"battle1\" } }");
+		}))
+		{
+			string output = game.run("wait 12\nscreen\npause 1\nwait 1\nclick WidgetChestSlotQuest.on_click\nwait 3\nquit\n");
 			Assert.Contains("WidgetGems/m_label: 150", output);
 			Assert.DoesNotContain("from NotificationsGetNotifications", output);
 			Assert.Contains("NotificationsManager: Notification00 at", output);
 			Assert.Contains("NotificationsManager: Notification00 cancelled", output);
-			Assert.Empty((JObject)player(game.server_state())["PendingCurrencies"]);
+			JObject state = player(game.server_state());
+			Assert.Empty((JObject)state["PendingCurrencies"]);
+			Assert.Empty((JObject)state["PendingChests"]);
+			// The quest chest, its objectives done by the grant, was opened.
+			Assert.Equal(JTokenType.Null, state["QuestChest"].Type);
 		}
 	}
 

@@ -30,11 +30,11 @@ public partial class GameServer
 	#endregion
 
 	#region Helpers
-	/// <summary>Whether that part changed after the time (seconds since the epoch) that the request gives for it.</summary>
+	/// <summary>Whether that part changed since the time (whole seconds since the epoch) that the request gives for it: a change within that second may have come after.</summary>
 	private static Dictionary<string, object> notification(ServerRequest request, string key, double changed_at)
 	{
 		double.TryParse(request.get_string(key, "0"), NumberStyles.Float, CultureInfo.InvariantCulture, out double seen);
-		return new Dictionary<string, object> { { "poll_route", changed_at > seen } };
+		return new Dictionary<string, object> { { "poll_route", changed_at >= seen } };
 	}
 	#endregion
 }

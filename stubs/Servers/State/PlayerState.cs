@@ -61,6 +61,8 @@ public class PlayerState
 	/// <summary>Unix time at which the next quest chest comes, once the current one is opened.</summary>
 	public double QuestChestNextTime;
 	public int RankedChestsWon;
+	/// <summary>Chests granted outside the game, by id, waiting for the client to consume them: { "type": "quest", "battle_token": token }.</summary>
+	public Dictionary<string, Dictionary<string, object>> PendingChests = new Dictionary<string, Dictionary<string, object>>();
 	#endregion
 
 	#region Shop
