@@ -195,15 +195,16 @@ public class CardsShopTests
 	}
 
 	[Fact]
-	public void a_watched_shop_video_gives_its_gems()
+	public void a_watched_shop_video_gives_its_gems_and_the_days_next_video_is_offered_in_the_same_start()
 	{
 		using (GameRun game = new GameRun())
 		{
 			returning_player(game);
-			string output = game.run(SHOP + "click WidgetProductVideoOffer.on_purchase_click\nwait 40\nscreen\nclick PopupOfferClaimReward.on_confirm_click\nwait 2\nquit\n");
+			string video = "click WidgetProductVideoOffer.on_purchase_click\nwait 40\nscreen\nclick PopupOfferClaimReward.on_confirm_click\nwait 2\n";
+			string output = game.run(SHOP + video + video + "quit\n");
 			Assert.Contains("popups: PopupOfferClaimReward", output);
 			Assert.DoesNotContain("[Exception]", output);
-			Assert.Equal(110, (int)player(game)["Currencies"]["gems"]);
+			Assert.Equal(120, (int)player(game)["Currencies"]["gems"]);
 		}
 	}
 

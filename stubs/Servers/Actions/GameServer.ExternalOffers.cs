@@ -1,7 +1,7 @@
 // Stand-in for the game server's external offer actions: the player's video and offer-wall rewards and the videos left today
 // (external_offers/get_rewards); a reward made for a shop video about to be shown (external_offers/add_reward), given once the ad network
-// confirmed it or, without that confirmation, once its auto-award time passed (external_offers/consume_rewards), or dropped where the video
-// did not show (external_offers/cancel_rewards).
+// confirmed it or, without that confirmation, once its auto-award time passed (external_offers/consume_rewards: the shop's video offer then
+// rolls to the day's next video, which the notifications poll tells), or dropped where the video did not show (external_offers/cancel_rewards).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -95,6 +95,7 @@ public partial class GameServer
 			offer["status"] = OFFER_STATUS_CONSUMED;
 			int amount = PlainData.get_int(PlainData.get_dictionary(PlainData.get_dictionary(offer, "game_data"), "rewards"), "amount");
 			player.Currencies[currency] = player.Currencies.GetValueOrDefault(currency) + amount;
+			player.ShopVideoRewardedAt = to_unix(request.Now);
 			offers[id] = offer;
 		}
 		return new Dictionary<string, object> { { "external_offers", offers }, { "currencies", currencies(player) } };

@@ -1,6 +1,8 @@
 // Stand-in for the game server's notifications poll (notifications/get_notifications): for each part of the game the client asks about with
-// the server time it last loaded it, whether it changed since (poll_route). Chests change when a chest's timer ends; the shop and the daily
-// video rewards when a new day begins; nothing else changes here but through the client's own calls.
+// the server time it last loaded it, whether it changed since (poll_route). Chests change when a chest's timer ends or a pending chest is
+// given; the shop and the daily video rewards when a new day begins, and the shop's video offer when a shop video's reward was given; nothing
+// else changes here but through the client's own calls.
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -21,7 +23,7 @@ public partial class GameServer
 			{ "notifications", new Dictionary<string, object>
 				{
 					{ "chest_info_changed", notification(request, "chests", chest_ready) },
-					{ "shop_info_changed", notification(request, "shop", day_start) },
+					{ "shop_info_changed", notification(request, "shop", Math.Max(day_start, player.ShopVideoRewardedAt)) },
 					{ "external_rewards_available", notification(request, "external_rewards", day_start) }
 				}
 			}

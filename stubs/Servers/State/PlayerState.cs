@@ -107,6 +107,8 @@ public class PlayerState
 	public string VideosDay = string.Empty;
 	/// <summary>Video placement ("shop", "chest_upgrade", ...) to the videos watched on VideosDay.</summary>
 	public Dictionary<string, int> VideosWatched = new Dictionary<string, int>();
+	/// <summary>Unix time at which a shop video's reward was last given: the shop's video offer rolls to the day's next video then.</summary>
+	public double ShopVideoRewardedAt;
 	#endregion
 
 	#region Battles
