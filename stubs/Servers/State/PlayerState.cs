@@ -61,6 +61,8 @@ public class PlayerState
 	/// <summary>Unix time at which the next quest chest comes, once the current one is opened.</summary>
 	public double QuestChestNextTime;
 	public int RankedChestsWon;
+	/// <summary>Chests granted outside the game, by id, waiting for the client to consume them: { "type": "quest", "battle_token": token }.</summary>
+	public Dictionary<string, Dictionary<string, object>> PendingChests = new Dictionary<string, Dictionary<string, object>>();
 	#endregion
 
 	#region Shop
@@ -109,6 +111,8 @@ public class PlayerState
 	public string VideosDay = string.Empty;
 	/// <summary>Video placement ("shop", "chest_upgrade", ...) to the videos watched on VideosDay.</summary>
 	public Dictionary<string, int> VideosWatched = new Dictionary<string, int>();
+	/// <summary>Unix time at which a shop video's reward was last given: the shop's video offer rolls to the day's next video then.</summary>
+	public double ShopVideoRewardedAt;
 	#endregion
 
 	#region Battles
