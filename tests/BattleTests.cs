@@ -71,6 +71,7 @@ public class BattleTests
 			Assert.StartsWith("ScreenBattleOutro", output[3]);
 			Assert.Contains("m_label_outcome_local: LABEL_WINNER", output[3]);
 			Assert.Contains("m_label_chest_type: DISPLAY_NAME_CHEST_SILVER", output[3]);
+			Assert.DoesNotContain("[Exception]", output[3]);
 			// The AI opponent's trophies are near the player's (0), so a win gives about 30.
 			JObject state = player(game);
 			int trophies = (int)state["Trophies"];
@@ -125,6 +126,7 @@ public class BattleTests
 				+ "click ScreenBattle.on_end_turn_click\nwait 30\nscreen\nclick ScreenBattleOutro.on_home_click\nwait 10\nscreen\n"
 				+ "click ScreenHome.on_find_match_primary_click\nwait 15\nscreen\nquit\n"));
 			Assert.Contains("m_label_chest_type: DISPLAY_NAME_CHEST_TUTORIAL_01", output[1]);
+			Assert.DoesNotContain("[Exception]", output[1]);
 			Assert.Contains("m_progress_bar/m_label_progress: 1/6", output[2]);
 			Assert.Contains("m_label_next_game: DISPLAY_NAME_TUTORIAL_BATTLE_02", output[2]);
 			Assert.Contains("Slot0/m_label_timer_locked: 5s", output[2]);
@@ -163,6 +165,7 @@ public class BattleTests
 			Assert.Contains("screen: ScreenActivityLog", output);
 			Assert.Contains("Battle0/m_label_result: LABEL_DEFEAT", output);
 			Assert.Contains("Battle0/m_label_player_name: Player", output);
+			Assert.Matches(@"m_widget_deck/m_label_average_mana_cost: 2\.\d", output);
 		}
 	}
 

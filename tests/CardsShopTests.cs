@@ -39,6 +39,7 @@ public class CardsShopTests
 			Assert.Contains("screen: ScreenCardCollection", output);
 			Assert.Contains("popups: PopupCardInfo", output);
 			Assert.Contains("PopupCardInfo/m_label_hp: 20", output);
+			Assert.Contains("WidgetCardUnit/m_label_name: DISPLAY_NAME_CARD_U1015", output);
 			Assert.DoesNotContain("[Exception]", output);
 		}
 	}
@@ -66,6 +67,7 @@ public class CardsShopTests
 			returning_player(game, x => x["Cards"]["U1001"]["Amount"] = 2);
 			string output = game.run(COLLECTION + "click WidgetCardSlotInventory.on_card_info_clicked\nwait 1\nclick PopupCardInfo.on_upgrade_click\nwait 3\nscreen\nquit\n");
 			Assert.Contains("screen: ScreenCardUpgrading", output);
+			Assert.Contains("ScreenCardUpgrading/m_label_name: DISPLAY_NAME_STAT_HP", output);
 			JObject state = player(game);
 			Assert.Equal(2, (int)state["Cards"]["U1001"]["Level"]);
 			Assert.Equal(0, (int)state["Cards"]["U1001"]["Amount"]);
@@ -95,6 +97,7 @@ public class CardsShopTests
 			returning_player(game, x => { x["Cards"]["U1001"]["Amount"] = 2; x["Currencies"]["soft"] = 2; });
 			string output = game.run(COLLECTION + "click WidgetCardSlotInventory.on_card_info_clicked\nwait 1\nclick PopupCardInfo.on_upgrade_click\nwait 2\nscreen\nclick PopupNotEnoughCurrency.on_soft_for_premium_click\nwait 3\nquit\n");
 			Assert.Contains("popups: PopupNotEnoughCurrency", output);
+			Assert.Contains("PopupNotEnoughCurrency/m_label_price[0]: 1\n", output);
 			JObject state = player(game);
 			Assert.Equal(2, (int)state["Cards"]["U1001"]["Level"]);
 			Assert.Equal(0, (int)state["Currencies"]["soft"]);
@@ -125,7 +128,11 @@ public class CardsShopTests
 	{
 		using (GameRun game = new GameRun())
 		{
-			returning_player(game, x => x["RankedChests"][0] = new JObject { ["ChestID"] = "c1", ["Category"] = "ranked", ["Type"] = "silver", ["Arena"] = 0, ["Index"] = "slot0", ["OpensAt"] = -1, ["BattleToken"] = "b1" });
+			returning_player(game, x =>
+			{
+				x["RankedChests"][0] = new JObject { ["ChestID"] = "c1", ["Category"] = "ranked", ["Type"] = "silver", ["Arena"] = 0, ["Index"] = "slot0", ["OpensAt"] = -1, ["BattleToken"] = "b1" };
+				x["RankedChests"][1] = new JObject { ["ChestID"] = "c2", ["Category"] = "ranked", ["Type"] = "Chest1", ["Arena"] = 0, ["Index"] = "slot1", ["OpensAt"] = 0, ["BattleToken"] = "b2" };
+			});
 			string output = game.run("wait 10\nclick WidgetChestSlotRanked.on_click\nwait 1\nclick PopupChestRanked.on_unlock_timer_click\nwait 2\nscreen\nclick WidgetChestSlotRanked.on_click\nwait 1\nclick PopupChestRanked.on_unlock_premium_click\nwait 3\nscreen\nquit\n");
 			Assert.Contains("PopupChestRanked/m_label_unlock_cost: 18", output);
 			Assert.Contains("screen: ScreenChestOpen", output);
@@ -133,6 +140,11 @@ public class CardsShopTests
 			Assert.Equal(82, (int)state["Currencies"]["gems"]);
 			Assert.InRange((int)state["Currencies"]["soft"], 115, 121);
 			Assert.Equal(JTokenType.Null, state["RankedChests"][0].Type);
+
+			// A tutorial chest, unlocked, opens to its cards.
+			string tutorial_chest = game.run("wait 10\nclick WidgetChestSlotRanked#Slot1.on_click\nwait 3\nclick ScreenChestOpen.on_background_click\nwait 3\n"
+				+ "click ScreenChestOpen.on_background_click\nwait 3\nscreen\nquit\n");
+			Assert.Contains("ScreenChestOpen/m_label_name: DISPLAY_NAME_CARD_", tutorial_chest);
 		}
 	}
 
@@ -200,8 +212,9 @@ public class CardsShopTests
 		using (GameRun game = new GameRun())
 		{
 			returning_player(game);
-			string output = game.run(SHOP + "click WidgetProductVideoOffer.on_purchase_click\nwait 40\nscreen\nclick PopupOfferClaimReward.on_confirm_click\nwait 2\nquit\n");
+			string output = game.run(SHOP + "click WidgetProductVideoOffer.on_purchase_click\nwait 40\nscreen\nclick PopupOfferClaimReward.on_confirm_click\nwait 5\nscreen\nquit\n");
 			Assert.Contains("popups: PopupOfferClaimReward", output);
+			Assert.Contains("WidgetGems/m_label: 110", output);
 			Assert.DoesNotContain("[Exception]", output);
 			Assert.Equal(110, (int)player(game)["Currencies"]["gems"]);
 		}

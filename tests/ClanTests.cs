@@ -226,9 +226,10 @@ public class ClanTests
 		{
 			returning_player(game);
 			string output = game.run(JOIN_IRON_WOLVES + "click WidgetFriendlyBattleWaiting.on_battle_clicked\nwait 8\nscreen\nclick ScreenBattle.on_surrender_click\nwait 1\n"
-				+ "click PopupSurrender.on_confirm_click\nwait 10\nclick ScreenBattleOutro.on_home_click\nwait 8\nscreen\nclick PopupClanPostBattleResults.on_confirm_click\nwait 5\nquit\n");
+				+ "click PopupSurrender.on_confirm_click\nwait 10\nclick ScreenBattleOutro.on_home_click\nwait 8\nscreen\nclick PopupClanPostBattleResults.on_confirm_click\nwait 5\nscreen\nquit\n");
 			Assert.Contains("screen: ScreenBattle\n", output);
 			Assert.Contains("PopupClanPostBattleResults/m_label_p2_name: Brakka", output);
+			Assert.DoesNotContain("PopupClanPostBattleResults", output.Split("screen: ").Last());
 			JObject iron_wolves = clan(game.server_state(), "Iron Wolves");
 			Assert.Contains(iron_wolves["Messages"], x => (string)x["main_type"] == "battle replay" && (string)x["sub_type"] == "clan friendly");
 			Assert.Empty(iron_wolves["FriendlyBattles"].Values());

@@ -59,6 +59,8 @@ public class ProfileSocialTests
 		{
 			string output = game.run("wait 8\nscreen\nclick ScreenPlayerUpgrading.on_close_button_click\nwait 3\nscreen\nquit\n");
 			Assert.Contains("screen: ScreenPlayerUpgrading", output);
+			Assert.Contains("ScreenPlayerUpgrading/m_label_player_level: 2", output);
+			Assert.Contains("ScreenPlayerUpgrading/m_label_tower_health: 20", output);
 			Assert.Contains("HUDTop/m_label_player_level: 2", output);
 			JObject state = player(game.server_state());
 			Assert.Equal(2, (int)state["Level"]);
@@ -106,6 +108,8 @@ public class ProfileSocialTests
 			Assert.Contains("WidgetPlayerProfile/m_label_player_name: Player", output);
 			Assert.Contains("WidgetPlayerProfile/m_label_wins: 4", output);
 			Assert.Contains("WidgetPlayerProfile/m_label_arena: Arena 0", output);
+			Assert.Contains("WidgetCardUnit/m_label_name: DISPLAY_NAME_CARD_U1004", output);
+			Assert.Contains("m_widget_deck/m_label_average_mana_cost: 2.2", output);
 		}
 	}
 
