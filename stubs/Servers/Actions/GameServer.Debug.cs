@@ -307,14 +307,15 @@ public partial class GameServer
 		return new Dictionary<string, object> { { "cooldown", new Dictionary<string, object>() } };
 	}
 
-	/// <summary>The pack "offer_id" would expire in "timer" seconds: refused for a pack that the shop does not offer, and for one without a timer (the stand-in's packs have none).</summary>
+	/// <summary>The pack "offer_id" expires in "timer" seconds (INVALID_DATA for a pack that the shop does not offer).</summary>
 	[ServerAction("debug/shop/set_expiration_timer")]
 	private Dictionary<string, object> debug_shop_set_expiration_timer(ServerRequest request)
 	{
 		string offer_id = request.require_string("offer_id");
-		bool offered = (PlainData.get_list(shop(request.Player, request.Now), "offers") ?? new List<object>()).Cast<Dictionary<string, object>>()
-			.Any(x => PlainData.get_string(x, "offer_id") == offer_id);
-		throw request.error(offered ? ErrorCodes.NOT_ALLOWED : ErrorCodes.INVALID_DATA, "The shop offers no pack " + offer_id + " with a timer");
+		if (!PlainData.get_list(Data.Shop, "offers").Cast<Dictionary<string, object>>().Any(x => PlainData.get_string(x, "offer_id") == offer_id))
+			throw request.error(ErrorCodes.INVALID_DATA, "The shop offers no pack " + offer_id);
+		request.Player.PackTimers[offer_id] = request.Now.AddSeconds(PlainData.get_double(request.Data, "timer"));
+		return new Dictionary<string, object> { { "shop_info", shop(request.Player, request.Now) } };
 	}
 	#endregion
 
