@@ -2520,10 +2520,7 @@ public class Battle
                 BattlePlayerType.Enemy :
                 BattlePlayerType.Local;
             m_winner = get_player(winner_type);
-            if (BattleState == BattleState.BattleEnding)
-            {
-                end_battle(false);
-            }
+            end_battle(false);
         }
     }
 }

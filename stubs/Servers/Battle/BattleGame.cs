@@ -568,9 +568,9 @@ public sealed class BattleGame
 			emit(reply, null, request, side.ID, error(result.ErrorName, result.ErrorMessage));
 			return;
 		}
-		emit(reply, game.action_payload(result), request, side.ID);
 		if (!preview)
 			after_action();
+		emit(reply, game.action_payload(result), request, side.ID);
 	}
 	#endregion
 
@@ -862,11 +862,14 @@ public sealed class BattleGame
 			return;
 		}
 		m_next_ai_step = Now + AI_STEP_SECONDS;
-		emit(reply, action_payload(result), request, side.ID);
 		after_action();
+		emit(reply, action_payload(result), request, side.ID);
 	}
 
-	/// <summary>After an applied action: a fallen tower ends the battle.</summary>
+	/// <summary>
+	/// After an applied action, before its reply: a fallen tower ends the battle. battle_over goes first, for the client ends the battle
+	/// as the tower's death begins (Battle.on_unit_action_begin_listener), with the result it has by then.
+	/// </summary>
 	private void after_action()
 	{
 		if (m_phase == Phase.Over)
