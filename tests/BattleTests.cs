@@ -125,6 +125,7 @@ public class BattleTests
 				+ "click ScreenBattle.on_end_turn_click\nwait 30\nscreen\nclick ScreenBattleOutro.on_home_click\nwait 10\nscreen\n"
 				+ "click ScreenHome.on_find_match_primary_click\nwait 15\nscreen\nquit\n"));
 			Assert.Contains("m_label_chest_type: DISPLAY_NAME_CHEST_TUTORIAL_01", output[1]);
+			Assert.Contains("m_trophy_change[0]/m_label_amount: +0\n", output[1]);
 			Assert.Contains("m_progress_bar/m_label_progress: 1/6", output[2]);
 			Assert.Contains("m_label_next_game: DISPLAY_NAME_TUTORIAL_BATTLE_02", output[2]);
 			Assert.Contains("Slot0/m_label_timer_locked: 5s", output[2]);

@@ -1654,12 +1654,13 @@ public sealed class BattleGame
 	{
 		BattleSide winning = m_sides[winner];
 		BattleSide losing = m_sides[1 - winner];
+		int winner_trophies = tie ? winning.Entrant.Trophies : GameServer.shown_winner_trophies(winning.Entrant.Trophies, losing.Entrant.Trophies, winner == 0, m_trophies);
 		return new Dictionary<string, object>
 		{
 			{ "winner_id", winning.ID },
 			{ "loser_id", losing.ID },
 			{ "tie", tie },
-			{ "winner_trophies", winning.Entrant.Trophies },
+			{ "winner_trophies", winner_trophies },
 			{ "loser_trophies", losing.Entrant.Trophies },
 			{ "battle_duration", (long)Math.Round(Math.Max(0f, Now - m_started_time)) },
 			{ "battle_last_round", m_round },
@@ -1672,6 +1673,8 @@ public sealed class BattleGame
 	private int m_last_winner;
 	private bool m_last_tie;
 	private string m_finish_reason = string.Empty;
+	/// <summary>The trophies the game server gave or took for the battle (GameServer.battle_finished).</summary>
+	private int m_trophies;
 
 	/// <summary>The rounds ran out: the side whose tower stands higher wins; equal towers tie.</summary>
 	private void finish_by_towers()
@@ -1719,7 +1722,7 @@ public sealed class BattleGame
 		m_match.IsOver = true;
 		try
 		{
-			m_server.battle_finished(m_match, outcome);
+			m_trophies = m_server.battle_finished(m_match, outcome);
 		}
 		catch (Exception exception)
 		{

@@ -25,14 +25,15 @@ public partial class GameServer
 	#region Public
 	/// <summary>
 	/// A battle ended: the player's rewards go into their state, and the reward entry that battles/get_battle_status hands over
-	/// ({ "reward": { ... }, "cardInventory": { ... } }) is kept under the battle's token. The player's match is over.
+	/// ({ "reward": { ... }, "cardInventory": { ... } }) is kept under the battle's token. The player's match is over. Returns the
+	/// trophies the player won or lost.
 	/// </summary>
-	public void battle_finished(BattleMatch match, BattleOutcome outcome)
+	public int battle_finished(BattleMatch match, BattleOutcome outcome)
 	{
 		lock (m_lock)
 		{
 			if (match.Player.GCID == null || !State.Players.TryGetValue(match.Player.GCID, out PlayerState player))
-				return;
+				return 0;
 			DateTime now = Now;
 			reset_daily_battle_counts(player, now);
 			bool ranked = match.BattleType == BattleMatch.TYPE_RANKED;
@@ -148,6 +149,7 @@ public partial class GameServer
 			if (player.MatchToken == match.Token)
 				player.MatchToken = null;
 			save_state();
+			return trophies;
 		}
 	}
 
@@ -186,6 +188,18 @@ public partial class GameServer
 	{
 		double difference = trophies - opponent_trophies;
 		return (int)Math.Round(60 / (1 + Math.Exp(TROPHY_COEFFICIENT * difference)), MidpointRounding.AwayFromZero);
+	}
+
+	/// <summary>
+	/// The winner's trophy count for battle_over, from which the client works out the trophy change (Battle.TrophyDelta, by the formulas
+	/// above): the winner's own count, raised until the formula gives the change the player was given (none outside ranked battles, a
+	/// loss no greater than the trophies held).
+	/// </summary>
+	public static int shown_winner_trophies(int winner_trophies, int loser_trophies, bool player_won, int trophies)
+	{
+		while ((player_won ? win_trophy_delta(winner_trophies, loser_trophies) : loss_trophy_delta(loser_trophies, winner_trophies)) > Math.Abs(trophies))
+			winner_trophies++;
+		return winner_trophies;
 	}
 
 	/// <summary>The trophies a loss costs (BattleManager.calculate_loss_trophy_delta with the game's AB defaults).</summary>
