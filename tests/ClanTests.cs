@@ -226,9 +226,14 @@ public class ClanTests
 		{
 			returning_player(game);
 			string output = game.run(JOIN_IRON_WOLVES + "click WidgetFriendlyBattleWaiting.on_battle_clicked\nwait 8\nscreen\nclick ScreenBattle.on_surrender_click\nwait 1\n"
-				+ "click PopupSurrender.on_confirm_click\nwait 10\nclick ScreenBattleOutro.on_home_click\nwait 8\nscreen\nclick PopupClanPostBattleResults.on_confirm_click\nwait 5\nquit\n");
+				+ "click PopupSurrender.on_confirm_click\nwait 10\nscreen\nclick ScreenBattleOutro.on_home_click\nwait 8\nscreen\nclick PopupClanPostBattleResults.on_confirm_click\nwait 5\nscreen\nquit\n");
 			Assert.Contains("screen: ScreenBattle\n", output);
+			// A friendly battle gives and takes no trophies.
+			Assert.Contains("m_trophy_change[0]/m_label_amount: +0\n", output);
 			Assert.Contains("PopupClanPostBattleResults/m_label_p2_name: Brakka", output);
+			// The posted result shows in the chat as a battle entry between the two players.
+			Assert.Contains("WidgetChatFriendlyBattle/m_label_p1_clan_name: Iron Wolves\n", output);
+			Assert.Contains("WidgetChatFriendlyBattle/m_label_p1_display_name: Player\n", output);
 			JObject iron_wolves = clan(game.server_state(), "Iron Wolves");
 			Assert.Contains(iron_wolves["Messages"], x => (string)x["main_type"] == "battle replay" && (string)x["sub_type"] == "clan friendly");
 			Assert.Empty(iron_wolves["FriendlyBattles"].Values());

@@ -71,18 +71,11 @@ public partial class GameServer
 		{
 			bool is_creator = PlainData.get_string(PlainData.get_dictionary(battle.Value, "creator"), "player_tag") == player.PlayerTag;
 			PlayerState opponent = find_player_by_tag(PlainData.get_string(PlainData.get_dictionary(battle.Value, is_creator ? "opponent" : "creator"), "player_tag"));
-			Dictionary<string, object> result = new Dictionary<string, object>
-			{
-				{ "battle_token", battle.Key },
-				{ "battle_ended", to_unix(request.Now) },
-				{ "result", PlainData.get_string(battle.Value, "result") },
-				{ "player_name", display_name(player) },
-				{ "opponent_name", opponent != null ? display_name(opponent) : string.Empty },
-				{ "clan_name", clan.Name },
-				{ "opponent_clan_name", clan.Name },
-				{ "clan_icon_id", clan.Icon },
-				{ "opponent_clan_icon_id", clan.Icon }
-			};
+			// The finished battle as the player's battle history recorded it (names with tags, towers, decks), as BattleInfo reads it.
+			Dictionary<string, object> played = player.BattleHistory.LastOrDefault(x => PlainData.get_string(x, "battle_token") == battle.Key);
+			Dictionary<string, object> result = (Dictionary<string, object>)ServerJson.copy(played ?? new Dictionary<string, object> { { "battle_token", battle.Key } });
+			result["clan_icon_id"] = clan.Icon;
+			result["opponent_clan_icon_id"] = clan.Icon;
 			add_clan_message(clan, "battle replay", "clan friendly", player, opponent, ServerJson.write(result), request.Now);
 		}
 		return new Dictionary<string, object>();
