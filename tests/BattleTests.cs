@@ -35,6 +35,12 @@ public class BattleTests
 		return Regex.Split(output, "screen: ");
 	}
 
+	/// <summary>The battle widgets' lines of a screen (units and towers, their hp, the mana), in order.</summary>
+	private static string[] board(string screen)
+	{
+		return screen.Split('\n').Where(x => x.Contains("WidgetBoard") || x.Contains("m_hp_bar") || x.Contains("WidgetMana")).OrderBy(x => x).ToArray();
+	}
+
 	private static JObject player(GameRun game)
 	{
 		return (JObject)((JObject)game.server_state()["Players"]).Properties().First().Value;
@@ -113,6 +119,10 @@ public class BattleTests
 			Assert.StartsWith("ScreenHome\npopups: PopupRejoinGame", output[1]);
 			Assert.StartsWith("ScreenBattle\n", output[2]);
 			Assert.Contains("WidgetBoardUnitInfo/m_label_attack_damage: 10", output[2]);
+			// The program quits mid-battle: its next start rejoins the same board (units, hp, mana, round, whose turn).
+			string restart = screens(game.run("wait 10\nscreen\nquit\n"))[1];
+			Assert.StartsWith("ScreenBattle\n", restart);
+			Assert.Equal(board(output[2]), board(restart));
 		}
 	}
 

@@ -1,9 +1,12 @@
 // Stand-in for the battle server's view of a card (no game type): one card of Data/cards.json at one level, its stats read from the
-// per-level arrays of its definition (the last entry stands for the levels past it).
+// per-level arrays of its definition (the last entry stands for the levels past it). The saved state keeps its id and level.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
+[JsonConverter(typeof(BattleCard.StateConverter))]
 public sealed class BattleCard
 {
 	#region Constants
@@ -192,6 +195,23 @@ public sealed class BattleCard
 			return at_level(value, Level, 0);
 		}
 		return at_level(amounts, Level, 0);
+	}
+	#endregion
+
+	#region Types
+	/// <summary>A card in the saved state: { "id", "level" }, its definition read again from the card data.</summary>
+	private sealed class StateConverter : JsonConverter<BattleCard>
+	{
+		public override void WriteJson(JsonWriter writer, BattleCard value, JsonSerializer serializer)
+		{
+			new JObject { ["id"] = value.ID, ["level"] = value.Level }.WriteTo(writer);
+		}
+
+		public override BattleCard ReadJson(JsonReader reader, Type objectType, BattleCard existingValue, bool hasExistingValue, JsonSerializer serializer)
+		{
+			JObject card = JObject.Load(reader);
+			return new BattleCard((string)card["id"], (int)card["level"], GameServer.Instance.Data.get_card((string)card["id"]));
+		}
 	}
 	#endregion
 }

@@ -1,14 +1,18 @@
 // Stand-in for one battle of the game's battle server (no game type): the 7x5 board with each side's tower and units, the sides' hands
 // and mana, the mulligan, the rounds and turns with their timer (on the engine's simulated time), and the rules that the client's events
 // are applied by (card plays, unit moves and attacks, the mana coin, turn ends, resigning); it answers each event with the server events
-// that the client's Battle handles, plays the AI's turns, and ends with battle_over once a tower falls or the rounds run out.
+// that the client's Battle handles, plays the AI's turns, and ends with battle_over once a tower falls or the rounds run out. The game
+// server's saved state keeps it as it stands after each event it sends.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Text;
+using Newtonsoft.Json;
 using UnityEngine;
 
+[JsonObject(MemberSerialization.Fields)]
 public sealed class BattleGame
 {
 	#region Constants
@@ -85,9 +89,9 @@ public sealed class BattleGame
 	#endregion
 
 	#region Fields
-	private readonly BattleMatch m_match;
-	private readonly GameServer m_server;
-	private readonly System.Random m_random;
+	private BattleMatch m_match;
+	[JsonIgnore] private readonly GameServer m_server;
+	[JsonIgnore] private readonly System.Random m_random;
 	/// <summary>0: the player, 1: the opponent.</summary>
 	private BattleSide[] m_sides = new BattleSide[2];
 	/// <summary>The units on the board (towers included) by id; a dead unit leaves it.</summary>
@@ -115,7 +119,9 @@ public sealed class BattleGame
 	private bool m_force_loot;
 	private bool m_has_started;
 	private bool m_is_copy;
-	private SocketSession m_session;
+	/// <summary>The battle's clock when the saved state last took it.</summary>
+	private float m_saved_time;
+	[JsonIgnore] private SocketSession m_session;
 	private readonly List<Dictionary<string, object>> m_loot = new List<Dictionary<string, object>>();
 	#endregion
 
@@ -157,6 +163,14 @@ public sealed class BattleGame
 			m_units[tower.ID] = tower;
 			m_tower_start_hp[side] = hp;
 		}
+	}
+
+	/// <summary>A battle read back from the saved state, in a later start of the program.</summary>
+	[JsonConstructor]
+	private BattleGame()
+	{
+		m_server = GameServer.Instance;
+		m_random = new System.Random();
 	}
 
 	private BattleGame(BattleGame original)
@@ -223,6 +237,26 @@ public sealed class BattleGame
 	private float Now
 	{
 		get { return Time.time; }
+	}
+	#endregion
+
+	#region Saved state
+	[OnSerializing]
+	private void on_serializing(StreamingContext context)
+	{
+		m_saved_time = Now;
+	}
+
+	/// <summary>The engine's clock began again with the program: the battle's times move with it, so that its timers have the time left they had.</summary>
+	[OnDeserialized]
+	private void on_deserialized(StreamingContext context)
+	{
+		float shift = Now - m_saved_time;
+		m_started_time += shift;
+		m_mulligan_end_time = m_mulligan_end_time >= 0f ? m_mulligan_end_time + shift : m_mulligan_end_time;
+		m_turn_end_time = m_turn_end_time >= 0f ? m_turn_end_time + shift : m_turn_end_time;
+		m_resume_deadline = m_resume_deadline >= 0f ? m_resume_deadline + shift : m_resume_deadline;
+		m_next_ai_step = m_next_ai_step >= 0f ? m_next_ai_step + shift : m_next_ai_step;
 	}
 	#endregion
 
@@ -1838,7 +1872,10 @@ public sealed class BattleGame
 	/// <summary>Sends an event to the player's client: { name, data, request (the client's, echoed), triggered_by, err }.</summary>
 	private void emit(string event_name, Dictionary<string, object> data, Dictionary<string, object> request = null, string triggered_by = null, Dictionary<string, object> err = null)
 	{
-		if (m_is_copy || m_session == null || !m_session.IsConnected)
+		if (m_is_copy)
+			return;
+		m_server.battle_changed();
+		if (m_session == null || !m_session.IsConnected)
 			return;
 		Dictionary<string, object> message = new Dictionary<string, object>
 		{

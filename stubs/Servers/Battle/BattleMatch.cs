@@ -1,9 +1,11 @@
 // Stand-in for the battle server's record of one match (no game type): what matchmaking agreed (the match token that names it, the
 // battle server's token, the battle type and mode, the tutorial, the arena, the player and the opponent found for them), the battle
-// played for it once the player connects, and whether it is over.
+// played for it once the player connects, and whether it is over. The game server's saved state keeps it while it lives.
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
+[JsonObject(MemberSerialization.Fields, IsReference = true)]
 public sealed class BattleMatch
 {
 	#region Constants

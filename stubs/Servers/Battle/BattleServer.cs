@@ -1,8 +1,9 @@
 // Stand-in for the game's battle server (a Socket.IO server; no game type): the matches that matchmaking (GameServer.MatchMaking) made,
-// by match token, and the socket side registered through ServerStandIns at the battle URL of EnvironmentManager's environment. A client
-// connects with its match token, server token and player id (the query of BattleManager.connect_to_battle); the match's battle
-// (BattleGame) then answers its events. Time is the engine's simulated time: a hidden object's Update (BattleServerClock) drives the
-// battles' timers and the AI, as the transport's own pump delivers the messages.
+// by match token (kept in the game server's saved state, so that a battle outlives a start of the program), and the socket side
+// registered through ServerStandIns at the battle URL of EnvironmentManager's environment. A client connects with its match token,
+// server token and player id (the query of BattleManager.connect_to_battle); the match's battle (BattleGame) then answers its events.
+// Time is the engine's simulated time: a hidden object's Update (BattleServerClock) drives the battles' timers and the AI, as the
+// transport's own pump delivers the messages.
 //
 // Start: BattleServer.register("http://127.0.0.1:3000") (the battle_url of src/Resources/Environments.json), beside GameServer.register.
 using System;
@@ -24,9 +25,14 @@ public static class BattleServer
 	#endregion
 
 	#region Fields
-	private static readonly Dictionary<string, BattleMatch> s_matches = new Dictionary<string, BattleMatch>();
 	private static BattleServerClock s_clock;
-	private static bool s_had_clock;
+	#endregion
+
+	#region Properties
+	private static Dictionary<string, BattleMatch> Matches
+	{
+		get { return GameServer.Instance.State.Matches; }
+	}
 	#endregion
 
 	#region Public
@@ -37,18 +43,18 @@ public static class BattleServer
 		ServerStandIns.register_socket_server(battle_url, on_connect);
 	}
 
-	/// <summary>The live match with that token (made by matchmaking in this run of the program), or null.</summary>
+	/// <summary>The live match with that token (made by matchmaking in this run of the program or an earlier one), or null.</summary>
 	public static BattleMatch find_match(string token)
 	{
 		ensure_clock();
-		return !string.IsNullOrEmpty(token) && s_matches.TryGetValue(token, out BattleMatch match) ? match : null;
+		return !string.IsNullOrEmpty(token) && Matches.TryGetValue(token, out BattleMatch match) ? match : null;
 	}
 
 	public static void add_match(BattleMatch match)
 	{
 		ensure_clock();
 		match.CreatedTime = Time.time;
-		s_matches[match.Token] = match;
+		Matches[match.Token] = match;
 	}
 
 	/// <summary>Forgets a match; a battle still connected hears cancel_match first.</summary>
@@ -56,7 +62,7 @@ public static class BattleServer
 	{
 		if (match == null)
 			return;
-		s_matches.Remove(match.Token);
+		Matches.Remove(match.Token);
 		if (match.Game != null && !match.Game.IsOver)
 			match.Game.cancel();
 	}
@@ -65,7 +71,7 @@ public static class BattleServer
 	public static List<BattleMatch> matches_of(string gc_id)
 	{
 		ensure_clock();
-		return s_matches.Values.Where(x => x.Player.GCID == gc_id).OrderByDescending(x => x.Created).ToList();
+		return Matches.Values.Where(x => x.Player.GCID == gc_id).OrderByDescending(x => x.Created).ToList();
 	}
 	#endregion
 
@@ -76,34 +82,28 @@ public static class BattleServer
 	/// </summary>
 	internal static void tick()
 	{
-		foreach (BattleMatch match in s_matches.Values.ToList())
+		foreach (BattleMatch match in Matches.Values.ToList())
 		{
 			if (match.Game == null)
 			{
 				if (Time.time - match.CreatedTime > CONNECT_TIMEOUT_SECONDS)
-					s_matches.Remove(match.Token);
+					Matches.Remove(match.Token);
 				continue;
 			}
 			match.Game.tick();
 			if (match.IsOver && !match.Game.IsConnected)
-				s_matches.Remove(match.Token);
+				Matches.Remove(match.Token);
 		}
 	}
 
-	/// <summary>
-	/// Makes the hidden clock object where the scene has none. A clock that is gone went with Engine.reset (a new start of the program):
-	/// the matches of that run are dropped with it.
-	/// </summary>
+	/// <summary>Makes the hidden clock object where the scene has none (a clock that is gone went with Engine.reset, a new start of the program).</summary>
 	private static void ensure_clock()
 	{
 		if (s_clock != null)
 			return;
-		if (s_had_clock)
-			s_matches.Clear();
 		GameObject game_object = new GameObject("BattleServerClock");
 		Object.DontDestroyOnLoad(game_object);
 		s_clock = game_object.AddComponent<BattleServerClock>();
-		s_had_clock = true;
 	}
 
 	/// <summary>A client connected: its match and battle take it, or it hears connection_event with an error and is let go.</summary>

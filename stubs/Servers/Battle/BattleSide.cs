@@ -2,7 +2,9 @@
 // its board side, its cards (the hand, the draw pile that played and mulliganed cards go under, the tower card) and its mana, mana
 // coin and tower card uses this turn.
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
+[JsonObject(MemberSerialization.Fields)]
 public sealed class BattleSide
 {
 	#region Constants

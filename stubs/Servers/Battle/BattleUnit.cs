@@ -1,7 +1,9 @@
 // Stand-in for the battle server's record of one unit on the board (no game type): a troop spawned by a unit card, or a side's tower
 // (made from its tower card), with its hit points, attack, moves and attacks left this turn and the buffs on it.
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
+[JsonObject(MemberSerialization.Fields)]
 public sealed class BattleUnit
 {
 	#region Constants

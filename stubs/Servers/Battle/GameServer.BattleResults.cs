@@ -153,6 +153,13 @@ public partial class GameServer
 		}
 	}
 
+	/// <summary>A battle moved on: the saved state takes the battle server's matches as they stand (the real battle server plays on while the device restarts).</summary>
+	public void battle_changed()
+	{
+		lock (m_lock)
+			save_state();
+	}
+
 	/// <summary>
 	/// Chooses the loot that the player's first kill in the match drops: a card of their arenas (as many copies as their arena's loot
 	/// gives of its rarity) and the arena's loot gold — while the day's loot drops are under the arena's limit, or always when forced.

@@ -1,4 +1,4 @@
-// Stand-in for the game servers' database: the accounts, the players' game data and the clans, saved as one JSON file.
+// Stand-in for the game servers' database: the accounts, the players' game data, the clans and the battle server's live matches, saved as one JSON file.
 using System.Collections.Generic;
 
 public class ServerState
@@ -11,4 +11,6 @@ public class ServerState
 	public Dictionary<string, ClanState> Clans = new Dictionary<string, ClanState>();
 	/// <summary>The clans and clan mates of Data/clans.json have been made.</summary>
 	public bool ClanMatesMade;
+	/// <summary>The battle server's live matches by token: the real battle server plays on while the device restarts.</summary>
+	public Dictionary<string, BattleMatch> Matches = new Dictionary<string, BattleMatch>();
 }
