@@ -35,6 +35,12 @@ public class BattleTests
 		return Regex.Split(output, "screen: ");
 	}
 
+	/// <summary>The battle widgets' lines of a screen (units and towers, their hp, the mana), in order.</summary>
+	private static string[] board(string screen)
+	{
+		return screen.Split('\n').Where(x => x.Contains("WidgetBoard") || x.Contains("m_hp_bar") || x.Contains("WidgetMana")).OrderBy(x => x).ToArray();
+	}
+
 	private static JObject player(GameRun game)
 	{
 		return (JObject)((JObject)game.server_state()["Players"]).Properties().First().Value;
@@ -114,6 +120,10 @@ public class BattleTests
 			Assert.StartsWith("ScreenHome\npopups: PopupRejoinGame", output[1]);
 			Assert.StartsWith("ScreenBattle\n", output[2]);
 			Assert.Contains("WidgetBoardUnitInfo/m_label_attack_damage: 10", output[2]);
+			// The program quits mid-battle: its next start rejoins the same board (units, hp, mana, round, whose turn).
+			string restart = screens(game.run("wait 10\nscreen\nquit\n"))[1];
+			Assert.StartsWith("ScreenBattle\n", restart);
+			Assert.Equal(board(output[2]), board(restart));
 		}
 	}
 
@@ -127,6 +137,7 @@ public class BattleTests
 				+ "click ScreenHome.on_find_match_primary_click\nwait 15\nscreen\nquit\n"));
 			Assert.Contains("m_label_chest_type: DISPLAY_NAME_CHEST_TUTORIAL_01", output[1]);
 			Assert.DoesNotContain("[Exception]", output[1]);
+			Assert.Contains("m_trophy_change[0]/m_label_amount: +0\n", output[1]);
 			Assert.Contains("m_progress_bar/m_label_progress: 1/6", output[2]);
 			Assert.Contains("m_label_next_game: DISPLAY_NAME_TUTORIAL_BATTLE_02", output[2]);
 			Assert.Contains("Slot0/m_label_timer_locked: 5s", output[2]);
