@@ -278,6 +278,8 @@ namespace UnityEngine
 		public string idle = "";
 		/// <summary>The types of the controller's StateMachineBehaviours: each hears every state entered and left.</summary>
 		public List<string> behaviours = new List<string>();
+		/// <summary>The names of the controller's parameters (its triggers among them), which Animator.parameters reports.</summary>
+		public List<string> parameters = new List<string>();
 
 		[Serializable]
 		public class State
@@ -349,7 +351,10 @@ namespace UnityEngine
 		public AnimatorCullingMode cullingMode { get; set; }
 		public float speed { get; set; } = 1f;
 		public bool isInitialized { get { return gameObject != null && gameObject.activeInHierarchy; } }
-		public AnimatorControllerParameter[] parameters { get { return new AnimatorControllerParameter[0]; } }
+		public AnimatorControllerParameter[] parameters
+		{
+			get { return m_Controller != null ? m_Controller.parameters.ConvertAll(x => new AnimatorControllerParameter { nameHash = StringToHash(x) }).ToArray() : new AnimatorControllerParameter[0]; }
+		}
 
 		/// <summary>The name's hash as Unity computes it (CRC-32 of its UTF-8 bytes), so that the hashes the scripts keep as constants name the same states.</summary>
 		public static int StringToHash(string name)
@@ -457,11 +462,21 @@ namespace UnityEngine
 					continue;
 				if (transition.trigger.Length > 0)
 					m_parameters[StringToHash(transition.trigger)] = false;
-				Play(transition.to);
+				transition_to(transition.to);
 				return;
 			}
 			if (m_state_time >= length && m_Controller.idle.Length > 0 && m_state_hash != StringToHash(m_Controller.idle))
-				Play(m_Controller.idle);
+				transition_to(m_Controller.idle);
+		}
+
+		/// <summary>A transition takes the animator to that state: as in Unity, the behaviours hear the new state entered before the old one left.</summary>
+		private void transition_to(string state_name)
+		{
+			AnimatorStateInfo left = new AnimatorStateInfo { fullPathHash = m_state_hash, shortNameHash = m_state_hash, normalizedTime = 1f };
+			m_in_state = false;
+			Play(state_name);
+			foreach (StateMachineBehaviour behaviour in behaviours().ToArray())
+				behaviour.OnStateExit(this, left, 0);
 		}
 
 		/// <summary>The enabled animators run each frame, after the scripts' Update and coroutines (see Engine.step).</summary>

@@ -1282,8 +1282,7 @@ public enum UnitDamageType
     All = 1,
     Troop = 2,
     Tower = 3,
-    Aerial = 4,
-    Spawner = 5
+    Aerial = 4
 }
 
 public enum UnitType

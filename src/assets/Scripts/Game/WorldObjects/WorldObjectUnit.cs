@@ -1053,7 +1053,7 @@ public class WorldObjectUnit : WorldObjectBase
 		BattleEventModifyProperty action_property_modification = CurrentAction as BattleEventModifyProperty;
 		Unit.apply_property_modification(action_property_modification);
 
-		if(action_property_modification.AnimationType != UnitAnimStateType.Flinch || has_animation_parameter(ANIM_TRIGGER_ON_FLINCH) == false)
+		if(action_property_modification.AnimationType != UnitAnimStateType.Flinch)
 		{
 			action_property_modification.complete();
 		}
