@@ -188,9 +188,13 @@ public class BattleTests
 			Assert.True((int)state["BattlesWon"] >= 2);
 			Assert.True((int)state["BattlesLost"] >= 1);
 			int battles = ((JArray)state["BattleHistory"]).Count;
-			// The client AI plays whole battles (a few minutes each) on its own, once the player closed the level up screen of the wins.
-			game.run("wait 10\nclick ScreenPlayerUpgrading.on_close_button_click\nwait 2\nclick AutomationManager.set ClientAI\nclick AutomationManager.set BattleRewardCycle\nwait 400\nquit\n");
-			Assert.True(((JArray)player(game)["BattleHistory"]).Count > battles);
+			int loot = (int)state["DailyLootDropped"];
+			// The client AI plays whole battles (a few minutes each) on its own, once the player closed the level up screen of the wins:
+			// its cards reach the board and its units fight (the loot of a kill of theirs), turn after turn until a battle ends.
+			game.run("wait 10\nclick ScreenPlayerUpgrading.on_close_button_click\nwait 2\nclick AutomationManager.set ClientAI\nclick AutomationManager.set BattleRewardCycle\nwait 800\nquit\n");
+			state = player(game);
+			Assert.True(((JArray)state["BattleHistory"]).Count > battles);
+			Assert.True((int)state["DailyLootDropped"] > loot);
 		}
 	}
 }

@@ -336,6 +336,16 @@ public partial class AutomationManager : MonoBehaviourSingleton<AutomationManage
 						}
 					}
 				}
+				else
+				{
+					// a unit that can act attacks its first target, directly or after a move, before the hand is played
+					UnitBase unit = available_units[0];
+					IntVector2 target_position = unit.ValidAttackPositions.Concat(unit.ValidMoveAttackPositions.Select(x => x.AttackPosition)).FirstOrDefault();
+
+					battle.attack_unit(unit, target_position != null ? battle.Map.get_unit_on_position(target_position) : null);
+
+					yield return null;
+				}
 			}
 		}
 	}

@@ -107,10 +107,10 @@ public class BattlePlayer
 		get { return BoardSide == BoardSide.Right ? BattleHalf.Enemy : BattleHalf.Local; }
 	}
 
-	/// <summary>Whether the player can not act now: not their turn, or the turn is not idle (an action is pending, the turn is ending, the battle is over).</summary>
+	/// <summary>Whether this client can play no more for the player this turn: not the local player, not their turn, or their turn is ending or over (ended or timed out), or the battle is ending.</summary>
 	public bool IsLocked
 	{
-		get { return m_battle == null || m_battle.PlayerActive != this || m_battle.BattleState != BattleState.TurnIdle; }
+		get { return m_battle == null || BattlePlayerType != BattlePlayerType.Local || m_battle.PlayerActive != this || m_battle.BattleState >= BattleState.TurnEnding; }
 	}
 	#endregion
 
