@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-/// <summary>B1 find a match or cancel, B2 a battle to its rewards, B3 reconnect, B4 tutorials, B5 training, B6 battle history, D3 debug commands, D4 automation.</summary>
+/// <summary>B1 find a match or cancel, B2 a battle to its rewards, B3 reconnect, B4 tutorials and onboarding, B5 training, B6 battle history, D3 debug commands, D4 automation.</summary>
 public class BattleTests
 {
 	private const string SKIP_TUTORIALS = "wait 1\nclick TutorialManager.debug_toggle_all_tutorials true\nwait 5\nquit\n";
@@ -117,21 +117,31 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void a_new_player_wins_the_first_tutorial_its_chest_and_moves_on_to_the_second()
+	public void a_new_player_wins_the_tutorials_their_chests_and_the_onboarding_to_its_award_then_starts_at_home()
 	{
 		using (GameRun game = new GameRun())
 		{
-			string[] output = screens(game.run("wait 20\nclick WidgetMulligan.on_confirm_clicked\nwait 10\nclick Battle.debug_set_round 9\nwait 1\n"
-				+ "click ScreenBattle.on_end_turn_click\nwait 30\nscreen\nclick ScreenBattleOutro.on_home_click\nwait 10\nscreen\n"
-				+ "click ScreenHome.on_find_match_primary_click\nwait 15\nscreen\nquit\n"));
+			// A tutorial battle from its mulligan, won when the rounds run out; its tutorial chest unlocked (5 s) and opened tap by tap.
+			const string TUTORIAL = "click WidgetMulligan.on_confirm_clicked\nwait 10\nclick Battle.debug_set_round 9\nwait 1\nclick ScreenBattle.on_end_turn_click\nwait 30\n";
+			string chest = "click WidgetChestSlotRanked#Slot0.on_click\nwait 1\nclick PopupChestRanked.on_unlock_timer_click\nwait 7\nclick WidgetChestSlotRanked#Slot0.on_click\nwait 3\n"
+				+ string.Concat(Enumerable.Repeat("click ScreenChestOpen.on_background_click\nwait 2\n", 8));
+			string next = "click ScreenHome.on_find_match_primary_click\nwait 15\n" + TUTORIAL + "click ScreenBattleOutro.on_home_click\nwait 10\n";
+			string[] output = screens(game.run("wait 20\n" + TUTORIAL + "screen\nclick ScreenBattleOutro.on_home_click\nwait 10\nscreen\n" + chest
+				+ "click ScreenHome.on_find_match_primary_click\nwait 15\nscreen\n" + TUTORIAL + "click ScreenBattleOutro.on_home_click\nwait 10\n" + chest
+				+ next + chest + next + chest + next + chest + next + "input PopupDisplayName.m_input_display_name Bob\nclick PopupDisplayName.on_ok_click\nwait 3\n"
+				+ "click TutorialPermissions.complete\nwait 3\nscreen\nclick TutorialUnlockedMultiplayer.on_confirm_click\nwait 5\nquit\n"));
 			Assert.Contains("m_label_chest_type: DISPLAY_NAME_CHEST_TUTORIAL_01", output[1]);
 			Assert.Contains("m_progress_bar/m_label_progress: 1/6", output[2]);
 			Assert.Contains("m_label_next_game: DISPLAY_NAME_TUTORIAL_BATTLE_02", output[2]);
 			Assert.Contains("Slot0/m_label_timer_locked: 5s", output[2]);
 			Assert.StartsWith("ScreenBattle\n", output[3]);
+			Assert.Contains("TutorialUnlockedMultiplayer/m_label_reward: 50", output[4]);
 			JObject state = player(game);
-			Assert.True((bool)state["Ftue"]["TutorialManager::TutorialBattle01"]);
-			Assert.Equal("Chest1", (string)state["RankedChests"][0]["Type"]);
+			foreach (string tutorial in new[] { "Battle06", "UnlockChest", "DisplayName", "Permissions", "UnlockedMultiplayer" })
+				Assert.True((bool)state["Ftue"]["TutorialManager::Tutorial" + tutorial]);
+			Assert.Equal(150, (int)state["Currencies"]["gems"]);
+			// A start after the onboarding lands on the home screen.
+			Assert.StartsWith("ScreenHome\n", screens(game.run("wait 15\nscreen\nquit\n"))[1]);
 		}
 	}
 

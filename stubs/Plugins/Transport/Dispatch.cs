@@ -1,5 +1,5 @@
 // Stand-in for the GC framework's REST transport (Dispatch): sends each request as JSON to the server stand-in registered for its URL (ServerStandIns)
-// and calls back with the parsed reply on a later frame. An URL with no server gets no answer (the game's own timeout handles it).
+// and calls back with the parsed reply after a network's round trip. An URL with no server gets no answer (the game's own timeout handles it).
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -7,6 +7,9 @@ using UnityEngine;
 
 public class Dispatch
 {
+	// A network's round trip, a few frames: a reply never comes back before what the game shows on the frame after its request (a screen's
+	// show completing), as with a real server.
+	private const float ROUND_TRIP_SECONDS = 0.05f;
 	// The request fields that name the player and the session; the framework's other services (AchievementsManager) send them along too.
 	private static readonly string[] SESSION_KEYS = { "advertiser_id", "vendor_id", "gc_id", "session_token", "client_session" };
 
@@ -81,6 +84,6 @@ public class Dispatch
 			}
 			if (callback != null)
 				callback(reply);
-		});
+		}, ROUND_TRIP_SECONDS);
 	}
 }
