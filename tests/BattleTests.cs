@@ -64,18 +64,21 @@ public class BattleTests
 		{
 			string[] output = screens(game.run(string.Format(RANKED, "U1001,S1002,U1002,U1003") + "screen\nclick WidgetCardBase@Anchor0.play_card 0,2\nwait 2\n"
 				+ "click Battle.move_unit 0,2 2,2\nwait 2\nclick ScreenBattle.on_end_turn_click\nwait 40\nscreen\nclick Battle.debug_set_unit_health_one 5,2\n"
-				+ "click Battle.debug_set_player_mana 10\nwait 2\nclick WidgetCardBase@Anchor1.play_card 5,2\nwait 3\nclick ScreenBattleOutro.on_skip_animation_click\n"
+				+ "click Battle.debug_set_player_mana 10\nwait 2\nscreen\nclick WidgetCardBase@Anchor1.play_card 5,2\nwait 3\nclick ScreenBattleOutro.on_skip_animation_click\n"
 				+ "wait 4\nscreen\nclick ScreenBattleOutro.on_home_click\nwait 10\nquit\n"));
 			Assert.Contains("WidgetManaLocal/m_label_mana_max: 1", output[1]);
 			Assert.Contains("WidgetManaLocal/m_label_mana_max: 2", output[2]);
-			Assert.StartsWith("ScreenBattleOutro", output[3]);
-			Assert.Contains("m_label_outcome_local: LABEL_WINNER", output[3]);
-			Assert.Contains("m_label_chest_type: DISPLAY_NAME_CHEST_SILVER", output[3]);
+			// The debug commands change the battle on the server: the player's mana, the enemy tower's health.
+			Assert.Contains("WidgetManaLocal/m_label_mana_current: 10", output[3]);
+			Assert.Contains("m_hp_bar/m_label_progress: 1\n", output[3]);
+			Assert.StartsWith("ScreenBattleOutro", output[4]);
+			Assert.Contains("m_label_outcome_local: LABEL_WINNER", output[4]);
+			Assert.Contains("m_label_chest_type: DISPLAY_NAME_CHEST_SILVER", output[4]);
 			// The AI opponent's trophies are near the player's (0), so a win gives about 30.
 			JObject state = player(game);
 			int trophies = (int)state["Trophies"];
 			Assert.InRange(trophies, 20, 40);
-			Assert.Contains("m_trophy_change[0]/m_label_amount: +" + trophies + "\n", output[3]);
+			Assert.Contains("m_trophy_change[0]/m_label_amount: +" + trophies + "\n", output[4]);
 			Assert.Equal("silver", (string)state["RankedChests"][0]["Type"]);
 			Assert.Equal(118, (int)state["Currencies"]["soft"]);
 			string home = game.run("wait 10\nscreen\nquit\n");
@@ -173,18 +176,6 @@ public class BattleTests
 			Assert.Contains("screen: ScreenActivityLog", output);
 			Assert.Contains("Battle0/m_label_result: LABEL_DEFEAT", output);
 			Assert.Contains("Battle0/m_label_player_name: Player", output);
-		}
-	}
-
-	[Fact]
-	public void debug_commands_change_the_battle_on_the_server()
-	{
-		using (GameRun game = veteran())
-		{
-			string output = game.run(string.Format(RANKED, "U1001,U1002,U1003,U1004") + "click Battle.debug_set_player_mana 7\nclick Battle.debug_set_unit_health_one 5,2\n"
-				+ "wait 2\nscreen\nquit\n");
-			Assert.Contains("WidgetManaLocal/m_label_mana_current: 7", output);
-			Assert.Contains("m_hp_bar/m_label_progress: 1\n", output);
 		}
 	}
 

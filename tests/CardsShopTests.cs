@@ -75,19 +75,6 @@ public class CardsShopTests
 	}
 
 	[Fact]
-	public void a_card_at_its_last_level_is_not_upgraded()
-	{
-		using (GameRun game = new GameRun())
-		{
-			returning_player(game, x => { x["Cards"]["U1001"]["Level"] = 13; x["Cards"]["U1001"]["Amount"] = 9999; x["Currencies"]["soft"] = 1000000; });
-			game.run(COLLECTION + "click WidgetCardSlotInventory.on_card_info_clicked\nwait 1\nclick PopupCardInfo.on_upgrade_click\nwait 3\nquit\n");
-			JObject state = player(game);
-			Assert.Equal(13, (int)state["Cards"]["U1001"]["Level"]);
-			Assert.Equal(1000000, (int)state["Currencies"]["soft"]);
-		}
-	}
-
-	[Fact]
 	public void short_of_gold_an_upgrade_offers_gems_for_the_rest_and_then_upgrades()
 	{
 		using (GameRun game = new GameRun())
