@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-/// <summary>B1 find a match or cancel, B2 a battle to its rewards, B3 reconnect, B4 tutorials, B5 training, B6 battle history, D3 debug commands, D4 automation.</summary>
+/// <summary>B1 find a match or cancel, B2 a battle to its rewards, B3 reconnect, B4 tutorials and onboarding, B5 training, B6 battle history, D3 debug commands, D4 automation.</summary>
 public class BattleTests
 {
 	private const string SKIP_TUTORIALS = "wait 1\nclick TutorialManager.debug_toggle_all_tutorials true\nwait 5\nquit\n";
@@ -70,19 +70,22 @@ public class BattleTests
 		{
 			string[] output = screens(game.run(string.Format(RANKED, "U1001,S1002,U1002,U1003") + "screen\nclick WidgetCardBase@Anchor0.play_card 0,2\nwait 2\n"
 				+ "click Battle.move_unit 0,2 2,2\nwait 2\nclick ScreenBattle.on_end_turn_click\nwait 40\nscreen\nclick Battle.debug_set_unit_health_one 5,2\n"
-				+ "click Battle.debug_set_player_mana 10\nwait 2\nclick WidgetCardBase@Anchor1.play_card 5,2\nwait 3\nclick ScreenBattleOutro.on_skip_animation_click\n"
+				+ "click Battle.debug_set_player_mana 10\nwait 2\nscreen\nclick WidgetCardBase@Anchor1.play_card 5,2\nwait 3\nclick ScreenBattleOutro.on_skip_animation_click\n"
 				+ "wait 4\nscreen\nclick ScreenBattleOutro.on_home_click\nwait 10\nquit\n"));
 			Assert.Contains("WidgetManaLocal/m_label_mana_max: 1", output[1]);
 			Assert.Contains("WidgetManaLocal/m_label_mana_max: 2", output[2]);
-			Assert.StartsWith("ScreenBattleOutro", output[3]);
-			Assert.Contains("m_label_outcome_local: LABEL_WINNER", output[3]);
-			Assert.Contains("m_label_chest_type: DISPLAY_NAME_CHEST_SILVER", output[3]);
-			Assert.DoesNotContain("[Exception]", output[3]);
+			// The debug commands change the battle on the server: the player's mana, the enemy tower's health.
+			Assert.Contains("WidgetManaLocal/m_label_mana_current: 10", output[3]);
+			Assert.Contains("m_hp_bar/m_label_progress: 1\n", output[3]);
+			Assert.StartsWith("ScreenBattleOutro", output[4]);
+			Assert.Contains("m_label_outcome_local: LABEL_WINNER", output[4]);
+			Assert.Contains("m_label_chest_type: DISPLAY_NAME_CHEST_SILVER", output[4]);
+			Assert.DoesNotContain("[Exception]", output[4]);
 			// The AI opponent's trophies are near the player's (0), so a win gives about 30.
 			JObject state = player(game);
 			int trophies = (int)state["Trophies"];
 			Assert.InRange(trophies, 20, 40);
-			Assert.Contains("m_trophy_change[0]/m_label_amount: +" + trophies + "\n", output[3]);
+			Assert.Contains("m_trophy_change[0]/m_label_amount: +" + trophies + "\n", output[4]);
 			Assert.Equal("silver", (string)state["RankedChests"][0]["Type"]);
 			Assert.Equal(118, (int)state["Currencies"]["soft"]);
 			string home = game.run("wait 10\nscreen\nquit\n");
@@ -128,13 +131,19 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void a_new_player_wins_the_first_tutorial_its_chest_and_moves_on_to_the_second()
+	public void a_new_player_wins_the_tutorials_their_chests_and_the_onboarding_to_its_award_then_starts_at_home()
 	{
 		using (GameRun game = new GameRun())
 		{
-			string[] output = screens(game.run("wait 20\nclick WidgetMulligan.on_confirm_clicked\nwait 10\nclick Battle.debug_set_round 9\nwait 1\n"
-				+ "click ScreenBattle.on_end_turn_click\nwait 30\nscreen\nclick ScreenBattleOutro.on_home_click\nwait 10\nscreen\n"
-				+ "click ScreenHome.on_find_match_primary_click\nwait 15\nscreen\nquit\n"));
+			// A tutorial battle from its mulligan, won when the rounds run out; its tutorial chest unlocked (5 s) and opened tap by tap.
+			const string TUTORIAL = "click WidgetMulligan.on_confirm_clicked\nwait 10\nclick Battle.debug_set_round 9\nwait 1\nclick ScreenBattle.on_end_turn_click\nwait 30\n";
+			string chest = "click WidgetChestSlotRanked#Slot0.on_click\nwait 1\nclick PopupChestRanked.on_unlock_timer_click\nwait 7\nclick WidgetChestSlotRanked#Slot0.on_click\nwait 3\n"
+				+ string.Concat(Enumerable.Repeat("click ScreenChestOpen.on_background_click\nwait 2\n", 8));
+			string next = "click ScreenHome.on_find_match_primary_click\nwait 15\n" + TUTORIAL + "click ScreenBattleOutro.on_home_click\nwait 10\n";
+			string[] output = screens(game.run("wait 20\n" + TUTORIAL + "screen\nclick ScreenBattleOutro.on_home_click\nwait 10\nscreen\n" + chest
+				+ "click ScreenHome.on_find_match_primary_click\nwait 15\nscreen\n" + TUTORIAL + "click ScreenBattleOutro.on_home_click\nwait 10\n" + chest
+				+ next + chest + next + chest + next + chest + next + "input PopupDisplayName.m_input_display_name Bob\nclick PopupDisplayName.on_ok_click\nwait 3\n"
+				+ "click TutorialPermissions.complete\nwait 3\nscreen\nclick TutorialUnlockedMultiplayer.on_confirm_click\nwait 5\nquit\n"));
 			Assert.Contains("m_label_chest_type: DISPLAY_NAME_CHEST_TUTORIAL_01", output[1]);
 			Assert.DoesNotContain("[Exception]", output[1]);
 			Assert.Contains("m_trophy_change[0]/m_label_amount: +0\n", output[1]);
@@ -142,9 +151,13 @@ public class BattleTests
 			Assert.Contains("m_label_next_game: DISPLAY_NAME_TUTORIAL_BATTLE_02", output[2]);
 			Assert.Contains("Slot0/m_label_timer_locked: 5s", output[2]);
 			Assert.StartsWith("ScreenBattle\n", output[3]);
+			Assert.Contains("TutorialUnlockedMultiplayer/m_label_reward: 50", output[4]);
 			JObject state = player(game);
-			Assert.True((bool)state["Ftue"]["TutorialManager::TutorialBattle01"]);
-			Assert.Equal("Chest1", (string)state["RankedChests"][0]["Type"]);
+			foreach (string tutorial in new[] { "Battle06", "UnlockChest", "DisplayName", "Permissions", "UnlockedMultiplayer" })
+				Assert.True((bool)state["Ftue"]["TutorialManager::Tutorial" + tutorial]);
+			Assert.Equal(150, (int)state["Currencies"]["gems"]);
+			// A start after the onboarding lands on the home screen.
+			Assert.StartsWith("ScreenHome\n", screens(game.run("wait 15\nscreen\nquit\n"))[1]);
 		}
 	}
 
@@ -181,18 +194,6 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void debug_commands_change_the_battle_on_the_server()
-	{
-		using (GameRun game = veteran())
-		{
-			string output = game.run(string.Format(RANKED, "U1001,U1002,U1003,U1004") + "click Battle.debug_set_player_mana 7\nclick Battle.debug_set_unit_health_one 5,2\n"
-				+ "wait 2\nscreen\nquit\n");
-			Assert.Contains("WidgetManaLocal/m_label_mana_current: 7", output);
-			Assert.Contains("m_hp_bar/m_label_progress: 1\n", output);
-		}
-	}
-
-	[Fact]
 	public void the_automation_bot_wins_forfeits_and_plays_battles_one_after_another()
 	{
 		using (GameRun game = veteran())
@@ -202,9 +203,13 @@ public class BattleTests
 			Assert.True((int)state["BattlesWon"] >= 2);
 			Assert.True((int)state["BattlesLost"] >= 1);
 			int battles = ((JArray)state["BattleHistory"]).Count;
-			// The client AI plays whole battles (a few minutes each) on its own, once the player closed the level up screen of the wins.
-			game.run("wait 10\nclick ScreenPlayerUpgrading.on_close_button_click\nwait 2\nclick AutomationManager.set ClientAI\nclick AutomationManager.set BattleRewardCycle\nwait 400\nquit\n");
-			Assert.True(((JArray)player(game)["BattleHistory"]).Count > battles);
+			int loot = (int)state["DailyLootDropped"];
+			// The client AI plays whole battles (a few minutes each) on its own, once the player closed the level up screen of the wins:
+			// its cards reach the board and its units fight (the loot of a kill of theirs), turn after turn until a battle ends.
+			game.run("wait 10\nclick ScreenPlayerUpgrading.on_close_button_click\nwait 2\nclick AutomationManager.set ClientAI\nclick AutomationManager.set BattleRewardCycle\nwait 800\nquit\n");
+			state = player(game);
+			Assert.True(((JArray)state["BattleHistory"]).Count > battles);
+			Assert.True((int)state["DailyLootDropped"] > loot);
 		}
 	}
 }
