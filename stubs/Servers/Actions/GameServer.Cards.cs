@@ -58,6 +58,14 @@ public partial class GameServer
 	#endregion
 
 	#region Helpers
+	/// <summary>The player's record of that card: a new one, at the first level with no copies, where they have none yet.</summary>
+	private static CardState card_state(PlayerState player, string card_id)
+	{
+		if (!player.Cards.TryGetValue(card_id, out CardState card))
+			player.Cards[card_id] = card = new CardState();
+		return card;
+	}
+
 	/// <summary>
 	/// One of the player's cards as CardInventory reads it: level, copies, and the next upgrade (the copies and gold it needs and the XP
 	/// it gives), left out at the card's last level.

@@ -139,8 +139,7 @@ public partial class GameServer
 		inventory = new Dictionary<string, object>();
 		foreach (KeyValuePair<string, int> card in drawn)
 		{
-			if (!player.Cards.TryGetValue(card.Key, out CardState state))
-				player.Cards[card.Key] = state = new CardState();
+			CardState state = card_state(player, card.Key);
 			card_items.Add(new Dictionary<string, object> { { "id", card.Key }, { "amount", card.Value }, { "amount_before", state.Amount } });
 			state.Amount += card.Value;
 			inventory[card.Key] = card_inventory(player, card.Key);

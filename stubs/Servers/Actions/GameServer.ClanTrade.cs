@@ -100,8 +100,7 @@ public partial class GameServer
 		foreach (Dictionary<string, object> donation in player.DonationsToClaim)
 		{
 			string card_id = PlainData.get_string(donation, "card_id");
-			if (!player.Cards.TryGetValue(card_id, out CardState card))
-				player.Cards[card_id] = card = new CardState { Level = 1, Amount = 0 };
+			CardState card = card_state(player, card_id);
 			if (!cards.ContainsKey(card_id))
 				cards[card_id] = new Dictionary<string, object> { { "amount_before", card.Amount }, { "overflow_currency_soft", 0 } };
 			card.Amount += PlainData.get_int(donation, "cards_donated");

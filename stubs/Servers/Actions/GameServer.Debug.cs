@@ -312,7 +312,7 @@ public partial class GameServer
 	private Dictionary<string, object> debug_shop_set_expiration_timer(ServerRequest request)
 	{
 		string offer_id = request.require_string("offer_id");
-		if (!PlainData.get_list(Data.Shop, "offers").Cast<Dictionary<string, object>>().Any(x => PlainData.get_string(x, "offer_id") == offer_id))
+		if (shop_pack(offer_id) == null)
 			throw request.error(ErrorCodes.INVALID_DATA, "The shop offers no pack " + offer_id);
 		request.Player.PackTimers[offer_id] = request.Now.AddSeconds(PlainData.get_double(request.Data, "timer"));
 		return new Dictionary<string, object> { { "shop_info", shop(request.Player, request.Now) } };
@@ -435,9 +435,7 @@ public partial class GameServer
 		if (match.LootCard == null)
 			throw request.error(ErrorCodes.NOT_ALLOWED, "The player's arena drops no loot");
 		string card_id = PlainData.get_string(match.LootCard, "id");
-		if (!player.Cards.TryGetValue(card_id, out CardState card))
-			player.Cards[card_id] = card = new CardState { Amount = 0 };
-		card.Amount += PlainData.get_int(match.LootCard, "amount");
+		card_state(player, card_id).Amount += PlainData.get_int(match.LootCard, "amount");
 		player.Currencies["soft"] = player.Currencies.GetValueOrDefault("soft") + match.LootSoft;
 		player.DailyLootDropped++;
 		return new Dictionary<string, object>

@@ -53,9 +53,7 @@ public partial class GameServer
 			price = Enumerable.Range(bought, amount).Sum(x => PlainData.get_int(product, "price") + x * addend);
 			pay(request, PlainData.get_string(product, "currency", "soft"), price);
 			player.ShopCardsBought[card_id] = bought + amount;
-			if (!player.Cards.TryGetValue(card_id, out CardState card))
-				player.Cards[card_id] = card = new CardState();
-			card.Amount += amount;
+			card_state(player, card_id).Amount += amount;
 			reply["cardInventory"] = new Dictionary<string, object> { { card_id, card_inventory(player, card_id) } };
 		}
 		else
@@ -94,7 +92,7 @@ public partial class GameServer
 		foreach (Dictionary<string, object> offer in request.get_list("offers").Cast<Dictionary<string, object>>())
 		{
 			string offer_id = PlainData.get_string(offer, "offer_id");
-			Dictionary<string, object> pack = PlainData.get_list(Data.Shop, "offers").Cast<Dictionary<string, object>>().FirstOrDefault(x => PlainData.get_string(x, "offer_id") == offer_id);
+			Dictionary<string, object> pack = shop_pack(offer_id);
 			if (pack == null)
 				continue;
 			if (!player.PackTimers.ContainsKey(offer_id))
@@ -157,6 +155,12 @@ public partial class GameServer
 	#endregion
 
 	#region Helpers
+	/// <summary>The shop's pack of that sku (offer_id), or null.</summary>
+	private Dictionary<string, object> shop_pack(string offer_id)
+	{
+		return PlainData.get_list(Data.Shop, "offers").Cast<Dictionary<string, object>>().FirstOrDefault(x => PlainData.get_string(x, "offer_id") == offer_id);
+	}
+
 	/// <summary>Takes a price in a currency from the player (NOT_ALLOWED when they have less).</summary>
 	private static void pay(ServerRequest request, string currency, int price)
 	{

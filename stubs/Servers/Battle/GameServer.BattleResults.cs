@@ -124,9 +124,7 @@ public partial class GameServer
 					int amount = PlainData.get_int(entry as Dictionary<string, object>, "amount");
 					if (string.IsNullOrEmpty(card_id) || amount <= 0 || Data.get_card(card_id) == null)
 						continue;
-					if (!player.Cards.TryGetValue(card_id, out CardState card))
-						player.Cards[card_id] = card = new CardState { Level = 1, Amount = 0 };
-					card.Amount += amount;
+					card_state(player, card_id).Amount += amount;
 					inventory[card_id] = card_inventory(player, card_id);
 				}
 				Dictionary<string, object> currencies = PlainData.get_dictionary(drop, "currencies") ?? new Dictionary<string, object>();
