@@ -13,8 +13,8 @@ public class BattleTests
 		+ "click ScreenHome.on_find_match_primary_click\nwait 15\nclick WidgetMulligan.on_confirm_clicked\nwait 8\n";
 	private const string SURRENDER = "click ScreenBattle.on_surrender_click\nwait 1\nclick PopupSurrender.on_confirm_click\nwait 10\nclick ScreenBattleOutro.on_home_click\nwait 5\n";
 
-	/// <summary>A player past the tutorials who opened chests: the ranked battle button asks for ten cards.</summary>
-	private static GameRun veteran()
+	/// <summary>A player past the tutorials who opened chests: the ranked battle button asks for ten cards. deck: their deck's cards, where given.</summary>
+	private static GameRun veteran(params string[] deck)
 	{
 		GameRun game = new GameRun();
 		game.run(SKIP_TUTORIALS);
@@ -24,6 +24,8 @@ public class BattleTests
 		{
 			foreach (string card in new[] { "U1006", "U1010", "U1015", "U1029", "S1011" })
 				player.Value["Cards"][card] = new JObject { ["Level"] = 1, ["Amount"] = 1 };
+			if (deck.Length > 0)
+				player.Value["Decks"][0]["Cards"] = new JArray(deck);
 		}
 		File.WriteAllText(path, state.ToString());
 		return game;
@@ -137,10 +139,11 @@ public class BattleTests
 		{
 			// A tutorial battle from its mulligan, won when the rounds run out; its tutorial chest unlocked (5 s) and opened tap by tap.
 			const string TUTORIAL = "click WidgetMulligan.on_confirm_clicked\nwait 10\nclick Battle.debug_set_round 9\nwait 1\nclick ScreenBattle.on_end_turn_click\nwait 30\n";
-			string chest = "click WidgetChestSlotRanked#Slot0.on_click\nwait 1\nclick PopupChestRanked.on_unlock_timer_click\nwait 7\nclick WidgetChestSlotRanked#Slot0.on_click\nwait 3\n"
-				+ string.Concat(Enumerable.Repeat("click ScreenChestOpen.on_background_click\nwait 2\n", 8));
+			string unlock = "click WidgetChestSlotRanked#Slot0.on_click\nwait 1\nclick PopupChestRanked.on_unlock_timer_click\nwait 7\nclick WidgetChestSlotRanked#Slot0.on_click\nwait 3\n";
+			string tap = "click ScreenChestOpen.on_background_click\nwait 2\n";
+			string chest = unlock + string.Concat(Enumerable.Repeat(tap, 8));
 			string next = "click ScreenHome.on_find_match_primary_click\nwait 15\n" + TUTORIAL + "click ScreenBattleOutro.on_home_click\nwait 10\n";
-			string[] output = screens(game.run("wait 20\n" + TUTORIAL + "screen\nclick ScreenBattleOutro.on_home_click\nwait 10\nscreen\n" + chest
+			string[] output = screens(game.run("wait 20\n" + TUTORIAL + "screen\nclick ScreenBattleOutro.on_home_click\nwait 10\nscreen\n" + unlock + tap + tap + "screen\n" + string.Concat(Enumerable.Repeat(tap, 6))
 				+ "click ScreenHome.on_find_match_primary_click\nwait 15\nscreen\n" + TUTORIAL + "click ScreenBattleOutro.on_home_click\nwait 10\n" + chest
 				+ next + chest + next + chest + next + chest + next + "input PopupDisplayName.m_input_display_name Bob\nclick PopupDisplayName.on_ok_click\nwait 3\n"
 				+ "click TutorialPermissions.complete\nwait 3\nscreen\nclick TutorialUnlockedMultiplayer.on_confirm_click\nwait 5\nquit\n"));
@@ -150,8 +153,9 @@ public class BattleTests
 			Assert.Contains("m_progress_bar/m_label_progress: 1/6", output[2]);
 			Assert.Contains("m_label_next_game: DISPLAY_NAME_TUTORIAL_BATTLE_02", output[2]);
 			Assert.Contains("Slot0/m_label_timer_locked: 5s", output[2]);
-			Assert.StartsWith("ScreenBattle\n", output[3]);
-			Assert.Contains("TutorialUnlockedMultiplayer/m_label_reward: 50", output[4]);
+			Assert.Contains("ScreenChestOpen/m_label_name: DISPLAY_NAME_CARD_", output[3]);
+			Assert.StartsWith("ScreenBattle\n", output[4]);
+			Assert.Contains("TutorialUnlockedMultiplayer/m_label_reward: 50", output[5]);
 			JObject state = player(game);
 			foreach (string tutorial in new[] { "Battle06", "UnlockChest", "DisplayName", "Permissions", "UnlockedMultiplayer" })
 				Assert.True((bool)state["Ftue"]["TutorialManager::Tutorial" + tutorial]);
@@ -196,7 +200,8 @@ public class BattleTests
 	[Fact]
 	public void the_automation_bot_wins_forfeits_and_plays_battles_one_after_another()
 	{
-		using (GameRun game = veteran())
+		// A deck of units and no spell: a kill of the bot's side is its units'.
+		using (GameRun game = veteran("U1001", "U1002", "U1003", "U1004", "U1006", "T1001"))
 		{
 			game.run("wait 10\nclick AutomationManager.set Cheat\nclick AutomationManager.set BattleRewardCycle\nwait 45\nclick AutomationManager.set Forfeit\nwait 30\nquit\n");
 			JObject state = player(game);
@@ -205,7 +210,7 @@ public class BattleTests
 			int battles = ((JArray)state["BattleHistory"]).Count;
 			int loot = (int)state["DailyLootDropped"];
 			// The client AI plays whole battles (a few minutes each) on its own, once the player closed the level up screen of the wins:
-			// its cards reach the board and its units fight (the loot of a kill of theirs), turn after turn until a battle ends.
+			// its cards reach the board and its units fight (the loot of a unit's kill), turn after turn until a battle ends.
 			game.run("wait 10\nclick ScreenPlayerUpgrading.on_close_button_click\nwait 2\nclick AutomationManager.set ClientAI\nclick AutomationManager.set BattleRewardCycle\nwait 800\nquit\n");
 			state = player(game);
 			Assert.True(((JArray)state["BattleHistory"]).Count > battles);

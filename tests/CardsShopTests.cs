@@ -78,18 +78,24 @@ public class CardsShopTests
 	}
 
 	[Fact]
-	public void short_of_gold_an_upgrade_offers_gems_for_the_rest_and_then_upgrades()
+	public void short_of_gold_an_upgrade_offers_gems_for_the_rest_and_then_upgrades_and_the_shops_gold_row_sells_gold_for_gems()
 	{
 		using (GameRun game = new GameRun())
 		{
 			returning_player(game, x => { x["Cards"]["U1001"]["Amount"] = 2; x["Currencies"]["soft"] = 2; });
-			string output = game.run(COLLECTION + "click WidgetCardSlotInventory.on_card_info_clicked\nwait 1\nclick PopupCardInfo.on_upgrade_click\nwait 2\nscreen\nclick PopupNotEnoughCurrency.on_soft_for_premium_click\nwait 3\nquit\n");
-			Assert.Contains("popups: PopupNotEnoughCurrency", output);
-			Assert.Contains("PopupNotEnoughCurrency/m_label_price[0]: 1\n", output);
+			// The HUD's add-gold button scrolls the shop to its gold row (the seventh): 1000 gold for 60 gems, then too few gems for another.
+			string buy_gold = "click WidgetProductPlayerResource.on_purchase_click\nwait 2\n";
+			string[] output = game.run(COLLECTION + "click WidgetCardSlotInventory.on_card_info_clicked\nwait 1\nclick PopupCardInfo.on_upgrade_click\nwait 2\nscreen\nclick PopupNotEnoughCurrency.on_soft_for_premium_click\nwait 3\n"
+				+ "click HUDTop.on_add_currency_soft_click\nwait 5\n" + buy_gold + buy_gold + "screen\nquit\n").Split("screen: ");
+			Assert.Contains("popups: PopupNotEnoughCurrency", output[1]);
+			Assert.Contains("m_display_currency_soft/m_label_price: 1\n", output[1]);
+			// A gems-short popup after a gold-short one shows no price.
+			Assert.Contains("popups: PopupNotEnoughCurrency", output[2]);
+			Assert.DoesNotMatch("(PopupNotEnoughCurrency|m_display_currency_soft)/m_label_price", output[2]);
 			JObject state = player(game);
 			Assert.Equal(2, (int)state["Cards"]["U1001"]["Level"]);
-			Assert.Equal(0, (int)state["Currencies"]["soft"]);
-			Assert.Equal(99, (int)state["Currencies"]["gems"]);
+			Assert.Equal(1000, (int)state["Currencies"]["soft"]);
+			Assert.Equal(39, (int)state["Currencies"]["gems"]);
 		}
 	}
 
@@ -116,11 +122,7 @@ public class CardsShopTests
 	{
 		using (GameRun game = new GameRun())
 		{
-			returning_player(game, x =>
-			{
-				x["RankedChests"][0] = new JObject { ["ChestID"] = "c1", ["Category"] = "ranked", ["Type"] = "silver", ["Arena"] = 0, ["Index"] = "slot0", ["OpensAt"] = -1, ["BattleToken"] = "b1" };
-				x["RankedChests"][1] = new JObject { ["ChestID"] = "c2", ["Category"] = "ranked", ["Type"] = "Chest1", ["Arena"] = 0, ["Index"] = "slot1", ["OpensAt"] = 0, ["BattleToken"] = "b2" };
-			});
+			returning_player(game, x => x["RankedChests"][0] = new JObject { ["ChestID"] = "c1", ["Category"] = "ranked", ["Type"] = "silver", ["Arena"] = 0, ["Index"] = "slot0", ["OpensAt"] = -1, ["BattleToken"] = "b1" });
 			string output = game.run("wait 10\nclick WidgetChestSlotRanked.on_click\nwait 1\nclick PopupChestRanked.on_unlock_timer_click\nwait 2\nscreen\nclick WidgetChestSlotRanked.on_click\nwait 1\nclick PopupChestRanked.on_unlock_premium_click\nwait 3\nscreen\nquit\n");
 			Assert.Contains("PopupChestRanked/m_label_unlock_cost: 18", output);
 			Assert.Contains("screen: ScreenChestOpen", output);
@@ -128,11 +130,6 @@ public class CardsShopTests
 			Assert.Equal(82, (int)state["Currencies"]["gems"]);
 			Assert.InRange((int)state["Currencies"]["soft"], 115, 121);
 			Assert.Equal(JTokenType.Null, state["RankedChests"][0].Type);
-
-			// A tutorial chest, unlocked, opens to its cards.
-			string tutorial_chest = game.run("wait 10\nclick WidgetChestSlotRanked#Slot1.on_click\nwait 3\nclick ScreenChestOpen.on_background_click\nwait 3\n"
-				+ "click ScreenChestOpen.on_background_click\nwait 3\nscreen\nquit\n");
-			Assert.Contains("ScreenChestOpen/m_label_name: DISPLAY_NAME_CARD_", tutorial_chest);
 		}
 	}
 
@@ -190,8 +187,9 @@ public class CardsShopTests
 		using (GameRun game = new GameRun())
 		{
 			returning_player(game);
-			string output = game.run(SHOP + "click WidgetProductIAP@WidgetShopRowCurrencyPremium.on_purchase_click\nwait 5\nscreen\nclick PopupPurchaseSuccessful.on_continue_click\nwait 2\n"
-				+ "click WidgetProductPack.on_purchase_click\nwait 5\nscreen\nclick PopupPurchaseSuccessful.on_continue_click\nwait 2\n"
+			// The pack first: a purchase keeps its row in view, and the starter pack's row is the shop's first.
+			string output = game.run(SHOP + "click WidgetProductPack.on_purchase_click\nwait 5\nscreen\nclick PopupPurchaseSuccessful.on_continue_click\nwait 2\n"
+				+ "click WidgetProductIAP@WidgetShopRowCurrencyPremium.on_purchase_click\nwait 5\nscreen\nclick PopupPurchaseSuccessful.on_continue_click\nwait 2\n"
 				+ "click HUDBottom.on_settings_click\nwait 1\nclick PopupSettings.on_restore_click\nwait 3\nquit\n", store_pays: true);
 			Assert.Contains("popups: PopupPurchaseSuccessful", output);
 			Assert.Contains("m_label_amount: +80", output);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -226,15 +227,22 @@ public class ClanTests
 		{
 			returning_player(game);
 			string output = game.run(JOIN_IRON_WOLVES + "click WidgetFriendlyBattleWaiting.on_battle_clicked\nwait 8\nscreen\nclick ScreenBattle.on_surrender_click\nwait 1\n"
-				+ "click PopupSurrender.on_confirm_click\nwait 10\nscreen\nclick ScreenBattleOutro.on_home_click\nwait 8\nscreen\nclick PopupClanPostBattleResults.on_confirm_click\nwait 5\nscreen\nquit\n");
+				+ "click PopupSurrender.on_confirm_click\nwait 10\nscreen\nclick ScreenBattleOutro.on_home_click\nwait 8\nscreen\nclick PopupClanPostBattleResults.on_confirm_click\nwait 5\nscreen\n"
+				+ "click WidgetChatFriendlyBattle.on_info_click\nwait 2\nscreen\nquit\n");
 			Assert.Contains("screen: ScreenBattle\n", output);
 			// A friendly battle gives and takes no trophies.
 			Assert.Contains("m_trophy_change[0]/m_label_amount: +0\n", output);
 			Assert.Contains("PopupClanPostBattleResults/m_label_p2_name: Brakka", output);
-			Assert.DoesNotContain("PopupClanPostBattleResults", output.Split("screen: ").Last());
+			string[] screens = output.Split("screen: ");
+			Assert.DoesNotContain("PopupClanPostBattleResults", screens[screens.Length - 2]);
 			// The posted result shows in the chat as a battle entry between the two players.
 			Assert.Contains("WidgetChatFriendlyBattle/m_label_p1_clan_name: Iron Wolves\n", output);
 			Assert.Contains("WidgetChatFriendlyBattle/m_label_p1_display_name: Player\n", output);
+			// Its info shows both players with their decks.
+			Assert.Contains("popups: PopupClanFriendlyBattleInfo", screens.Last());
+			Assert.Contains("PopupClanFriendlyBattleInfo/m_label_player_name: Player\n", screens.Last());
+			Assert.Contains("PopupClanFriendlyBattleInfo/m_label_player_name: Brakka\n", screens.Last());
+			Assert.Equal(2, Regex.Matches(screens.Last(), @"m_widget_deck/m_label_average_mana_cost: \d").Count);
 			JObject iron_wolves = clan(game.server_state(), "Iron Wolves");
 			Assert.Contains(iron_wolves["Messages"], x => (string)x["main_type"] == "battle replay" && (string)x["sub_type"] == "clan friendly");
 			Assert.Empty(iron_wolves["FriendlyBattles"].Values());

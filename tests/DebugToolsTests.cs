@@ -36,16 +36,20 @@ public class DebugToolsTests
 				+ "click GCPopupList.select_item Player Settings...\nwait 1\nclick GCPopupList.select_item SoundManager\nwait 1\n"
 				+ "click GCPopupList.select_item SoundManager::MuteMusic\nwait 1\nclick GCPopupList.select_item Value: False\nwait 2\nscreen\n" + back + back + back
 				+ "click GCPopupList.select_item Resources...\nwait 1\nclick GCPopupList.select_item Gold...\nwait 1\nclick GCPopupList.select_item Add...\nwait 1\n"
-				+ "click GCPopupList.select_item +100\nwait 3\n" + back + back + back
+				+ "click GCPopupList.select_item +100\nwait 3\n" + back + back + "click GCPopupList.select_item Trophies...\nwait 1\nclick GCPopupList.select_item Add...\nwait 1\n"
+				+ "click GCPopupList.select_item +10\nwait 3\n" + back + back + back
 				+ "click GCPopupList.select_item Clans...\nwait 1\nclick GCPopupList.select_item Donations...\nwait 1\nclick GCPopupList.select_item Ready in 1h 5s\nwait 3\nscreen\nquit\n");
 			Assert.Contains("Drop-down List/Cards...: Cards...", output);
 			Assert.Contains("Drop-down List/Resources...: Resources...", output);
 			Assert.Contains("Drop-down List/Value: True: Value: True", output);
 			JObject player = (JObject)((JObject)game.server_state()["Players"]).Properties().Select(x => x.Value).First(x => !(bool)x["IsMate"]);
 			Assert.True((bool)player["Settings"]["SoundManager::MuteMusic"]);
-			// The debug menu's server items: +100 gold, and the clan's card request ready in 1h 5s (after the server's time of the last call).
+			// The debug menu's server items: +100 gold and +10 trophies (which the HUD counts up to), and the clan's card request ready in 1h 5s
+			// (after the server's time of the last call).
 			Assert.Equal(gold + 100, (int)player["Currencies"]["soft"]);
 			Assert.Contains("WidgetGold/m_label: " + (gold + 100), output);
+			Assert.Equal(10, (int)player["Trophies"]);
+			Assert.Contains("WidgetTrophies/m_label: 10\n", output);
 			Assert.InRange(((DateTime)player["CardRequestAgain"] - (DateTime)player["LastActivity"]).TotalSeconds, 3600, 3606);
 			Assert.Contains("Drop-down List/Card Request Cooldown: 1h 0m", output);
 		}
