@@ -89,7 +89,7 @@ public partial class GameServer
 		PlayerState player = request.Player;
 		string token = request.require_string("token");
 		ClanState clan = player_clan(player);
-		Dictionary<string, object> join_request = clan?.Messages.FirstOrDefault(x => PlainData.get_string(x, "token") == token && PlainData.get_string(x, "status") == JOIN_PENDING);
+		Dictionary<string, object> join_request = pending_join_request(clan, token);
 		if (join_request != null)
 		{
 			require_clan_role(request, clan, ROLE_CO_LEADER);
@@ -119,7 +119,7 @@ public partial class GameServer
 		PlayerState player = request.Player;
 		string token = request.require_string("token");
 		ClanState clan = player_clan(player);
-		Dictionary<string, object> join_request = clan?.Messages.FirstOrDefault(x => PlainData.get_string(x, "token") == token && PlainData.get_string(x, "status") == JOIN_PENDING);
+		Dictionary<string, object> join_request = pending_join_request(clan, token);
 		if (join_request != null)
 		{
 			require_clan_role(request, clan, ROLE_CO_LEADER);
@@ -238,6 +238,12 @@ public partial class GameServer
 		if (target == null || !clan.Members.ContainsKey(target.GCID))
 			throw request.error(ErrorCodes.INVALID_DATA, "The player is not in the clan");
 		return target;
+	}
+
+	/// <summary>The join request of that token that waits in the clan's chat, or null (no clan, or no such request).</summary>
+	private static Dictionary<string, object> pending_join_request(ClanState clan, string token)
+	{
+		return clan?.Messages.FirstOrDefault(x => PlainData.get_string(x, "token") == token && PlainData.get_string(x, "status") == JOIN_PENDING);
 	}
 
 	/// <summary>The player's pending invite of that token (INVALID_DATA where there is none).</summary>
