@@ -391,6 +391,14 @@ public class SoundManager : MonoBehaviourSingleton<SoundManager>
         {
             m_music_source.volume = volume_end;
             m_music_state = state_end;
+            if (state_end == MusicState.Stopped)
+            {
+                m_music_source.Stop();
+            }
+            else if (state_end == MusicState.Paused)
+            {
+                m_music_source.Pause();
+            }
             yield break;
         }
 
@@ -494,6 +502,11 @@ public class SoundManager : MonoBehaviourSingleton<SoundManager>
             yield break;
         }
 
+        if (sound_item.DelayBetweenPlays > 0 && Time.time - sound_item.LastPlayTime < sound_item.DelayBetweenPlays)
+        {
+            yield break;
+        }
+
         if (delay > 0f)
         {
             yield return new WaitForSeconds(delay);
@@ -502,11 +515,6 @@ public class SoundManager : MonoBehaviourSingleton<SoundManager>
             {
                 yield break;
             }
-        }
-
-        if (sound_item.DelayBetweenPlays > 0 && Time.time - sound_item.LastPlayTime < sound_item.DelayBetweenPlays)
-        {
-            yield break;
         }
 
         if (sound_item.PauseWithWorld && Main.IsWorldPaused)
