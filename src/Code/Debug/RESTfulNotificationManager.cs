@@ -99,7 +99,7 @@ public class RESTfulNotificationManager : MonoBehaviourSingleton<RESTfulNotifica
             return;
         }
 
-        string seconds_since_epoch = server_call.ServerTime.Value.Subtract(GameHelperTacticz.EPOCH).TotalSeconds.ToString();
+        string seconds_since_epoch = server_call.ServerTime.Value.Subtract(GameHelperTacticz.EPOCH).TotalSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
         switch (notification)
         {

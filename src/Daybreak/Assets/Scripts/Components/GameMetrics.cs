@@ -1939,7 +1939,7 @@ public class GameMetrics : MonoBehaviourSingleton<GameMetrics>, ITrackMetricEven
 
         data[DATA_KEY_SENT_LIST] = JSONUtility.encode_json(types);
         data[DATA_KEY_LAST_SENT] = EnumCache.NOTIFICATION_TYPE[last_notification.NotificationType];
-        data[DATA_KEY_TIME_AWAY] = MonoBehaviourSingleton<GameNotificationManager>.Instance.TimeSinceNotificationsFired.TotalSeconds.ToString();
+        data[DATA_KEY_TIME_AWAY] = MonoBehaviourSingleton<GameNotificationManager>.Instance.TimeSinceNotificationsFired.TotalSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture);
         data[DATA_KEY_FORGOT_CHEST_TIMES_SENT] = forgot_to_open_chest_count.ToString();
         data[DATA_KEY_QUEST_CHEST_READY_TIMES_SENT] = quest_chest_ready_count.ToString();
         data[DATA_KEY_BATTLE_AWAITS_TIMES_SENT] = battle_awaits_count.ToString();
