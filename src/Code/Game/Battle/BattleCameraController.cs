@@ -90,7 +90,7 @@ public class BattleCameraController : MonoBehaviourSingleton<BattleCameraControl
         // extend duration
         float new_duration = Time.time + duration;
 
-        if (m_darken_coroutine != null)
+        if (m_darken_coroutine != null && m_darken_outro_start_time >= Time.time)
         {
             // refresh duration
             if (new_duration > m_darken_outro_start_time)
@@ -99,6 +99,10 @@ public class BattleCameraController : MonoBehaviourSingleton<BattleCameraControl
             // nothing new to do
             return;
         }
+
+        // outro already running, restart darkness from current intensity
+        if (m_darken_coroutine != null)
+            StopCoroutine(m_darken_coroutine);
 
         // start new crazy
         m_darken_outro_start_time = new_duration;
@@ -133,7 +137,6 @@ public class BattleCameraController : MonoBehaviourSingleton<BattleCameraControl
             return m_darken_outro_start_time < Time.time;
         });
 
-        m_darken_coroutine = null;
         t = 0f; lerp_start = m_light_main.intensity;
 
         // time for virtual camera to go back to initial color
@@ -158,6 +161,8 @@ public class BattleCameraController : MonoBehaviourSingleton<BattleCameraControl
                 }
             }
         }
+
+        m_darken_coroutine = null;
     }
 
     private void OnEnable()
