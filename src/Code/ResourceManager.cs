@@ -329,10 +329,14 @@ public static class ResourceManager
 			{
 				continue;
 			}
-			Resources.UnloadAsset(s_assets[path]);
+			if (!(s_assets[path] is GameObject))
+			{
+				Resources.UnloadAsset(s_assets[path]);
+			}
 			s_assets.Remove(path);
 			s_pool.Remove(path);
 		}
+		Resources.UnloadUnusedAssets();
 	}
 	#endregion
 }

@@ -59,6 +59,11 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>Memory here is the .NET runtime's, which frees what nothing references, and an asset loaded again is the same as before: there is nothing to unload.</summary>
+		public static void UnloadUnusedAssets()
+		{
+		}
+
 		internal static void clear_cache()
 		{
 			s_loaded.Clear();
