@@ -101,7 +101,7 @@ public class ResourceRecords : ScriptableObject
         {
             string path = null;
 
-            if (m_guid_dictionary.TryGetValue(guid, out path))
+            if (guid != null && m_guid_dictionary.TryGetValue(guid, out path))
             {
                 return path;
             }
