@@ -40,7 +40,8 @@ public class ExternalOfferChest : ExternalOfferBase
 			IDictionary cards_data = data["card_inventory"] as IDictionary;
 			Main.CardManager.apply_inventory_data(cards_data, CardInventorySource.ExternalOffer, Chest);
 
-            ChestReward = new ChestRewardData(Chest.ChestType, m_chest_data as Dictionary<string, object>);
+            if (Chest != null)
+                ChestReward = new ChestRewardData(Chest.ChestType, m_chest_data as Dictionary<string, object>);
 		}
 	}
 

@@ -348,7 +348,7 @@ public static class Statistics
 		foreach (ExternalOfferBase offer in offers)
 		{
 			ExternalOfferChest chest_offer = offer as ExternalOfferChest;
-			if (chest_offer != null)
+			if (chest_offer != null && chest_offer.Chest != null)
 			{
 				increment_chest_open_value(chest_offer.Chest.ChestType);
 			}
