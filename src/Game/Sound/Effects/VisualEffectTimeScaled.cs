@@ -30,6 +30,7 @@ public class VisualEffectTimeScaled : VisualEffectBase
 		}
 
 		LifeSpan = property_max_time + max_time;
+		m_time_scale = 1.0f;
 
 		if (duration_override > 0.0f)
 		{
@@ -56,6 +57,11 @@ public class VisualEffectTimeScaled : VisualEffectBase
 		for (int i = m_particle_systems.Length, count = 0; count < i; ++count)
 		{
 			ParticleSystem ps = m_particle_systems[count];
+
+			if (ps == null)
+			{
+				continue;
+			}
 
 			if (ps.time < ps.main.duration + ps.main.startDelay.constant + ps.main.startLifetime.constant)
 			{
