@@ -152,6 +152,7 @@ namespace UnityEngine
 		private float m_time;
 		private float m_duration = 5f;
 		private float m_start_lifetime = 5f;
+		private float m_simulation_speed = 1f;
 
 		public struct MinMaxCurve
 		{
@@ -166,6 +167,7 @@ namespace UnityEngine
 			public float duration { get { return m_system.m_duration; } }
 			public MinMaxCurve startDelay { get { return 0f; } }
 			public MinMaxCurve startLifetime { get { return m_system.m_start_lifetime; } }
+			public float simulationSpeed { get { return m_system.m_simulation_speed; } set { m_system.m_simulation_speed = value; } }
 		}
 
 		public MainModule main { get { return new MainModule(this); } }

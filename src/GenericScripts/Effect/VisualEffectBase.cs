@@ -75,7 +75,7 @@ public class VisualEffectBase : MonoBehaviour
 		LifeSpan = duration_override > 0f ? duration_override : get_default_life_span();
 		m_elapsed = 0f;
 		m_end_time = LifeSpan;
-		m_speed = 1f;
+		set_speed(1f);
 		m_is_playing = true;
 		m_is_stopping = false;
 
@@ -104,6 +104,15 @@ public class VisualEffectBase : MonoBehaviour
 	public void set_speed(float speed)
 	{
 		m_speed = Mathf.Max(0f, speed);
+
+		for (int i = 0; m_particle_systems != null && i < m_particle_systems.Length; ++i)
+		{
+			if (m_particle_systems[i] != null)
+			{
+				ParticleSystem.MainModule main = m_particle_systems[i].main;
+				main.simulationSpeed = m_speed;
+			}
+		}
 	}
 
 	/// <summary>
