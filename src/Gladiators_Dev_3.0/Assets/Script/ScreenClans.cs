@@ -120,10 +120,10 @@ public class ScreenClans
     {
         base.Awake();
 
-        SCREEN_STATE_TABS.Add(ScreenState.Recommend, this.m_widget_tab_00);
-        SCREEN_STATE_TABS.Add(ScreenState.Create, this.m_widget_tab_01);
-        SCREEN_STATE_TABS.Add(ScreenState.Chat, this.m_widget_tab_00);
-        SCREEN_STATE_TABS.Add(ScreenState.Search, this.m_widget_tab_01);
+        SCREEN_STATE_TABS[ScreenState.Recommend] = this.m_widget_tab_00;
+        SCREEN_STATE_TABS[ScreenState.Create] = this.m_widget_tab_01;
+        SCREEN_STATE_TABS[ScreenState.Chat] = this.m_widget_tab_00;
+        SCREEN_STATE_TABS[ScreenState.Search] = this.m_widget_tab_01;
     }
 
     private void on_screen_show_listener(ScreenBase screen)
