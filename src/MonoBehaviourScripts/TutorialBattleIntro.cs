@@ -149,13 +149,13 @@ public class TutorialBattleIntro : TutorialBase
                 if (cards[index].BaseID == m_card_fan_center_card)
                     start++;
 
-                if (m_card_explosion_anchors.is_index_valid(index))
+                if (m_card_explosion_anchors.is_index_valid(index) && cards.is_index_valid(index + start))
                 {
                     WidgetCardBase widgetCardBase = WidgetCardExternalBase.create(cards[index + start], m_card_explosion_anchors[index], false, false);
                     widgetCardBase.LocalScale = new Vector3(m_card_scale, m_card_scale, m_card_scale);
                     m_cards.Add(widgetCardBase);
                 }
-                if (m_card_fan_anchors.is_index_valid(index))
+                if (m_card_fan_anchors.is_index_valid(index) && cards.is_index_valid(index + start))
                 {
                     WidgetCardBase widgetCardBase = WidgetCardExternalBase.create(cards[index + start], m_card_fan_anchors[index], false, false);
                     widgetCardBase.LocalScale = new Vector3(m_card_scale, m_card_scale, m_card_scale);
