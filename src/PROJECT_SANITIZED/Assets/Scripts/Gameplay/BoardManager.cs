@@ -312,7 +312,7 @@ public class BoardManager : MonoBehaviourSingleton<BoardManager>
 
   public IEnumerable<IntVector2> get_tiles_row_only(IntVector2 center, int radius)
   {
-    for (int col = center.Col - radius; col < center.Col + radius; ++col)
+    for (int col = center.Col - radius; col <= center.Col + radius; ++col)
     {
       IntVector2 position = new IntVector2(col, center.Row);
       BoardTile tile = get_tile(position);
