@@ -11,13 +11,16 @@ public class PopupRejoinGame : PopupConfirmation
 		}
 
 		Pending = false;
-		MonoBehaviourSingleton<PopupManager>.Instance.get<PopupRejoinGame>().show(null, Localization.Get("DESCRIPTION_LOST_CONNECTION"), Localization.Get("LABEL_REJOIN"), Localization.Get("LABEL_CANCEL"), reconnect, null);
+		PopupRejoinGame popup = MonoBehaviourSingleton<PopupManager>.Instance.get<PopupRejoinGame>();
+		popup.m_search_new = false;
+		popup.show(null, Localization.Get("DESCRIPTION_LOST_CONNECTION"), Localization.Get("LABEL_REJOIN"), Localization.Get("LABEL_CANCEL"), reconnect, null);
 		return true;
 	}
 
 	// Additional Methods
 	public void show(System.Action on_confirm, System.Action on_decline)
 	{
+		m_search_new = true;
 		show(null,
 		     Localization.Get("DESCRIPTION_REJOIN"),
 		     Localization.Get("LABEL_REJOIN"),
@@ -52,6 +55,10 @@ public class PopupRejoinGame : PopupConfirmation
 	{
 		base.on_decline_click();
 		Main.BattleManager.quit_battle(BattleQuitSource.BattleAborted);
+		if (!m_search_new)
+		{
+			return;
+		}
 		Main.BattleManager.find_battle("SearchNewButton");
 	}
 
@@ -76,6 +83,8 @@ public class PopupRejoinGame : PopupConfirmation
 	}
 	// Public Properties
 	public static bool Pending { get; set; }
+
+	private bool m_search_new = false;
 
 	// Cached References
 	[SerializeField] private GameObject m_display_reconnect = null;

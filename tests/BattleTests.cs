@@ -133,6 +133,19 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void a_lost_connection_cancelled_leaves_the_battle_without_searching_for_another()
+	{
+		using (GameRun game = veteran())
+		{
+			string[] output = screens(game.run(string.Format(RANKED, "U1001,U1002,U1003,U1004") + "click Battle.quit_battle DebugDisconnect\nwait 3\n"
+				+ "click PopupRejoinGame.on_decline_click\nwait 10\nscreen\nclick ScreenHome.on_find_match_primary_click\nwait 15\nscreen\nquit\n"));
+			Assert.StartsWith("ScreenHome\npopups: (none)", output[1]);
+			// The lost match was left: the next search finds a new battle rather than asking to rejoin.
+			Assert.StartsWith("ScreenBattle\n", output[2]);
+		}
+	}
+
+	[Fact]
 	public void a_new_player_wins_the_tutorials_their_chests_and_the_onboarding_to_its_award_then_starts_at_home()
 	{
 		using (GameRun game = new GameRun())
