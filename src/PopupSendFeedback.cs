@@ -445,6 +445,7 @@ public class PopupSendFeedback : PopupBase
         catch (System.Exception e)
         {
             ++s_fail_count;
+            s_is_sending = false;
         }
 
         while (s_is_sending)

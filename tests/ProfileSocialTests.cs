@@ -213,8 +213,11 @@ public class ProfileSocialTests
 		using (GameRun game = returning_player())
 		{
 			string output = game.run(SETTINGS + "click PopupSettings.on_feedback_click\nwait 1\ninput PopupSendFeedback.m_input_email me@mail.example.com\nclick PopupSendFeedback.on_email_change\n"
-				+ "input PopupSendFeedback.m_input_subject Hello\ninput PopupSendFeedback.m_input_body Great game\nclick PopupSendFeedback.on_send_click\nwait 10\nscreen\nquit\n");
+				+ "input PopupSendFeedback.m_input_subject Hello\ninput PopupSendFeedback.m_input_body Great game\nclick PopupSendFeedback.on_send_click\nwait 10\nscreen\n"
+				+ "click PopupSendFeedback.on_hide_error_click\ninput PopupSendFeedback.m_input_email me@@mail.example.com\nclick PopupSendFeedback.on_send_click\nwait 10\nscreen\nquit\n");
 			Assert.Contains("PopupSendFeedback/m_label_sending: Your feedback could not be sent.", output);
+			// A mistyped address: the mail is not even made, and the player is told so rather than left waiting.
+			Assert.Contains("PopupSendFeedback/m_label_sending: Your feedback could not be sent.", output.Substring(output.LastIndexOf("screen: ")));
 		}
 	}
 
