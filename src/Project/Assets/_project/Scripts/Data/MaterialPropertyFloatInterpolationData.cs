@@ -66,5 +66,10 @@ public class MaterialPropertyFloatInterpolationData
 
 			yield return null;
 		}
+
+		if (target != null)
+		{
+			target.SetFloat(PropertyName, Mathf.Lerp(StartValue, EndValue, Curve.Evaluate(1f)));
+		}
 	}
 }
