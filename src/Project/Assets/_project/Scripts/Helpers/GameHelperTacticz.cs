@@ -60,7 +60,7 @@ public static class GameHelperTacticz
 		{
 			if (!Main.IsWorldPaused)
 			{
-				remaining_delay -= Time.fixedDeltaTime;
+				remaining_delay -= Time.deltaTime;
 			}
 			
 			yield return null;
