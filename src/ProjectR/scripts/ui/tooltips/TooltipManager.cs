@@ -45,7 +45,7 @@ public class TooltipManager : MonoBehaviourSingleton<TooltipManager>
 
     public void dismiss_all_tooltips()
     {
-        foreach (var kvp in m_tooltips)
+        foreach (var kvp in new List<KeyValuePair<TooltipAnchor, TooltipBase>>(m_tooltips))
         {
             kvp.Value.dismiss();
         }
