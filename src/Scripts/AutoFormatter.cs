@@ -59,6 +59,8 @@ public class AutoFormatter : MonoBehaviour
 			{
 				continue;
 			}
+
+			update_children(child);
 		}
 	}
 
