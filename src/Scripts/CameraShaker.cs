@@ -72,6 +72,8 @@ public class CameraShaker : MonoBehaviourSingleton<CameraShaker>
 
 		m_transform_world.localPosition = m_initial_position_world;
 		m_transform_ui.localPosition = m_initial_position_ui;
+		m_intensity_world = 0f;
+		m_intensity_ui = 0f;
 		m_coroutine_shake = null;
 	}
 
