@@ -250,7 +250,7 @@ public class Choreography : MonoBehaviour
         }
 
         float scale = options.Scale;
-        if (m_min_scale != 1f && m_max_scale != 1f)
+        if (m_min_scale != 1f || m_max_scale != 1f)
         {
             scale *= UnityEngine.Random.Range(m_min_scale, m_max_scale);
         }
