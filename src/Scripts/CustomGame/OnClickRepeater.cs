@@ -13,6 +13,8 @@ public class OnClickRepeater : MonoBehaviour
     [SerializeField]
     private string m_message = ON_CLICK;
 
+    private bool m_sending_press;
+
     public string Message
     {
         get { return m_message; }
@@ -33,6 +35,8 @@ public class OnClickRepeater : MonoBehaviour
 
     private void OnPress(bool is_pressed)
     {
+        if (m_sending_press)
+            return;
         StopAllCoroutines();
         if (is_pressed && gameObject.activeInHierarchy)
             StartCoroutine(repeat_coroutine());
@@ -46,7 +50,9 @@ public class OnClickRepeater : MonoBehaviour
         {
             if(m_message == ON_PRESS)
             {
+                m_sending_press = true;
                 SendMessage(ON_PRESS, true);
+                m_sending_press = false;
             }
             else
             {
