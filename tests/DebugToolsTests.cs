@@ -33,6 +33,7 @@ public class DebugToolsTests
 			string back = "click GCPopupList.select_item ...Go Back\nwait 1\n";
 			string output = game.run("wait 10\nclick WidgetNavigation#4.on_click\nwait 3\nclick WidgetScrollableClan.on_click\nwait 3\nclick PopupClanInfo.on_join_click\nwait 5\n"
 				+ "click DebugMenu.on_debug_click\nwait 1\nscreen\n"
+				+ "click DebugMenu.on_down_click\nwait 1\nclick GCPopupList.select_item UI...\nwait 1\nclick GCPopupList.select_item Swipe Navigation...\nwait 1\nclick GCPopupList.select_item +10\nwait 1\nscreen\n" + back + back
 				+ "click GCPopupList.select_item Player Settings...\nwait 1\nclick GCPopupList.select_item SoundManager\nwait 1\n"
 				+ "click GCPopupList.select_item SoundManager::MuteMusic\nwait 1\nclick GCPopupList.select_item Value: False\nwait 2\nscreen\n" + back + back + back
 				+ "click GCPopupList.select_item Resources...\nwait 1\nclick GCPopupList.select_item Gold...\nwait 1\nclick GCPopupList.select_item Add...\nwait 1\n"
@@ -52,6 +53,7 @@ public class DebugToolsTests
 			Assert.Contains("WidgetTrophies/m_label: 10\n", output);
 			Assert.InRange(((DateTime)player["CardRequestAgain"] - (DateTime)player["LastActivity"]).TotalSeconds, 3600, 3606);
 			Assert.Contains("Drop-down List/Card Request Cooldown: 1h 0m", output);
+			Assert.Contains("Drop-down List/Drag Threshold: 50", output);
 		}
 	}
 }

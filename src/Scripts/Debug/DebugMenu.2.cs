@@ -287,6 +287,7 @@ public partial class DebugMenu : MonoBehaviour
 	private void change_drag_threshold(float delta)
 	{
 		float drag_threshold = MonoBehaviourSingleton<ScreenManager>.Instance.SwipeDragBeginThreshold + delta;
+		MonoBehaviourSingleton<ScreenManager>.Instance.debug_set_swipe_drag_begin_threshold(drag_threshold);
 		refresh_menu();
 	}
 
