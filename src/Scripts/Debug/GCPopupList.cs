@@ -164,6 +164,7 @@ public class GCPopupList : MonoBehaviour
 			label.width = Mathf.Max(label.minWidth, Mathf.CeilToInt(items[i].Length * m_font_size * 0.5f));
 			widest = Mathf.Max(widest, label.width);
 			m_labels.Add(label);
+			NGUITools.AddWidgetCollider(item_object);
 
 			GCPopupListItem item = item_object.AddComponent<GCPopupListItem>();
 			item.PopupList = this;

@@ -84,6 +84,18 @@ public static class NGUITools
 			SetLayer(t.GetChild(i).gameObject, layer);
 	}
 
+	/// <summary>Gives the object a box collider (the one it has, else a new one) sized to its widget.</summary>
+	public static BoxCollider AddWidgetCollider(GameObject go)
+	{
+		BoxCollider box = go.GetComponent<BoxCollider>();
+		if (box == null)
+			box = go.AddComponent<BoxCollider>();
+		UIWidget widget = go.GetComponent<UIWidget>();
+		if (widget != null)
+			box.size = new Vector3(widget.width, widget.height, 0f);
+		return box;
+	}
+
 	/// <summary>The component on the object or the nearest of its parents (active or not).</summary>
 	public static T FindInParents<T>(GameObject go) where T : Component
 	{
