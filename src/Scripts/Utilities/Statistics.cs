@@ -388,6 +388,28 @@ public static class Statistics
 	private static void on_player_level_up_listener(PlayerUpgradingData data)
 	{
 		reset_level_stats();
+		reset_level_stats_in_player_settings();
+	}
+	
+	private static void reset_level_stats_in_player_settings()
+	{
+		foreach (KeyValuePair<PlayerResourceType, string> pair in SAVE_KEY_PLAYER_RESOURCE_ACQUIRED_THIS_LEVEL)
+		{
+			Main.PlayerSettingsManager.set_int(pair.Value, 0);
+		}
+		
+		foreach (KeyValuePair<PlayerResourceType, string> pair in SAVE_KEY_PLAYER_RESOURCE_SPENT_THIS_LEVEL)
+		{
+			Main.PlayerSettingsManager.set_int(pair.Value, 0);
+		}
+		
+		Main.PlayerSettingsManager.set_int(SAVE_KEY_NUM_OFFER_WALL_COMPLETED_THIS_LEVEL, 0);
+		Main.PlayerSettingsManager.set_int(SAVE_KEY_NUM_VIDEOS_COMPLETED_THIS_LEVEL, 0);
+		Main.PlayerSettingsManager.set_int(SAVE_KEY_NUM_ACQUIRED_OFFERWALL_THIS_LEVEL, 0);
+		Main.PlayerSettingsManager.set_int(SAVE_KEY_NUM_BATTLES_PLAYED_THIS_LEVEL, 0);
+		Main.PlayerSettingsManager.set_int(SAVE_KEY_NUM_BATTLES_WON_THIS_LEVEL, 0);
+		Main.PlayerSettingsManager.set_int(SAVE_KEY_NUM_CARDS_UNLOCKED_THIS_LEVEL, 0);
+		Main.PlayerSettingsManager.set_int(SAVE_KEY_NUM_CARDS_UPGRADED_THIS_LEVEL, 0);
 	}
 	
 	private static void on_player_resource_changed_listener(PlayerResource player_resource, int delta, PlayerResourceSource source)
