@@ -42,6 +42,11 @@ public class WidgetClanSettingEmblem : MonoBehaviour
         m_sprite_emblem.spriteName = emblem.ID;
     }
 
+    private void OnDestroy()
+    {
+        PopupBase.on_popup_dismiss_event -= on_popup_dismiss_listener;
+    }
+
     private void OnEnable()
     {
         if(Value == null)
@@ -53,10 +58,12 @@ public class WidgetClanSettingEmblem : MonoBehaviour
     private void on_popup_dismiss_listener(PopupBase popup)
     {
         PopupClanEmblems popup_clan_emblems = popup as PopupClanEmblems;
-        if(popup_clan_emblems != null && popup_clan_emblems.SelectedEmblem != null)
+        if(popup_clan_emblems != null)
         {
             PopupBase.on_popup_dismiss_event -= on_popup_dismiss_listener;
-            
+        }
+        if(popup_clan_emblems != null && popup_clan_emblems.SelectedEmblem != null)
+        {
             set_value(popup_clan_emblems.SelectedEmblem);
 
             if (on_choose_event != null)
