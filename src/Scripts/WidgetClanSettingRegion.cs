@@ -84,6 +84,11 @@ public class WidgetClanSettingRegion : MonoBehaviour
         reset();
     }
 
+    private void OnDestroy()
+    {
+        PopupBase.on_popup_dismiss_event -= on_popup_dismiss_listener;
+    }
+
     private void on_clan_regions_loaded_listener()
     {
         ClanManager.on_clan_regions_loaded_event -= on_clan_regions_loaded_listener;
@@ -94,10 +99,12 @@ public class WidgetClanSettingRegion : MonoBehaviour
     private void on_popup_dismiss_listener(PopupBase popup)
     {
         PopupClanRegion popup_clan_region = popup as PopupClanRegion;
-        if (popup_clan_region != null && popup_clan_region.SelectedRegion != null)
+        if (popup_clan_region != null)
         {
             PopupBase.on_popup_dismiss_event -= on_popup_dismiss_listener;
-
+        }
+        if (popup_clan_region != null && popup_clan_region.SelectedRegion != null)
+        {
             set_value(popup_clan_region.SelectedRegion);
 
             if (on_choose_event != null)
