@@ -76,6 +76,11 @@ public class WidgetScrollableClanEmblem : WidgetScrollable
         on_clan_emblem_clicked_event += on_clan_emblem_clicked_listener;
     }
 
+    private void OnDestroy()
+    {
+        on_clan_emblem_clicked_event -= on_clan_emblem_clicked_listener;
+    }
+
     private void on_clan_emblem_clicked_listener(MonoBehaviour source, ClanEmblem emblem)
     {
         // if we're the caller, make ourselves selected, else make ourselves not selected
