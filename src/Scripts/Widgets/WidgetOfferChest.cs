@@ -33,6 +33,9 @@ public class WidgetOfferChest : WidgetOfferBase
 	public override void pool_resources()
 	{
 		if(m_widget_chest != null)
+		{
 			m_widget_chest.return_to_pool();
+			m_widget_chest = null;
+		}
 	}
 }
