@@ -45,8 +45,8 @@ public abstract class WidgetViewPlayerInfo : ResourceBase
 		bool is_in_clan = clan != null && MonoBehaviourSingleton<ClanManager>.Instance.CurrentClan != null
 			&& MonoBehaviourSingleton<ClanManager>.Instance.CurrentClan.ClanTag == clan.ClanTag;
 		gameObject.SetActive(true);
-		NGUITools.SetActive(m_group_view_clan_disabled, is_in_clan);
-		NGUITools.SetActive(m_group_view_clan_enabled, !is_in_clan);
+		NGUITools.SetActive(m_group_view_clan_disabled, is_in_clan || clan == null);
+		NGUITools.SetActive(m_group_view_clan_enabled, !is_in_clan && clan != null);
 	}
 
 	public void on_view_player_clicked()
