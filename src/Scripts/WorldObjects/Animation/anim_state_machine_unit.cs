@@ -146,7 +146,7 @@ public class AnimStateMachineUnit : AnimStateMachineBase
       // Extract animation state from animation state hash and transition
       // game state if the animation state matches the current game state.
       var state_type = get_state_type( state_info.shortNameHash );
-      if( CurrentState == state_type )
+      if( CurrentStateHash == state_info.shortNameHash )
       {
          CurrentState     = UnitAnimStateType.Invalid;
          CurrentStateHash = 0;
