@@ -59,7 +59,7 @@ public class AnimationRandom : MonoBehaviour
          if( m_current_branch != null && !m_current_branch.CanRepeat )
          {
             m_current_branch = Array.FindAll( m_branches, x=>x!=m_current_branch )
-               .get_random_weighted_entry();
+               .get_random_weighted_entry() ?? m_branches.get_random_weighted_entry();
          }
 
          // None found, or repeating branches are allowed, pick any branch.
@@ -73,7 +73,7 @@ public class AnimationRandom : MonoBehaviour
          m_animation_state.blendMode = m_current_branch.BlendMode;
          m_current_branch.LoopsRemaining = m_current_branch.LoopMin;
 
-         m_animation.CrossFadeQueued( m_current_branch.AnimationClip.name, m_current_branch.CrossFade );
+         m_animation_state = m_animation.CrossFadeQueued( m_current_branch.AnimationClip.name, m_current_branch.CrossFade );
       }
 
       var delay = m_current_branch.Delay + m_current_branch.AnimationClip.length;

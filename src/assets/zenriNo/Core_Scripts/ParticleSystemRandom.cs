@@ -83,7 +83,7 @@ public class ParticleSystemRandom : MonoBehaviour
 			// NOTE: Make sure we don't play the same effect back-to-back!
 			if( m_current_branch != null && m_current_branch.CanRepeat == false )
 			{
-				new_branch = WeightedObjectHelper.get_random_weighted_entry<ParticleSystemBranch>( Array.FindAll<ParticleSystemBranch>( m_branches, delegate( ParticleSystemBranch x ) { return( x != m_current_branch ); } ) );
+				new_branch = WeightedObjectHelper.get_random_weighted_entry<ParticleSystemBranch>( Array.FindAll<ParticleSystemBranch>( m_branches, delegate( ParticleSystemBranch x ) { return( x != m_current_branch ); } ) ) ?? WeightedObjectHelper.get_random_weighted_entry<ParticleSystemBranch>( m_branches );
 			}
 			else
 			{
