@@ -274,6 +274,10 @@ public class HUDTop : UIBase
         {
             NGUITools.SetActive(m_multiplayer_content, false);
         }
+        else
+        {
+            NGUITools.SetActive(m_multiplayer_content, true);
+        }
     }
 
     private IEnumerator hide_coroutine()
