@@ -131,7 +131,7 @@ public class FlyoffManager : MonoBehaviourSingleton<FlyoffManager> {
 			delay += m_spawn_delay;
 		}
 
-		return get_flyoff_duration<T>(flyoff_count);
+		return get_flyoff_duration<T>(0) + (flyoff_count * m_spawn_delay);
 	}
 
 	// show a single flyoff
@@ -144,7 +144,7 @@ public class FlyoffManager : MonoBehaviourSingleton<FlyoffManager> {
 		bool do_register = true;
 
 		bool is_text = type.IsSubclassOf(typeof(FlyoffTextUp));
-		if (is_at_max(is_text) && m_active_flyoffs.TryGetValue(type, out active_flyoffs)) {
+		if (is_at_max(is_text) && m_active_flyoffs.TryGetValue(type, out active_flyoffs) && active_flyoffs.Count > 0) {
 			do_register = false;
 
 			// reuse the oldest active one if at max
@@ -256,7 +256,7 @@ public class FlyoffManager : MonoBehaviourSingleton<FlyoffManager> {
 		}
 
 		int count = Mathf.Max(1, Mathf.Min(get_flyoff_count(amount), m_total_resource_max - m_num_active_flyoffs));
-		float duration = get_flyoff_duration<T>(count);
+		float duration = get_flyoff_duration<T>(0) + (count * m_spawn_delay);
 
 		WidgetPlayerResource widget = null;
 		Transform end = null;
