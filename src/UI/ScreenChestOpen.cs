@@ -888,6 +888,8 @@ public class ScreenChestOpen : ScreenBase
             }
         }
 
+        m_widget_card_intro = null;
+        m_widget_card_outro = null;
         m_widget_chest.return_to_pool();
         m_widget_chest = null;
         m_animator.gameObject.SetActive(false);
