@@ -196,7 +196,7 @@ public abstract class TutorialBattleBase : TutorialBase
         MonoBehaviourSingleton<TutorialManager>.Instance.dismiss_trail();
         MonoBehaviourSingleton<BoardManager>.Instance.dismiss_trail();
         cancel_prompt();
-        if (Battle.TutorialEvents != null)
+        if (Battle != null && Battle.TutorialEvents != null)
         {
             for (int index = 0; index < Battle.TutorialEvents.Count; ++index)
             {
@@ -204,7 +204,7 @@ public abstract class TutorialBattleBase : TutorialBase
                 SaveSystem.delete_key("TutorialEvent::" + tutorial_event.ID, SaveKeyType.Other);
             }
         }
-        if (Battle.BattleState < BattleState.BattleOver)
+        if (Battle != null && Battle.BattleState < BattleState.BattleOver)
         {
             Battle.quit_battle(BattleQuitSource.BattleAborted);
         }
@@ -991,7 +991,10 @@ public abstract class TutorialBattleBase : TutorialBase
         {
             GameHelper.wait_to_call(this, delegate ()
             {
-                show_arrow_mulligan(Battle.ForcedMove.Card);
+                if (Battle != null && Battle.ForcedMove != null)
+                {
+                    show_arrow_mulligan(Battle.ForcedMove.Card);
+                }
             }, m_tooltip_mulligan_card_delay);
         }
     }
