@@ -791,6 +791,8 @@ public class WidgetMulligan : MonoBehaviour {
       return;
     }
 
+    m_card_mana_coin = null;
+
     if (m_local_player.HasManaCoin) {
       m_card_mana_coin = WidgetCardManaCoin.create(Main.PlayerProfileManager.LocalProfile.CoinHP, m_mana_coin_anchor);
       m_card_mana_coin.IsBattleCard = true;
