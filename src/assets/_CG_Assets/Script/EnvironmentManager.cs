@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// The server environments the game can talk to, by name, from the Environments data file in Resources: each names the
 /// URL of the REST game server, of the accounts API and of the battle server. The current one is the file's "current"
-/// environment. A version override from the REST server (VersionOverride) moves the REST calls to that API version.
+/// environment, unless the debug menu chose another (it takes effect at the next start). A version override from the REST server (VersionOverride) moves the REST calls to that API version.
 /// The Leanplum environment attribute is the current environment's name unless a debug setting names another.
 /// </summary>
 public static class EnvironmentManager
@@ -33,6 +33,7 @@ public static class EnvironmentManager
 	private const string KEY_BATTLE_URL = "battle_url";
 
 	private const string SAVE_KEY_LEANPLUM_ATTRIBUTE = "EnvironmentManager::LeanplumAttribute";
+	private const string SAVE_KEY_ENVIRONMENT_NAME = "EnvironmentManager::EnvironmentName";
 	#endregion
 
 	#region Fields
@@ -50,6 +51,11 @@ public static class EnvironmentManager
 	public static string EnvironmentName
 	{
 		get { return Current.Name; }
+		set
+		{
+			PlayerPrefs.SetString(SAVE_KEY_ENVIRONMENT_NAME, value ?? string.Empty);
+			PlayerPrefs.Save();
+		}
 	}
 
 	public static List<string> EnvironmentNames
@@ -152,8 +158,8 @@ public static class EnvironmentManager
 			s_environments.Add(info);
 		}
 
-		string current_name = null;
-		if (data != null)
+		string current_name = PlayerPrefs.GetString(SAVE_KEY_ENVIRONMENT_NAME, string.Empty);
+		if (current_name == string.Empty && data != null)
 		{
 			DictHelper.try_get_object(data, KEY_CURRENT, out current_name, true);
 		}

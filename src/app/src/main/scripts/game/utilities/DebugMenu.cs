@@ -697,6 +697,7 @@ public partial class DebugMenu : MonoBehaviour
     {
       return;
     }
+    EnvironmentManager.EnvironmentName = name;
     Application.Quit();
   }
 
