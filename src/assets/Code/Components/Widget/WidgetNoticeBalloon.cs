@@ -181,6 +181,7 @@ public class WidgetNoticeBalloon : MonoBehaviour
 
         UIHelper.stop_tweens_and_reset( m_tweens_show, false );
         m_coroutine_auto_dismiss = null;
+        m_showing_notice_info = null;
     }
 
     #endregion
