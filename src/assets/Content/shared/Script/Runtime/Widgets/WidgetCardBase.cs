@@ -181,6 +181,10 @@ public abstract class WidgetCardBase : ResourceBase
     {
         base.return_to_pool();
         NGUITools.SetActive(this, false);
+        m_coroutine_long_press = null;
+        m_coroutine_move = null;
+        m_coroutine_offset = null;
+        m_coroutine_scale_change = null;
         destroy_and_clear_card_materials();
         
         for (int i = 0; i < m_renderers.Length; ++i)
