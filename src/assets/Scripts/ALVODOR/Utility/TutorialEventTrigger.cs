@@ -81,6 +81,7 @@ public class TutorialEventTrigger {
       IdleDelay = delay;
     }
 
+    Round = -1;
     int round = 0;
     if (DictHelper.try_get_int(data, KEY_ROUND, out round, false)) {
       Round = round;
