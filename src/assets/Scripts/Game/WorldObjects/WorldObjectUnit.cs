@@ -2011,6 +2011,11 @@ public class WorldObjectUnit : WorldObjectBase
 	/// </summary>
 	private void on_unit_force_sychronize_listener(UnitBase unit)
 	{
+		if(Unit == null || Unit != unit)
+		{
+			return;
+		}
+
 		reset_unit();
 	}
 	#endregion
