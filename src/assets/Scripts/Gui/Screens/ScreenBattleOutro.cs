@@ -235,6 +235,8 @@ public partial class ScreenBattleOutro : ScreenWorldBase
 		{
 			MonoBehaviourSingleton<PopupManager>.Instance.get<PopupChestSlotsFull>().show(Localization.Get("PHRASE_CHEST_SLOTS_FULL"), Localization.Get("DESCRIPTION_CHEST_SLOTS_FULL"), () =>
 			{
+				disable_input(this);
+
 				show_reward_flyoffs(true);
 			});
 
@@ -745,7 +747,7 @@ public partial class ScreenBattleOutro : ScreenWorldBase
 					}
 				}
 			}
-			else
+			else if (m_label_chest_type != null)
 			{
 				m_label_chest_type.text = string.Empty;
 			}
@@ -843,6 +845,12 @@ public partial class ScreenBattleOutro : ScreenWorldBase
 
 		if (widget_loot_drop_reward == null)
 		{
+			if (slot.Widget != null)
+			{
+				slot.Widget.return_to_pool();
+				slot.Widget = null;
+			}
+
 			populate_loot_drop_reward(slot);
 
 			widget_loot_drop_reward = slot.Widget as WidgetLootDropReward;
