@@ -30,7 +30,7 @@ public class ChestRewardData
             return;
         }
 
-        Dictionary<string, object> currency_data = data[KEY_CURRENCIES] as Dictionary<string, object>;
+        Dictionary<string, object> currency_data = data.ContainsKey(KEY_CURRENCIES) ? data[KEY_CURRENCIES] as Dictionary<string, object> : null;
         if(currency_data != null)
         {
             int soft_gems;
