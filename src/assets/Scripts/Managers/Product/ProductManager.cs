@@ -752,6 +752,8 @@ public class ProductManager : MonoBehaviourSingleton<ProductManager>, IServerDat
         if (datas.Count < product_list.Count)
         { product_list.Clear(); }
 
+        int list_index = 0;
+
         for (int i = 0; i < datas.Count; ++i)
         {
             Dictionary<string, object> item_data = datas[i] as Dictionary<string, object>;
@@ -759,9 +761,9 @@ public class ProductManager : MonoBehaviourSingleton<ProductManager>, IServerDat
 
             T product;
 
-            if (product_list.is_index_valid(i))
+            if (product_list.is_index_valid(list_index))
             {
-                product = product_list[i];
+                product = product_list[list_index];
             }
             else
             {
@@ -772,7 +774,7 @@ public class ProductManager : MonoBehaviourSingleton<ProductManager>, IServerDat
             product.setup(i, item_data, widget_id);
 
             if (product.IsAvailable)
-            { product.SortWeight = start_sort_weight + i; }
+            { product.SortWeight = start_sort_weight + i; ++list_index; }
             else
             {
                 if (product is ProductChest)
