@@ -296,22 +296,22 @@ public class ScreenCardUpgrading : ScreenBase
         m_card_upgrade_sequence_has_glowed = true;
         m_card_upgrade_sequence_has_shown_stats   = true;
 
-        float anim_duration = m_animation_card.clip.length;
         foreach (AnimationState anim_state in m_animation_card)
         {
 			if (!anim_state.enabled) continue;
 			if (anim_state.time >= m_animation_skip_time) continue;
 			
+            float anim_duration = anim_state.length;
             float anim_time_previous = anim_duration * anim_state.normalizedTime;
-			for (int i = 0; i < m_animation_card.clip.events.Length; i++)
+			for (int i = 0; i < anim_state.clip.events.Length; i++)
 			{
-				AnimationEvent anim_event = m_animation_card.clip.events[i];
+				AnimationEvent anim_event = anim_state.clip.events[i];
 				
                 // Skip previously ran animation events.
 				if (anim_event.time < anim_time_previous) continue;
 
                 // Skip future animation events.
-                if (anim_event.time > anim_duration * m_animation_skip_time) continue;
+                if (anim_event.time > m_animation_skip_time) continue;
 				
 				this.gameObject.SendMessage(anim_event.stringParameter);
 			}

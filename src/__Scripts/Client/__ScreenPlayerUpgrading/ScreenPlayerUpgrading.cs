@@ -153,7 +153,7 @@ public class ScreenPlayerUpgrading : ScreenBase
                     continue;
                 }
 
-                if (animation_event.time > clip_length * m_animation_skip_time)
+                if (animation_event.time > m_animation_skip_time)
                 {
                     continue;
                 }
