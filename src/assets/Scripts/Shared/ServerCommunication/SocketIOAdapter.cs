@@ -200,8 +200,8 @@ public class SocketIOAdapter : SocketIOAdapterBase
     SocketErrorType error_type = SocketErrorType.SocketError;
     string error_message = null;
 
-    Error error = (args[0] as Error);
-    if (error.Code == SocketIOErrors.Internal && error.Message.Contains("503-Service Unavailable"))
+    Error error = (args != null && args.Length > 0) ? (args[0] as Error) : null;
+    if (error != null && error.Code == SocketIOErrors.Internal && error.Message.Contains("503-Service Unavailable"))
     {
       error_type = SocketErrorType.ServiceUnavailable;
       error_message = "Server Unavailable";
