@@ -338,11 +338,24 @@ public abstract class SocketIOAdapterBase
       if (m_callbacks.TryGetValue(message_name, out message_callback))
       {
         if (message_callback != null)
-          message_callback(dictionary, request, triggered_player_id, request_event_id);
+        {
+          foreach (MessageCallback callback in message_callback.GetInvocationList())
+          {
+            try
+            {
+              callback(dictionary, request, triggered_player_id, request_event_id);
+            }
+            catch (Exception e)
+            {
+              UnityEngine.Debug.LogError(LOG_ID + ": callback for '" + message_name + "' threw: " + e);
+            }
+          }
+        }
       }
     }
-    catch (Exception)
+    catch (Exception e)
     {
+      UnityEngine.Debug.LogError(LOG_ID + ": error handling '" + message_name + "': " + e);
     }
   }
   #endregion
