@@ -85,6 +85,7 @@ public class GameNotificationManager : MonoBehaviourSingleton<GameNotificationMa
 	//-----------------------------------------------
 	public void setup()
 	{
+		SessionManager.OnApplicationResumeEvent -= on_application_resume_listener;
 		SessionManager.OnApplicationResumeEvent += on_application_resume_listener;
 
 		on_game_notifications_fired();
