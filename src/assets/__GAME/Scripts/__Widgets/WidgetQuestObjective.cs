@@ -38,7 +38,7 @@ public class WidgetQuestObjective : MonoBehaviour
       }
       int progress_last_seen = Mathf.Max(Objective.ProgressLastSeen, 0);
       Objective.ProgressLastSeen = Objective.Current;
-      IsFinished = Objective.IsFinished;
+      IsFinished = Objective.IsFinished && progress_last_seen >= Objective.Target;
       m_icon.change_sprite(Objective.Sprite);
       m_label_description.text = Objective.DisplayName;
       m_progress_bar.value = get_fill_amount(progress_last_seen);
