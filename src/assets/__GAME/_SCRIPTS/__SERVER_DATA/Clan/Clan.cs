@@ -92,7 +92,7 @@ public class Clan : ISortable
 	/// <summary>The members, in the server's order; empty until get_profile_data has loaded them.</summary>
 	public List<ClanMember> ClanMembers
 	{
-		get { return m_clan_members ?? (m_clan_members = new List<ClanMember>()); }
+		get { return m_clan_members ?? new List<ClanMember>(); }
 	}
 
 	public int ClanMemberCount
@@ -299,17 +299,17 @@ public class Clan : ISortable
 		}
 
 		DateTime date;
-		if (data.Contains(KEY_KICKED_PLAYER) && DictHelper.try_get_date_time(data, KEY_KICKED_PLAYER, out date))
+		if (data.Contains(KEY_KICKED_PLAYER))
 		{
-			CooldownEndKickPlayer = date;
+			CooldownEndKickPlayer = DictHelper.try_get_date_time(data, KEY_KICKED_PLAYER, out date) ? date : DateTime.MinValue;
 		}
-		if (data.Contains(KEY_MESSAGE_AVAILABLE) && DictHelper.try_get_date_time(data, KEY_MESSAGE_AVAILABLE, out date))
+		if (data.Contains(KEY_MESSAGE_AVAILABLE))
 		{
-			m_cooldown_end_leader_message = date;
+			m_cooldown_end_leader_message = DictHelper.try_get_date_time(data, KEY_MESSAGE_AVAILABLE, out date) ? date : DateTime.MinValue;
 		}
-		if (data.Contains(KEY_REQUEST_COOLDOWN_END) && DictHelper.try_get_date_time(data, KEY_REQUEST_COOLDOWN_END, out date))
+		if (data.Contains(KEY_REQUEST_COOLDOWN_END))
 		{
-			m_cooldown_end_request = date;
+			m_cooldown_end_request = DictHelper.try_get_date_time(data, KEY_REQUEST_COOLDOWN_END, out date) ? date : DateTime.MinValue;
 		}
 		if (data.Contains(KEY_REQUEST_STATUS))
 		{
