@@ -476,7 +476,7 @@ public class ClanManager : MonoBehaviourSingleton<ClanManager>, IServerDataManag
 		if (on_clan_create_failed_event != null && !success)
 		{
 			string field_name = null;
-			if (server_call.ResponseData.ContainsKey(KEY_FIELD_NAME))
+			if (server_call.ResponseData != null && server_call.ResponseData.ContainsKey(KEY_FIELD_NAME))
 				field_name = server_call.ResponseData[KEY_FIELD_NAME] as string;
 			on_clan_create_failed_event(server_call.ResponseErrorCode, server_call.ResponseErrorMessage, field_name);
 		}
