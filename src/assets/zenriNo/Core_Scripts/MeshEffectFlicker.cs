@@ -35,6 +35,7 @@ public class MeshEffectFlicker : MonoBehaviour
 				m_material.color = new Color( Mathf.Lerp( m_material.color.r, r, t ), Mathf.Lerp( m_material.color.g, g, t ), Mathf.Lerp( m_material.color.b, b, t ) );
 				yield return( null );
 			}
+			yield return( null );
 		}
 	}
 	
