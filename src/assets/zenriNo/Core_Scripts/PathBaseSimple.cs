@@ -82,6 +82,7 @@ public class PathBaseSimple
 	private Vector3 evaluate( float raw_t )
 	{
 		if( Points == null || Points.Count == 0 ){ return( Vector3.zero ); }
+		if( Points.Count == 1 ){ return( Points[ 0 ] ); }
 
 		if( m_path_type == PathType.Bezier )
 		{
@@ -212,7 +213,8 @@ public class PathBaseSimple
 		{
 			if( m_current_time >= m_duration )
 			{
-				m_is_pinging = true;
+				m_is_pinging = !m_is_pinging;
+				m_current_time -= m_duration;
 				evaluate( 1.0f );
 			}
 			else if( m_current_time <= 0.0f )
