@@ -1092,7 +1092,7 @@ public class BattleManager : IServerDataManager
 		{
 			if (this.IsMatchMakingClanBattle)
 			{
-				MatchMakingResult result = FriendlyBattleManager.Instance.get_match_making_result(response.ResponseErrorCode, MatchMakingResult.NoOpponent);
+				MatchMakingResult result = (response == null) ? MatchMakingResult.NoOpponent : FriendlyBattleManager.Instance.get_match_making_result(response.ResponseErrorCode, MatchMakingResult.NoOpponent);
 				this.on_match_making_end(result);
 			}
 			else
