@@ -44,6 +44,8 @@ public class UIWidgetColor : UIWidget
 
         for (int index = 0; index < m_widgets.Length; ++index)
         {
+            if (m_widgets[index] == this)
+                continue;
             m_widgets[index].color = m_colors_original[index] * m_color_current;
         }
 
