@@ -149,8 +149,8 @@ public class WidgetProductPack : WidgetProductIAP {
 					}
 				}
 
-				var arena = MonoBehaviourSingleton<ArenaManager>.Instance.Arenas.FirstOrDefault(x => x.ID == chest.Arena);
-				if (m_label_top != null) {
+				var arena = chest == null ? null : MonoBehaviourSingleton<ArenaManager>.Instance.Arenas.FirstOrDefault(x => x.ID == chest.Arena);
+				if (arena != null && m_label_top != null) {
 					m_label_top.text = arena.DisplayArenaLevel;
 					NGUITools.SetActive(m_label_top, true);
 				}
