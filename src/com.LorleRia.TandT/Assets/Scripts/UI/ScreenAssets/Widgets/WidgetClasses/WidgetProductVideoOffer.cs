@@ -75,6 +75,10 @@ public class WidgetProductVideoOffer : WidgetProductBase {
 	public override void refresh() {
 		base.refresh();
 
+		if (m_product == null) {
+			return;
+		}
+
 		NGUITools.SetActive(m_display_offer_available, !m_product.IsComplete);
 		NGUITools.SetActive(m_display_offer_pending, ABVariables.VIDEO_AWARD_CONFIRMATION_REQUIRED.Value && MonoBehaviourSingleton<ExternalOfferManager>.Instance.HasPendingShopOffers);
 		NGUITools.SetActive(m_display_offer_unavailable, m_product.IsComplete);
