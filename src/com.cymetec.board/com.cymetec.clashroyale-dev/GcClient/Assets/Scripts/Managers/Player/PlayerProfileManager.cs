@@ -786,10 +786,11 @@ public class PlayerProfileManager : IServerDataManager
 			}
 
 			var old_arena_id = m_arena_id;
+			m_arena_id = profile.ArenaID;
 
 			LocalProfile = profile;
 
-			if (m_arena_id != profile.ArenaID && on_arena_level_changed_event != null)
+			if (old_arena_id != profile.ArenaID && on_arena_level_changed_event != null)
 			{
 				on_arena_level_changed_event(old_arena_id, profile.ArenaID);
 			}
