@@ -509,15 +509,16 @@ public class WorldObjectBase : ResourceBase
 
     protected Coroutine face_direction(Quaternion rotation, float rotation_duration)
     {
+        if (m_direction_coroutine != null)
+        {
+            StopCoroutine(m_direction_coroutine);
+            m_direction_coroutine = null;
+        }
+
         if (rotation_duration <= 0.0f)
         {
             LocalRotation = rotation;
             return null;
-        }
-
-        if (m_direction_coroutine != null)
-        {
-            StopCoroutine(m_direction_coroutine);
         }
 
         m_direction_coroutine = StartCoroutine(direction_coroutine(rotation, rotation_duration));
@@ -744,6 +745,11 @@ public class WorldObjectBase : ResourceBase
             {
                 new_tint = tint_a;
             }
+
+            if (duration <= 0.0f)
+            {
+                yield return null;
+            }
         }
     }
 
@@ -842,6 +848,10 @@ public class WorldObjectBase : ResourceBase
         {
             m_visual_effects[i].stop_effect();
         }
+
+        m_fade_coroutine = null;
+        m_tint_coroutine = null;
+        m_tint_flicker_coroutine = null;
 
         if (Bootstrapper.IsSandbox && ArtSandbox.IsInitialized)
         {
