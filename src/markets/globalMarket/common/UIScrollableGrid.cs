@@ -371,6 +371,10 @@ public class UIScrollableGrid : UIScrollableBase
 		{
 			IsAutoScrolling = true;
 			m_scan_direction = ((m_scroll_index < index) ? 1 : (-1));
+			if (m_scroll_view.contentPivot == UIWidget.Pivot.Bottom)
+			{
+				m_scan_direction = -m_scan_direction;
+			}
 			while (m_scroll_index != index)
 			{
 				float dy = CellHeight * m_scan_direction;
