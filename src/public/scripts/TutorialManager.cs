@@ -961,9 +961,12 @@ public class TutorialManager : MonoBehaviourSingleton<TutorialManager>, IServerD
   {
     WaitForSeconds wait = new WaitForSeconds(HEARTBEAT_POLL_RATE);
     yield return wait;
-    while (on_tutorial_heartbeat_event != null)
+    while (true)
     {
-      on_tutorial_heartbeat_event();
+      if (on_tutorial_heartbeat_event != null)
+      {
+        on_tutorial_heartbeat_event();
+      }
       yield return wait;
     }
   }
@@ -1137,6 +1140,10 @@ public class TutorialManager : MonoBehaviourSingleton<TutorialManager>, IServerD
     BattleTutorialCount = Mathf.Min(BATTLE_TUTORIALS.Length, tutorial_scripts_list.Count);
     if (tutorial_scripts_list.Count == 0)
     {
+      if (on_loaded_event != null)
+      {
+        on_loaded_event(this, false);
+      }
       return;
     }
 
