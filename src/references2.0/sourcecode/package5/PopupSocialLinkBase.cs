@@ -100,6 +100,7 @@ public class PopupSocialLinkBase : PopupBase
 	{
 		SocialManager.on_social_login_event -= on_social_login_listener;
 		MonoBehaviourSingleton<UIManager>.Instance.disable_waiting_spinner(this);
+		enable_input(this);
 
 		if (account_info == null)
 		{
