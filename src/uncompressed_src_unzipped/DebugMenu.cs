@@ -387,7 +387,7 @@ public partial class DebugMenu : MonoBehaviour
 
             if (widget != null)
             {
-                Destroy(widget);
+                Destroy(widget.gameObject);
             }
 
             CardDefinitionUnit unit_card_definition = kvp.Value as CardDefinitionUnit;
@@ -401,7 +401,7 @@ public partial class DebugMenu : MonoBehaviour
 
                 if (world_object != null)
                 {
-                    Destroy(world_object);
+                    Destroy(world_object.gameObject);
                 }
             }
         }
