@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-/// <summary>B1 find a match or cancel, B2 a battle to its rewards, B3 reconnect, B4 tutorials and onboarding, B5 training, B6 battle history, D3 debug commands, D4 automation.</summary>
+/// <summary>Finding a match or cancelling; a battle to its rewards; reconnecting; tutorials and onboarding; training; battle history; debug commands; automation.</summary>
 public class BattleTests
 {
 	private const string SKIP_TUTORIALS = "wait 1\nclick TutorialManager.debug_toggle_all_tutorials true\nwait 5\nquit\n";

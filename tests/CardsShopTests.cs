@@ -4,7 +4,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-/// <summary>C1-C3 cards and decks, R1-R2 chests, S1 and S4 the shop with the game's currencies, S2 store purchases, S3 videos, R2 the quest chest and the chest opening screen.</summary>
+/// <summary>Cards and decks; chests; the shop with the game's currencies; store purchases; videos; the quest chest and the chest opening screen.</summary>
 public class CardsShopTests
 {
 	private const string SKIP_TUTORIALS = "wait 1\nclick TutorialManager.debug_toggle_all_tutorials true\nwait 5\nquit\n";

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-/// <summary>CL1 find and join a clan, CL2 create, edit or leave one, CL3 manage members, CL4 clan chat, CL5 card requests and donations, CL6 friendly battles.</summary>
+/// <summary>Finding and joining a clan; creating, editing or leaving one; managing members; clan chat; card requests and donations; friendly battles.</summary>
 public class ClanTests
 {
 	private const string SKIP_TUTORIALS = "wait 1\nclick TutorialManager.debug_toggle_all_tutorials true\nwait 5\nquit\n";

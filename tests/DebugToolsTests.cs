@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-/// <summary>D1 the in-game unit tests at start, D2 the debug menu.</summary>
+/// <summary>The in-game unit tests at start; the debug menu.</summary>
 public class DebugToolsTests
 {
 	private const string SKIP_TUTORIALS = "wait 1\nclick TutorialManager.debug_toggle_all_tutorials true\nwait 5\nquit\n";

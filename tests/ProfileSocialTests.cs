@@ -4,7 +4,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-/// <summary>H2 arenas, H3 level-up, H4 background updates, P1-P8 profile, inbox, achievements, leaderboards, settings, language, name and feedback, A3 accounts.</summary>
+/// <summary>Arenas; level-up; background updates; profile, inbox, achievements, leaderboards, settings, language, name and feedback; accounts.</summary>
 public class ProfileSocialTests
 {
 	private const string SKIP_TUTORIALS = "wait 1\nclick TutorialManager.debug_toggle_all_tutorials true\nwait 5\nquit\n";

@@ -1,7 +1,7 @@
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-/// <summary>A1 start the game, A2 stay connected, H1 home and navigation.</summary>
+/// <summary>Starting the game; staying connected; home and navigation.</summary>
 public class StartTests
 {
 	private const string SKIP_TUTORIALS = "wait 1\nclick TutorialManager.debug_toggle_all_tutorials true\nwait 5\nquit\n";
