@@ -179,7 +179,7 @@ public class ScreenHome : ScreenBase
             SaveSystem.set_bool(SHOULD_SHOW_DEBUG_DISPLAY_SAVE_KEY, value);
             if (MonoBehaviourSingleton<ScreenManager>.Instance.is_active<ScreenHome>())
             {
-                NGUITools.SetActive(MonoBehaviourSingleton<ScreenManager>.Instance.@get<ScreenHome>().m_display_debug, ShouldShowDisplayDebug);
+                NGUITools.SetActive(MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenHome>().m_display_debug, ShouldShowDisplayDebug);
             }
         }
     }
@@ -193,11 +193,10 @@ public class ScreenHome : ScreenBase
         set
         {
             s_should_show_multiplayer_content = value;
-            ScreenManager instance = MonoBehaviourSingleton<ScreenManager>.Instance;
-            if (instance.is_active<ScreenHome>())
+            ScreenManager screen_manager = MonoBehaviourSingleton<ScreenManager>.Instance;
+            if (screen_manager.is_active<ScreenHome>())
             {
-                ScreenHome screenHome = instance.@get<ScreenHome>();
-                screenHome.refresh_buttons();
+                screen_manager.get<ScreenHome>().refresh_buttons();
             }
         }
     }
@@ -268,24 +267,24 @@ public class ScreenHome : ScreenBase
     {
         if (!base.InputDisabled)
         {
-            MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupQuitGame>().show(UIShowSource.Untracked);
+            MonoBehaviourSingleton<PopupManager>.Instance.get<PopupQuitGame>().show(UIShowSource.Untracked);
         }
         return false;
     }
 
     public void on_activity_log_click()
     {
-        MonoBehaviourSingleton<ScreenManager>.Instance.@get<ScreenActivityLog>().show_battles();
+        MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenActivityLog>().show_battles();
     }
 
     public void on_arena_click()
     {
-        MonoBehaviourSingleton<ScreenManager>.Instance.@get<ScreenArenas>().show(UIShowSource.Untracked);
+        MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenArenas>().show(UIShowSource.Untracked);
     }
 
     public void on_battle_info_click()
     {
-        MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupGameModeRules>().show(UIShowSource.Untracked);
+        MonoBehaviourSingleton<PopupManager>.Instance.get<PopupGameModeRules>().show(UIShowSource.Untracked);
     }
 
     public void on_find_match_primary_click()
@@ -311,35 +310,35 @@ public class ScreenHome : ScreenBase
 
     private void on_find_match_click(GameMode game_mode)
     {
-        bool flag = MonoBehaviourSingleton<TutorialManager>.Instance.has_completed_tutorial<TutorialUnlockedMultiplayer>();
-        if (!flag && MonoBehaviourSingleton<ChestManager>.Instance.IsRankedChestSlotsFull)
+        bool has_unlocked_multiplayer = MonoBehaviourSingleton<TutorialManager>.Instance.has_completed_tutorial<TutorialUnlockedMultiplayer>();
+        if (!has_unlocked_multiplayer && MonoBehaviourSingleton<ChestManager>.Instance.IsRankedChestSlotsFull)
         {
             show_error_flyoff(Localization.Get("TUTORIAL_DESCRIPTION_CHEST_SLOTS_FULL"), m_battle_button_flyoff_anchor, default(Vector3));
         }
-        else if (flag && Main.CardManager.InventoryCountNonTower < BATTLE_BUTTON_ARROW_MAX_RANKED_BATTLES)
+        else if (has_unlocked_multiplayer && Main.CardManager.InventoryCountNonTower < BATTLE_BUTTON_ARROW_MAX_RANKED_BATTLES)
         {
             show_error_flyoff(Localization.Get("DESCRIPTION_OPEN_CHESTS"), m_battle_button_flyoff_anchor, default(Vector3));
         }
-        else if (flag && MonoBehaviourSingleton<ChestManager>.Instance.IsRankedChestSlotsFull && PopupChestSlotsFull.ShouldShowChestSlotsFullWarning)
+        else if (has_unlocked_multiplayer && MonoBehaviourSingleton<ChestManager>.Instance.IsRankedChestSlotsFull && PopupChestSlotsFull.ShouldShowChestSlotsFullWarning)
         {
-            Action action;
+            Action find_battle_action;
             switch (game_mode)
             {
                 default:
-                    action = find_battle_classic;
+                    find_battle_action = find_battle_classic;
                     break;
                 case GameMode.Classic:
-                    action = find_battle_classic;
+                    find_battle_action = find_battle_classic;
                     break;
                 case GameMode.QuickPlay:
-                    action = find_battle_quick_play;
+                    find_battle_action = find_battle_quick_play;
                     break;
             }
-            MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupChestSlotsFull>().show(Localization.Get("PHRASE_CHEST_SLOTS_FULL"), Localization.Get("DESCRIPTION_CHEST_SLOTS_FULL"), action, null, UIShowSource.Untracked);
+            MonoBehaviourSingleton<PopupManager>.Instance.get<PopupChestSlotsFull>().show(Localization.Get("PHRASE_CHEST_SLOTS_FULL"), Localization.Get("DESCRIPTION_CHEST_SLOTS_FULL"), find_battle_action, null, UIShowSource.Untracked);
         }
-        else if (flag && PopupUpgradesReady.can_show())
+        else if (has_unlocked_multiplayer && PopupUpgradesReady.can_show())
         {
-            MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupUpgradesReady>().show(game_mode);
+            MonoBehaviourSingleton<PopupManager>.Instance.get<PopupUpgradesReady>().show(game_mode);
         }
         else
         {
@@ -359,14 +358,14 @@ public class ScreenHome : ScreenBase
 
     public void on_training_click()
     {
-        MonoBehaviourSingleton<ScreenManager>.Instance.@get<ScreenTrainingMatches>().show(UIShowSource.Untracked);
+        MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenTrainingMatches>().show(UIShowSource.Untracked);
     }
 
     public void on_trophy_count_click()
     {
-        bool flag = !m_tween_scale_trophy_count.gameObject.activeInHierarchy;
-        NGUITools.SetActive(m_tween_scale_trophy_count, flag);
-        if (flag)
+        bool should_show = !m_tween_scale_trophy_count.gameObject.activeInHierarchy;
+        NGUITools.SetActive(m_tween_scale_trophy_count, should_show);
+        if (should_show)
         {
             m_tween_scale_trophy_count.ResetToBeginning();
             m_tween_scale_trophy_count.PlayForward();
@@ -375,7 +374,7 @@ public class ScreenHome : ScreenBase
 
     public void on_leaderboards_click()
     {
-        MonoBehaviourSingleton<ScreenManager>.Instance.@get<ScreenLeaderboards>().show(UIShowSource.Untracked);
+        MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenLeaderboards>().show(UIShowSource.Untracked);
     }
 
     public void on_player_profile_click()
@@ -383,17 +382,17 @@ public class ScreenHome : ScreenBase
         PlayerProfile localProfile = Main.PlayerProfileManager.LocalProfile;
         if (MonoBehaviourSingleton<InboxManager>.Instance.UnreadMessageCount > 0)
         {
-            MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupPlayerProfile>().show_inbox();
+            MonoBehaviourSingleton<PopupManager>.Instance.get<PopupPlayerProfile>().show_inbox();
         }
         else
         {
-            MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupPlayerProfile>().show(localProfile);
+            MonoBehaviourSingleton<PopupManager>.Instance.get<PopupPlayerProfile>().show(localProfile);
         }
     }
 
     public void on_achievements_click()
     {
-        MonoBehaviourSingleton<ScreenManager>.Instance.@get<ScreenAchievements>().show(UIShowSource.Untracked);
+        MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenAchievements>().show(UIShowSource.Untracked);
     }
 
     protected override void add_listeners()
@@ -441,12 +440,12 @@ public class ScreenHome : ScreenBase
     private IEnumerator try_show_secondary_battle_mode_unlocked_effect_coroutine()
     {
         ScreenManager screen_manager = MonoBehaviourSingleton<ScreenManager>.Instance;
-        float wait_end = Time.unscaledTime + 0.5f;
+        float wait_end = Time.unscaledTime + WAIT_SHOW_SECONDARY_BATTLE_MODE_UNLOCKED_EFFECT;
         while (true)
         {
             if (screen_manager.IsTransitioning)
             {
-                wait_end = Time.unscaledTime + 0.5f;
+                wait_end = Time.unscaledTime + WAIT_SHOW_SECONDARY_BATTLE_MODE_UNLOCKED_EFFECT;
                 yield return null;
             }
             else
@@ -494,7 +493,7 @@ public class ScreenHome : ScreenBase
             return;
         }
         ResourceID resource_id = ResourceRecords.Instance.get_resource_id(arena.ArenaPreviewResourcePath);
-        if (resource_id == (ResourceID)null)
+        if (resource_id == null)
         {
             return;
         }
@@ -535,10 +534,10 @@ public class ScreenHome : ScreenBase
     {
         if (base.IsShowing)
         {
-            ExternalOfferManager instance = MonoBehaviourSingleton<ExternalOfferManager>.Instance;
-            bool flag = instance.NumVideosAvailableChestUpgrade > 0;
-            bool flag2 = instance.is_video_ready(ExternalOfferItemType.VideoChestUpgrade);
-            if (chest.IsUnlockingWithPremium && chest.CanUpgrade && flag && flag2)
+            ExternalOfferManager external_offer_manager = MonoBehaviourSingleton<ExternalOfferManager>.Instance;
+            bool has_chest_upgrade_videos = external_offer_manager.NumVideosAvailableChestUpgrade > 0;
+            bool is_chest_upgrade_video_ready = external_offer_manager.is_video_ready(ExternalOfferItemType.VideoChestUpgrade);
+            if (chest.IsUnlockingWithPremium && chest.CanUpgrade && has_chest_upgrade_videos && is_chest_upgrade_video_ready)
             {
                 start_waiting_for_response();
                 m_chest_timer_skip_waiting_timeout = GameHelper.wait_to_call(this, delegate
@@ -581,7 +580,7 @@ public class ScreenHome : ScreenBase
         if (this.IsShowing)
         {
             base.on_popup_dismiss_listener(popup);
-            this.try_show_arena_change((PlayerProfile)null);
+            this.try_show_arena_change(null);
             MonoBehaviourSingleton<TutorialManager>.Instance.dismiss_arrow();
         }
     }
@@ -598,7 +597,7 @@ public class ScreenHome : ScreenBase
     {
         if (screen == this)
         {
-            try_show_arena_change((PlayerProfile)null);
+            try_show_arena_change(null);
         }
     }
 
@@ -606,7 +605,7 @@ public class ScreenHome : ScreenBase
     {
         if (this.IsShowing)
         {
-            this.try_show_arena_change((PlayerProfile)null);
+            this.try_show_arena_change(null);
         }
     }
 
@@ -633,17 +632,17 @@ public class ScreenHome : ScreenBase
     {
         bool isNotShowing = !this.IsShowing;
         bool isTransitioning = MonoBehaviourSingleton<ScreenManager>.Instance.IsTransitioning;
-        bool flag = !MonoBehaviourSingleton<TutorialManager>.Instance.has_completed_tutorial<TutorialUnlockedMultiplayer>();
+        bool is_multiplayer_locked = !MonoBehaviourSingleton<TutorialManager>.Instance.has_completed_tutorial<TutorialUnlockedMultiplayer>();
         bool isPopupActive = MonoBehaviourSingleton<PopupManager>.Instance.is_any_active(false, null);
         bool isTutorialActive = MonoBehaviourSingleton<TutorialManager>.Instance.is_any_active();
-        if (isNotShowing || isTransitioning || flag || isPopupActive || isTutorialActive)
+        if (isNotShowing || isTransitioning || is_multiplayer_locked || isPopupActive || isTutorialActive)
         {
             return;
         }
         int arenaIdLastSeen = ScreenArenas.ArenaIdLastSeen;
         if (arenaIdLastSeen != arena_id_to)
         {
-            MonoBehaviourSingleton<ScreenManager>.Instance.@get<ScreenArenas>().show(arenaIdLastSeen, arena_id_to);
+            MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenArenas>().show(arenaIdLastSeen, arena_id_to);
         }
     }
 
@@ -685,16 +684,16 @@ public class ScreenHome : ScreenBase
     private void refresh_secondary_battle_button_unlock_state()
     {
         BattleManager battleManager = Main.BattleManager;
-        bool flag = battleManager.has_met_secondary_battle_mode_unlock_condition();
-        NGUITools.SetActive(m_button_battle_secondary, flag);
-        NGUITools.SetActive(m_button_battle_secondary_locked, !flag);
+        bool has_met_unlock_condition = battleManager.has_met_secondary_battle_mode_unlock_condition();
+        NGUITools.SetActive(m_button_battle_secondary, has_met_unlock_condition);
+        NGUITools.SetActive(m_button_battle_secondary_locked, !has_met_unlock_condition);
         if (!m_has_tried_to_show_secondary_battle_mode_unlocked_effect_since_screen_show)
         {
-            bool flag2 = battleManager.has_secondary_battle_mode();
-            bool flag3 = !HasShownSecondaryBattleModeUnlockedEffect;
-            bool value = flag2 && flag && flag3;
-            m_particle_system_secondary_battle_mode_unlocked.gameObject.SetActive(value);
-            if (value)
+            bool has_secondary_mode = battleManager.has_secondary_battle_mode();
+            bool has_not_shown_effect = !HasShownSecondaryBattleModeUnlockedEffect;
+            bool should_show_effect = has_secondary_mode && has_met_unlock_condition && has_not_shown_effect;
+            m_particle_system_secondary_battle_mode_unlocked.gameObject.SetActive(should_show_effect);
+            if (should_show_effect)
             {
                 m_has_tried_to_show_secondary_battle_mode_unlocked_effect_since_screen_show = true;
                 StartCoroutine(try_show_secondary_battle_mode_unlocked_effect_coroutine());
@@ -704,11 +703,10 @@ public class ScreenHome : ScreenBase
 
     public void refresh_buttons()
     {
-        BattleManager instance = Main.BattleManager;
-        bool secondaryBattleMode = instance.has_secondary_battle_mode();
-        bool multiplayerContent = ShouldShowMultiplayerContent && secondaryBattleMode;
-        NGUITools.SetActive(m_display_battle_one, !multiplayerContent);
-        NGUITools.SetActive(m_display_battle_both, multiplayerContent);
+        bool has_secondary_mode = Main.BattleManager.has_secondary_battle_mode();
+        bool show_both_battle_buttons = ShouldShowMultiplayerContent && has_secondary_mode;
+        NGUITools.SetActive(m_display_battle_one, !show_both_battle_buttons);
+        NGUITools.SetActive(m_display_battle_both, show_both_battle_buttons);
         refresh_secondary_battle_button_unlock_state();
         NGUITools.SetActive(m_multiplayer_content, ShouldShowMultiplayerContent);
         NGUITools.SetActive(m_multiplayer_locked_content, !ShouldShowMultiplayerContent);
@@ -724,24 +722,23 @@ public class ScreenHome : ScreenBase
             return;
         }
         this.dismiss();
-        string text = Debug.isDebugBuild && this.m_debug_toggle_match_token.value ? this.m_input_match_token.value.Trim().ToLower() : null;
+        string match_token = Debug.isDebugBuild && this.m_debug_toggle_match_token.value ? this.m_input_match_token.value.Trim().ToLower() : null;
         string debugForceHand = Debug.isDebugBuild ? this.m_input_force_hand.value : null;
         FindBattleSettings default_find_battle_settings = Main.BattleManager.get_default_find_battle_settings();
         default_find_battle_settings.GameMode = game_mode;
-        default_find_battle_settings.MatchToken = text;
+        default_find_battle_settings.MatchToken = match_token;
         default_find_battle_settings.DebugForceHand = debugForceHand;
         Main.BattleManager.find_battle("BattleButton", default_find_battle_settings);
         if (Debug.isDebugBuild && this.m_debug_toggle_match_token.value)
         {
-            Regex item = new Regex("(\\d+)$");
-            Match match = item.Match(text);
-            int num = 0;
-            if (match.Success && int.TryParse(match.Value, out num))
+            Match match = new Regex("(\\d+)$").Match(match_token);
+            int token_number = 0;
+            if (match.Success && int.TryParse(match.Value, out token_number))
             {
-                num++;
-                text = text.Substring(0, match.Index) + num;
+                token_number++;
+                match_token = match_token.Substring(0, match.Index) + token_number;
             }
-            SaveSystem.set_string(MATCH_TOKEN_SAVE_KEY, text);
+            SaveSystem.set_string(MATCH_TOKEN_SAVE_KEY, match_token);
             Main.save(false);
         }
     }
@@ -754,9 +751,9 @@ public class ScreenHome : ScreenBase
         for (int i = 0; i < m_ranked_chest_slots.Length; i++)
         {
             WidgetChestSlotRanked widgetChestSlotRanked = m_ranked_chest_slots[i];
-            bool flag = i < numRankedChestSlots;
-            NGUITools.SetActive(widgetChestSlotRanked, flag);
-            if (flag && chestRankedAnimationDefinition != null)
+            bool is_slot_active = i < numRankedChestSlots;
+            NGUITools.SetActive(widgetChestSlotRanked, is_slot_active);
+            if (is_slot_active && chestRankedAnimationDefinition != null)
             {
                 widgetChestSlotRanked.AnimationClipChestSpawn = chestRankedAnimationDefinition.m_animation_clips_spawn[i];
             }
@@ -816,14 +813,12 @@ public class ScreenHome : ScreenBase
         float delay = 0f;
         if (soft_currency > 0)
         {
-            WidgetPlayerResource widget = UIManager.HUDTop.get_widget(PlayerResourceType.CurrencySoft, true);
-            widget.force_show_flyoff(soft_currency, m_reward_flyoff_source, delay);
+            UIManager.HUDTop.get_widget(PlayerResourceType.CurrencySoft, true).force_show_flyoff(soft_currency, m_reward_flyoff_source, delay);
             delay += m_rewards_loot_flyoff_delay;
         }
         if (premium_currency > 0)
         {
-            WidgetPlayerResource widget2 = UIManager.HUDTop.get_widget(PlayerResourceType.CurrencyPremium, true);
-            widget2.force_show_flyoff(premium_currency, m_reward_flyoff_source, delay);
+            UIManager.HUDTop.get_widget(PlayerResourceType.CurrencyPremium, true).force_show_flyoff(premium_currency, m_reward_flyoff_source, delay);
             delay += m_rewards_loot_flyoff_delay;
         }
         if (cards > 0)
