@@ -72,7 +72,7 @@ public class WidgetCardSlotInventory : WidgetCardSlot
 	{
 		get
 		{
-			if ((UnityEngine.Object)m_controller == (UnityEngine.Object)null)
+			if (m_controller == null)
 			{
 				switch (m_slot_type)
 				{
@@ -95,7 +95,7 @@ public class WidgetCardSlotInventory : WidgetCardSlot
 					m_controller = UIPrefabReferences.instantiate<WidgetCardSlotInventoryControllerRequest>();
 					break;
 				}
-				Transform parent = ((!((UnityEngine.Object)m_controller_anchor != (UnityEngine.Object)null)) ? m_transform : m_controller_anchor);
+				Transform parent = ((!(m_controller_anchor != null)) ? m_transform : m_controller_anchor);
 				GameHelper.add_child_to_parent(m_controller.transform, parent);
 				m_controller.OnCardInfoClickedCallback = on_card_info_clicked;
 				m_controller.OnUseClickedCallback = on_use_button_click;
@@ -109,9 +109,9 @@ public class WidgetCardSlotInventory : WidgetCardSlot
 	{
 		get
 		{
-			if ((UnityEngine.Object)Controller.ButtonUpgrade != (UnityEngine.Object)null)
+			if (Controller.ButtonUpgrade != null)
 			{
-				if ((UnityEngine.Object)m_button_upgrade_transform == (UnityEngine.Object)null)
+				if (m_button_upgrade_transform == null)
 				{
 					m_button_upgrade_transform = Controller.ButtonUpgrade.transform;
 				}
@@ -138,7 +138,7 @@ public class WidgetCardSlotInventory : WidgetCardSlot
 	{
 		get
 		{
-			if ((UnityEngine.Object)m_tween_rotation == (UnityEngine.Object)null)
+			if (m_tween_rotation == null)
 			{
 				return false;
 			}
@@ -146,7 +146,7 @@ public class WidgetCardSlotInventory : WidgetCardSlot
 		}
 		set
 		{
-			if (!((UnityEngine.Object)m_tween_rotation == (UnityEngine.Object)null))
+			if (!(m_tween_rotation == null))
 			{
 				if (!value)
 				{
@@ -239,7 +239,7 @@ public class WidgetCardSlotInventory : WidgetCardSlot
 	{
 		if (!base.set_card(card, force))
 		{
-			if ((UnityEngine.Object)m_controller != (UnityEngine.Object)null)
+			if (m_controller != null)
 			{
 				m_controller.set_card_selected_objects(false, false);
 			}
@@ -281,7 +281,7 @@ public class WidgetCardSlotInventory : WidgetCardSlot
 	{
 		if (Inventory == null || CardReference == null)
 		{
-			if ((UnityEngine.Object)m_controller != (UnityEngine.Object)null)
+			if (m_controller != null)
 			{
 				m_controller.set_card_selected_objects(false, false);
 			}
@@ -296,7 +296,7 @@ public class WidgetCardSlotInventory : WidgetCardSlot
 			localPosition.z = (is_selected ? m_position_z_selected : m_position_z_unselected);
 			m_transform.localPosition = localPosition;
 			UIHelper.play_tweens(Controller.TweensSelected, is_selected, true);
-			if ((UnityEngine.Object)m_widget_card != (UnityEngine.Object)null)
+			if (m_widget_card != null)
 			{
 				m_widget_card.LocalScale = m_card_size;
 				Vector3 resize_target = ((!is_selected) ? m_card_size : m_card_size_selected);
@@ -308,7 +308,7 @@ public class WidgetCardSlotInventory : WidgetCardSlot
 	public override void reset()
 	{
 		base.reset();
-		if ((UnityEngine.Object)m_controller != (UnityEngine.Object)null)
+		if (m_controller != null)
 		{
 			if (m_slot_type != CardSlotInventoryType.Invalid)
 			{
@@ -375,97 +375,97 @@ public class WidgetCardSlotInventory : WidgetCardSlot
 
 	private void refresh()
 	{
-		bool flag = CardReference != null;
-		if ((UnityEngine.Object)m_collider != (UnityEngine.Object)null)
+		bool has_card = CardReference != null;
+		if (m_collider != null)
 		{
-			m_collider.enabled = flag;
+			m_collider.enabled = has_card;
 		}
 		WidgetCardSlotInventoryController controller = Controller;
-		NGUITools.SetActive(controller, flag);
-		if (!flag)
+		NGUITools.SetActive(controller, has_card);
+		if (!has_card)
 		{
 			return;
 		}
 		UIHelper.set_text(controller.LabelCardLevel, StringDefinitions.build_card_level(CardReference, Localization.Get("LABEL_MAX_LEVEL")), Color.white);
 		UIHelper.set_text(controller.LabelCardRarity, StringDefinitions.DISPLAY_NAMES_CARD_RARITY[CardReference.Rarity], Color.white);
-		int value = CardReference.CardDefinition.get_first_upgrade_card_requirement(-1);
+		int upgrade_requirement = CardReference.CardDefinition.get_first_upgrade_card_requirement(-1);
 		int predicted_card_count = Main.CardManager.get_predicted_card_count(CardReference.BaseID);
-		bool flag2 = CardReference.can_upgrade(predicted_card_count, value);
-		bool value2 = false;
-		bool flag3 = false;
-		bool flag4 = predicted_card_count < 1;
-		PlayerResourceChangeData value3 = null;
+		bool can_upgrade_card = CardReference.can_upgrade(predicted_card_count, upgrade_requirement);
+		bool is_max_level = false;
+		bool has_new_upgrade = false;
+		bool is_new_and_untouched = predicted_card_count < 1;
+		PlayerResourceChangeData upgrade_cost = null;
 		if (Inventory == null)
 		{
 			set_selected(false);
 		}
 		else
 		{
-			value2 = Inventory.Card.IsMaxLevel;
+			is_max_level = Inventory.Card.IsMaxLevel;
 			predicted_card_count = ((m_count_override >= 0) ? m_count_override : predicted_card_count);
-			value = Inventory.UpgradeRequirement;
-			flag2 = Inventory.can_upgrade(predicted_card_count);
-			flag3 = Inventory.HasNewUpgrade;
-			flag4 = Inventory.IsNewAndUntouched && m_slot_type != CardSlotInventoryType.Shop;
-			value3 = Inventory.Cost;
+			upgrade_requirement = Inventory.UpgradeRequirement;
+			can_upgrade_card = Inventory.can_upgrade(predicted_card_count);
+			has_new_upgrade = Inventory.HasNewUpgrade;
+			is_new_and_untouched = Inventory.IsNewAndUntouched && m_slot_type != CardSlotInventoryType.Shop;
+			upgrade_cost = Inventory.Cost;
 		}
-		float num = 0f;
-		num = ((value <= 0) ? 0f : ((float)predicted_card_count / (float)value));
-		bool show_upgrade_available = m_show_upgrade_available && flag3 && ABVariables.TUTORIAL_UPGRADES_READY_UX_ACTIVE.Value;
-		bool show_new_and_untouched = m_show_new_and_untouched && flag4 && !show_upgrade_available && ABVariables.TUTORIAL_NEW_CARD_UX_ACTIVE.Value;
+		float progress = 0f;
+		progress = ((upgrade_requirement <= 0) ? 0f : ((float)predicted_card_count / (float)upgrade_requirement));
+		bool show_upgrade_available = m_show_upgrade_available && has_new_upgrade && ABVariables.TUTORIAL_UPGRADES_READY_UX_ACTIVE.Value;
+		bool show_new_and_untouched = m_show_new_and_untouched && is_new_and_untouched && !show_upgrade_available && ABVariables.TUTORIAL_NEW_CARD_UX_ACTIVE.Value;
 		NGUITools.SetActive(controller.ObjectsHasNewUpgrade, show_upgrade_available);
 		NGUITools.SetActive(controller.ObjectsIsNewAndUntouched, show_new_and_untouched);
-		if ((UnityEngine.Object)controller.LabelCardCount != (UnityEngine.Object)null)
+		if (controller.LabelCardCount != null)
 		{
-			controller.LabelCardCount.text = ((value2 && predicted_card_count >= value) ? Localization.Get("LABEL_MAX") : StringDefinitions.build_card_count(predicted_card_count, value));
+			controller.LabelCardCount.text = ((is_max_level && predicted_card_count >= upgrade_requirement) ? Localization.Get("LABEL_MAX") : StringDefinitions.build_card_count(predicted_card_count, upgrade_requirement));
 		}
-		CardHelper instance = MonoBehaviourSingleton<CardHelper>.Instance;
-		if ((UnityEngine.Object)controller.SpriteCardCountIcon != (UnityEngine.Object)null)
+		CardHelper card_helper = MonoBehaviourSingleton<CardHelper>.Instance;
+		if (controller.SpriteCardCountIcon != null)
 		{
-			if (value2)
+			if (is_max_level)
 			{
-				controller.SpriteCardCountIcon.spriteName = instance.SpriteNameCardCountIconMaxLevel;
+				controller.SpriteCardCountIcon.spriteName = card_helper.SpriteNameCardCountIconMaxLevel;
 			}
-			else if (flag2)
+			else if (can_upgrade_card)
 			{
-				controller.SpriteCardCountIcon.spriteName = instance.SpriteNameCardCountIconUpgradeReady;
-			}
-			else
-			{
-				controller.SpriteCardCountIcon.spriteName = instance.SpriteNameCardCountIconNormal;
-			}
-		}
-		if ((UnityEngine.Object)controller.SpriteCardCountProgressBar != (UnityEngine.Object)null)
-		{
-			if (value2)
-			{
-				controller.SpriteCardCountProgressBar.spriteName = instance.SpriteNameCardCountProgressBarMaxLevel;
-			}
-			else if (flag2)
-			{
-				controller.SpriteCardCountProgressBar.spriteName = instance.SpriteNameCardCountProgressBarUpgradeReady;
+				controller.SpriteCardCountIcon.spriteName = card_helper.SpriteNameCardCountIconUpgradeReady;
 			}
 			else
 			{
-				controller.SpriteCardCountProgressBar.spriteName = instance.SpriteNameCardCountProgressBarNormal;
+				controller.SpriteCardCountIcon.spriteName = card_helper.SpriteNameCardCountIconNormal;
 			}
-			controller.set_upgrade_available(flag2);
-			controller.SpriteCardCountProgressBar.width = (int)Mathf.Lerp(0f, m_progress_bar_max_width, num);
 		}
-		if ((UnityEngine.Object)controller.ButtonUpgrade != (UnityEngine.Object)null)
+		if (controller.SpriteCardCountProgressBar != null)
 		{
-			controller.ButtonUpgrade.SetActive(flag2);
-			controller.ButtonUpgradeComponent.IsAvailable = MonoBehaviourSingleton<PlayerResourceManager>.Instance.has_amount(value3);
+			if (is_max_level)
+			{
+				controller.SpriteCardCountProgressBar.spriteName = card_helper.SpriteNameCardCountProgressBarMaxLevel;
+			}
+			else if (can_upgrade_card)
+			{
+				controller.SpriteCardCountProgressBar.spriteName = card_helper.SpriteNameCardCountProgressBarUpgradeReady;
+			}
+			else
+			{
+				controller.SpriteCardCountProgressBar.spriteName = card_helper.SpriteNameCardCountProgressBarNormal;
+			}
+			controller.set_upgrade_available(can_upgrade_card);
+			controller.SpriteCardCountProgressBar.width = (int)Mathf.Lerp(0f, m_progress_bar_max_width, progress);
 		}
-		if ((UnityEngine.Object)controller.ButtonInfo != (UnityEngine.Object)null)
+		if (controller.ButtonUpgrade != null)
 		{
-			controller.ButtonInfo.SetActive(m_slot_type == CardSlotInventoryType.Request || !flag2);
+			controller.ButtonUpgrade.SetActive(can_upgrade_card);
+			controller.ButtonUpgradeComponent.IsAvailable = MonoBehaviourSingleton<PlayerResourceManager>.Instance.has_amount(upgrade_cost);
 		}
-		if ((UnityEngine.Object)controller.LabelUpgradeCost != (UnityEngine.Object)null && value3 != null)
+		if (controller.ButtonInfo != null)
 		{
-			controller.LabelUpgradeCost.text = value3.Amount.ToString();
+			controller.ButtonInfo.SetActive(m_slot_type == CardSlotInventoryType.Request || !can_upgrade_card);
 		}
-		if ((UnityEngine.Object)m_widget_card != (UnityEngine.Object)null)
+		if (controller.LabelUpgradeCost != null && upgrade_cost != null)
+		{
+			controller.LabelUpgradeCost.text = upgrade_cost.Amount.ToString();
+		}
+		if (m_widget_card != null)
 		{
 			controller.set_clipping(m_widget_card.ClippingPanel);
 		}
@@ -473,7 +473,7 @@ public class WidgetCardSlotInventory : WidgetCardSlot
 
 	private void on_card_slot_selected_listener(WidgetCardSlot slot)
 	{
-		if (base.gameObject.activeInHierarchy && !((UnityEngine.Object)slot == (UnityEngine.Object)this) && m_select_enabled)
+		if (base.gameObject.activeInHierarchy && !(slot == this) && m_select_enabled)
 		{
 			set_selected(false);
 		}

@@ -205,12 +205,12 @@ public class WidgetCardSlotInventoryController : ResourceBase
 			{
 				sharpness.y = drawCallClipRange.w / clipSoftness.y;
 			}
-			Vector2 vector = UIManager.Camera2D.WorldToViewportPoint(clipping_panel.worldCorners[0]);
-			Vector2 vector2 = UIManager.Camera2D.WorldToViewportPoint(clipping_panel.worldCorners[2]);
-			Vector4 value = new Vector4(vector.x, vector.y, vector2.x - vector.x, vector2.y - vector.y);
-			Vector4 value2 = new Vector4(sharpness.x, sharpness.y, 0f, 0f);
-			m_material_glow_extended.SetVector(s_shader_property_clip_range, value);
-			m_material_glow_extended.SetVector(s_shader_property_clip_sharpness, value2);
+			Vector2 viewport_bottom_left = UIManager.Camera2D.WorldToViewportPoint(clipping_panel.worldCorners[0]);
+			Vector2 viewport_top_right = UIManager.Camera2D.WorldToViewportPoint(clipping_panel.worldCorners[2]);
+			Vector4 clip_range = new Vector4(viewport_bottom_left.x, viewport_bottom_left.y, viewport_top_right.x - viewport_bottom_left.x, viewport_top_right.y - viewport_bottom_left.y);
+			Vector4 clip_sharpness = new Vector4(sharpness.x, sharpness.y, 0f, 0f);
+			m_material_glow_extended.SetVector(s_shader_property_clip_range, clip_range);
+			m_material_glow_extended.SetVector(s_shader_property_clip_sharpness, clip_sharpness);
 		}
 	}
 
