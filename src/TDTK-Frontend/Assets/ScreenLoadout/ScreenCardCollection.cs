@@ -387,16 +387,16 @@ public class ScreenCardCollection : ScreenBase
             card_slot.set_card(card, false);
             card_slot.set_selected(s_card_selected_on_show != null && card_slot.CardReference == s_card_selected_on_show);
         }
-        for (int i2 = 0; i2 < m_show_deck_button_groups.Length; ++i2)
+        for (int deck_index = 0; deck_index < m_show_deck_button_groups.Length; ++deck_index)
         {
-            if (i2 == m_current_deck.ID)
+            if (deck_index == m_current_deck.ID)
             {
-                m_show_deck_button_groups[i2].m_sprite.normalSprite = SPRITE_DECK_BUTTON_SELECTED;
-                m_show_deck_button_groups[i2].m_indicator.SetActive(true);
+                m_show_deck_button_groups[deck_index].m_sprite.normalSprite = SPRITE_DECK_BUTTON_SELECTED;
+                m_show_deck_button_groups[deck_index].m_indicator.SetActive(true);
                 continue;
             }
-            m_show_deck_button_groups[i2].m_sprite.normalSprite = SPRITE_DECK_BUTTON_UNSELECTED;
-            m_show_deck_button_groups[i2].m_indicator.SetActive(false);
+            m_show_deck_button_groups[deck_index].m_sprite.normalSprite = SPRITE_DECK_BUTTON_UNSELECTED;
+            m_show_deck_button_groups[deck_index].m_indicator.SetActive(false);
         }
         refresh_average_mana_cost();
         m_current_deck_grid.Reposition();
@@ -407,16 +407,16 @@ public class ScreenCardCollection : ScreenBase
         if (m_current_deck != null &&
             m_current_deck.Cards.Count > 0)
         {
-            float value = 0.0f;
+            float total_mana_cost = 0.0f;
             foreach (CardReferenceBase card in m_current_deck.Cards)
             {
                 if (!Main.CardManager.Inventory[card.BaseID].ShowInInventory)
                 {
                     continue;
                 }
-                value += card.ManaCost;
+                total_mana_cost += card.ManaCost;
             }
-            m_label_average_mana_cost.text = Localization.Format("LABEL_AVERAGE_MANA_COST", (value / m_current_deck.Cards.Count).ToString("0.0"));
+            m_label_average_mana_cost.text = Localization.Format("LABEL_AVERAGE_MANA_COST", (total_mana_cost / m_current_deck.Cards.Count).ToString("0.0"));
         }
     }
 
@@ -900,8 +900,7 @@ public class ScreenCardCollection : ScreenBase
     {
         if (IsShowing)
         {
-            var info = MonoBehaviourSingleton<PopupManager>.Instance.get<PopupCardInfo>();
-            info.show(slot.CardReference, true, m_current_deck);
+            MonoBehaviourSingleton<PopupManager>.Instance.get<PopupCardInfo>().show(slot.CardReference, true, m_current_deck);
         }
     }
 
