@@ -192,15 +192,14 @@ public class PopupChestRanked : PopupChestBase
 			else
 			{
 				PlayerResourceChangeData cost = new PlayerResourceChangeData(PlayerResourceType.CurrencyPremium, this.m_chest.UnlockCost);
-				MonoBehaviourSingleton<PopupManager>.Instance.get<PopupNotEnoughCurrency>().show(cost, PlayerResourceSource.Invalid, null, UIShowSource.Untracked, new Action(this.purchase));
+				MonoBehaviourSingleton<PopupManager>.Instance.get<PopupNotEnoughCurrency>().show(cost, PlayerResourceSource.Invalid, null, UIShowSource.Untracked, this.purchase);
 			}
 		}
 	}
 
 	public void on_video_expedite_click()
 	{
-		ShowVideoChestTimerReductionGates show_video_chest_timer_reduction_gates = MonoBehaviourSingleton<ExternalOfferManager>.Instance.show_video_chest_timer_reduction(this.m_chest, false);
-		if (show_video_chest_timer_reduction_gates == ShowVideoChestTimerReductionGates.None)
+		if (MonoBehaviourSingleton<ExternalOfferManager>.Instance.show_video_chest_timer_reduction(this.m_chest, false) == ShowVideoChestTimerReductionGates.None)
 		{
 			this.dismiss();
 		}
@@ -253,29 +252,29 @@ public class PopupChestRanked : PopupChestBase
 
 	private void update_video_expedite(ChestManager chest_manager, uint unlock_seconds_remaining_display, bool can_show_video)
 	{
-		bool flag = chest_manager.TimerReductionSeconds < unlock_seconds_remaining_display;
+		bool is_speed_up = chest_manager.TimerReductionSeconds < unlock_seconds_remaining_display;
 		NGUITools.SetActive(this.m_display_video_expedite_available, can_show_video);
 		NGUITools.SetActive(this.m_display_video_expedite_unavailable, !can_show_video);
-		NGUITools.SetActive(this.m_display_video_speed_up, flag);
-		NGUITools.SetActive(this.m_display_video_open_now, !flag);
+		NGUITools.SetActive(this.m_display_video_speed_up, is_speed_up);
+		NGUITools.SetActive(this.m_display_video_open_now, !is_speed_up);
 		this.m_button_video_expedite.IsAvailable = can_show_video;
-		string text;
-		if (flag)
+		string description_key;
+		if (is_speed_up)
 		{
-			text = "LABEL_SPEED_UP";
+			description_key = "LABEL_SPEED_UP";
 			this.m_label_video_expedite_timer.text = chest_manager.FormattedTimerReductionSeconds;
 		}
 		else
 		{
-			text = "LABEL_OPEN_NOW";
+			description_key = "LABEL_OPEN_NOW";
 		}
-		this.m_label_video_expedite_description.text = Localization.Get(text);
+		this.m_label_video_expedite_description.text = Localization.Get(description_key);
 	}
 
 	private void update_display_state(PopupChestRanked.DisplayState new_state)
 	{
-		bool flag = new_state == PopupChestRanked.DisplayState.UnlockAvailable || new_state == PopupChestRanked.DisplayState.UnlockingOther || new_state == PopupChestRanked.DisplayState.Unlocking;
-		NGUITools.SetActive(this.m_display_locked, flag);
+		bool is_locked = new_state == PopupChestRanked.DisplayState.UnlockAvailable || new_state == PopupChestRanked.DisplayState.UnlockingOther || new_state == PopupChestRanked.DisplayState.Unlocking;
+		NGUITools.SetActive(this.m_display_locked, is_locked);
 		NGUITools.SetActive(this.m_display_chest_upgraded, new_state == PopupChestRanked.DisplayState.Upgraded);
 		NGUITools.SetActive(this.m_display_upgrade_available, new_state == PopupChestRanked.DisplayState.UpgradeAvailable);
 	}
@@ -292,16 +291,16 @@ public class PopupChestRanked : PopupChestBase
 		NGUITools.SetActive(this.m_display_unlock_unavailable, !is_unlocking_this_chest);
 		this.m_sprite_unlocking_background.color = PopupChestRanked.COLOR_UNLOCKING_BACKGROUND_NORMAL;
 		this.m_sprite_unlocking_header.color = ((!is_unlocking_this_chest) ? PopupChestRanked.COLOR_UNLOCKING_HEADER_NOT_UNLOCKING : PopupChestRanked.COLOR_UNLOCKING_HEADER_UNLOCKING);
-		float num;
+		float timer_reduction_offset;
 		switch (this.m_timer_reduction_countdown_phase)
 		{
 		case PopupChestRanked.TimerReductionCountdownPhase.None:
 			if (0 < this.m_chest.NumNewTimerReductions)
 			{
-				num = (float)(this.m_chest.NumNewTimerReductions * chest_manager.TimerReductionSeconds);
+				timer_reduction_offset = (float)(this.m_chest.NumNewTimerReductions * chest_manager.TimerReductionSeconds);
 				this.m_timer_reduction_countdown_phase = PopupChestRanked.TimerReductionCountdownPhase.CountingDown;
 				this.m_timer_reduction_countdown_phase_start_time = Time.time;
-				this.m_timer_reduction_countdown_starting_offset = num;
+				this.m_timer_reduction_countdown_starting_offset = timer_reduction_offset;
 				this.m_chest.NumNewTimerReductions = 0;
 				UIHelper.play_tweens(this.m_tweens_timer_reduction_countdown, true, true);
 				this.m_particle_system_timer_reduction_countdown.Play();
@@ -309,52 +308,52 @@ public class PopupChestRanked : PopupChestBase
 			}
 			else
 			{
-				num = 0f;
+				timer_reduction_offset = 0f;
 			}
 			break;
 		case PopupChestRanked.TimerReductionCountdownPhase.CountingDown:
 		{
 			float timer_reduction_countdown_starting_offset = this.m_timer_reduction_countdown_starting_offset;
-			float num2 = (Time.time - this.m_timer_reduction_countdown_phase_start_time) * (1f / 1.5f);
-			if (1f < num2)
+			float progress = (Time.time - this.m_timer_reduction_countdown_phase_start_time) * PopupChestRanked.INVERSE_DURATION_TIMER_REDUCTION_COUNTDOWN_COUNTING_DOWN;
+			if (1f < progress)
 			{
-				num2 = 1f;
+				progress = 1f;
 				this.m_timer_reduction_countdown_phase = PopupChestRanked.TimerReductionCountdownPhase.None;
 			}
-			float num3 = num2 * num2 * num2;
-			num = timer_reduction_countdown_starting_offset * (1f - num3);
+			float eased_progress = progress * progress * progress;
+			timer_reduction_offset = timer_reduction_countdown_starting_offset * (1f - eased_progress);
 			break;
 		}
 		default:
-			num = 0f;
+			timer_reduction_offset = 0f;
 			break;
 		}
-		uint current = (uint)Math.Ceiling(Math.Max(0.0, this.m_chest.UnlockSecondsRemaining) + (double)num);
+		uint current = (uint)Math.Ceiling(Math.Max(0.0, this.m_chest.UnlockSecondsRemaining) + (double)timer_reduction_offset);
 		this.update_timer(this.m_label_timer, ref this.m_last_displayed_value_unlock_seconds_remaining, ref this.m_last_displayed_text_unlock_seconds_remaining, current, 2);
-		int num4 = ChestRanked.calculate_unlock_cost((float)current);
-		this.update_label(this.m_label_unlock_cost, ref this.m_last_displayed_value_unlock_cost, ref this.m_last_displayed_text_unlock_cost, num4);
-		this.m_button_unlock_premium.IsAvailable = PopupChestRanked.can_unlock_premium(this.m_chest, num4);
-		bool active = NGUITools.GetActive(this.m_button_video_expedite);
-		bool flag;
-		ShowVideoChestTimerReductionGates showVideoChestTimerReductionGates = MonoBehaviourSingleton<ExternalOfferManager>.Instance.show_video_chest_timer_reduction(this.m_chest, true);
-		ShowVideoChestTimerReductionGates showVideoChestTimerReductionGates2 = ShowVideoChestTimerReductionGates.TimerReductionInactive | ShowVideoChestTimerReductionGates.LevelTooLow | ShowVideoChestTimerReductionGates.TutorialChest | ShowVideoChestTimerReductionGates.MultiplayerLocked;
-		if (showVideoChestTimerReductionGates == ShowVideoChestTimerReductionGates.None)
+		int unlock_cost = ChestRanked.calculate_unlock_cost((float)current);
+		this.update_label(this.m_label_unlock_cost, ref this.m_last_displayed_value_unlock_cost, ref this.m_last_displayed_text_unlock_cost, unlock_cost);
+		this.m_button_unlock_premium.IsAvailable = PopupChestRanked.can_unlock_premium(this.m_chest, unlock_cost);
+		bool was_video_expedite_active = NGUITools.GetActive(this.m_button_video_expedite);
+		bool show_video_expedite;
+		ShowVideoChestTimerReductionGates gates = MonoBehaviourSingleton<ExternalOfferManager>.Instance.show_video_chest_timer_reduction(this.m_chest, true);
+		ShowVideoChestTimerReductionGates hiding_gates = ShowVideoChestTimerReductionGates.TimerReductionInactive | ShowVideoChestTimerReductionGates.LevelTooLow | ShowVideoChestTimerReductionGates.TutorialChest | ShowVideoChestTimerReductionGates.MultiplayerLocked;
+		if (gates == ShowVideoChestTimerReductionGates.None)
 		{
-			flag = true;
+			show_video_expedite = true;
 			this.update_video_expedite(chest_manager, current, true);
 		}
-		else if ((showVideoChestTimerReductionGates & showVideoChestTimerReductionGates2) != ShowVideoChestTimerReductionGates.None)
+		else if ((gates & hiding_gates) != ShowVideoChestTimerReductionGates.None)
 		{
-			flag = false;
+			show_video_expedite = false;
 		}
 		else
 		{
-			flag = true;
+			show_video_expedite = true;
 			this.update_video_expedite(chest_manager, current, false);
 		}
-		if (flag != active)
+		if (show_video_expedite != was_video_expedite_active)
 		{
-			NGUITools.SetActive(this.m_button_video_expedite, flag);
+			NGUITools.SetActive(this.m_button_video_expedite, show_video_expedite);
 			this.m_grid_rush_buttons.Reposition();
 		}
 	}
@@ -363,8 +362,8 @@ public class PopupChestRanked : PopupChestBase
 	{
 		if (this.IsShowing)
 		{
-			ChestManager instance = MonoBehaviourSingleton<ChestManager>.Instance;
-			PopupChestRanked.DisplayState display_state = this.m_display_state;
+			ChestManager chest_manager = MonoBehaviourSingleton<ChestManager>.Instance;
+			PopupChestRanked.DisplayState previous_state = this.m_display_state;
 			PopupChestRanked.DisplayState new_state;
 			if (this.m_chest.IsUnlocking)
 			{
@@ -372,7 +371,7 @@ public class PopupChestRanked : PopupChestBase
 			}
 			else if (this.m_chest.IsLocked)
 			{
-				if (instance.IsUnlockingRankedChest)
+				if (chest_manager.IsUnlockingRankedChest)
 				{
 					new_state = PopupChestRanked.DisplayState.UnlockingOther;
 				}
@@ -409,8 +408,8 @@ public class PopupChestRanked : PopupChestBase
 			case PopupChestRanked.DisplayState.Unlocking:
 				this.update_display_state(new_state);
 				this.update_unlocking(true);
-				this.update_unlocking_any(instance, true);
-				if (display_state == PopupChestRanked.DisplayState.UnlockAvailable)
+				this.update_unlocking_any(chest_manager, true);
+				if (previous_state == PopupChestRanked.DisplayState.UnlockAvailable)
 				{
 					UIHelper.play_tweens(this.m_tweens_rush_buttons_available, true, true);
 				}
@@ -418,11 +417,11 @@ public class PopupChestRanked : PopupChestBase
 			case PopupChestRanked.DisplayState.UnlockingOther:
 				this.update_display_state(new_state);
 				this.update_unlocking(true);
-				this.update_unlocking_any(instance, false);
+				this.update_unlocking_any(chest_manager, false);
 				break;
 			case PopupChestRanked.DisplayState.UpgradeAvailable:
 				this.update_display_state(new_state);
-				if (display_state != new_state)
+				if (previous_state != new_state)
 				{
 					int numVideosAvailableChestUpgrade = MonoBehaviourSingleton<ExternalOfferManager>.Instance.NumVideosAvailableChestUpgrade;
 					this.m_label_videos_remaining.text = Localization.Format("DESCRIPTION_VIDEOS_REMAINING", new object[]
@@ -433,7 +432,7 @@ public class PopupChestRanked : PopupChestBase
 				break;
 			case PopupChestRanked.DisplayState.Upgraded:
 				this.update_display_state(new_state);
-				if (display_state != new_state)
+				if (previous_state != new_state)
 				{
 					this.m_label_chest_earned.text = Localization.Format("DESCRIPTION_CHEST_EARNED", new object[]
 					{
