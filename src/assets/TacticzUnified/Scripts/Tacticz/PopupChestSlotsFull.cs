@@ -8,7 +8,7 @@ public class PopupChestSlotsFull : PopupConfirmation
 	{
 		get
 		{
-			return ABVariables.CHEST_FULL_DISPLAY.Value && PopupChestSlotsFull.ChestSlotsFullWarningCount <= 5;
+			return ABVariables.CHEST_FULL_DISPLAY.Value && PopupChestSlotsFull.ChestSlotsFullWarningCount <= PopupChestSlotsFull.NUM_CHEST_SLOTS_FULL_WARNINGS;
 		}
 	}
 

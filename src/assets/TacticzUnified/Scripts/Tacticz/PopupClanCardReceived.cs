@@ -34,8 +34,7 @@ public class PopupClanCardReceived : PopupScrollable
 	protected override void on_show_start()
 	{
 		base.on_show_start();
-		WidgetClanCardReceived.ShowError showError = this.m_widget_clan_card_received.on_show();
-		switch (showError)
+		switch (this.m_widget_clan_card_received.on_show())
 		{
 		case WidgetClanCardReceived.ShowError.None:
 			this.fetch_data();

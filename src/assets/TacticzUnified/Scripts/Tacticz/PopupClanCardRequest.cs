@@ -30,8 +30,8 @@ public class PopupClanCardRequest : PopupScrollable
 		});
 		int arenaID = Main.PlayerProfileManager.LocalProfile.ArenaID;
 		List<Arena> arenas = MonoBehaviourSingleton<ArenaManager>.Instance.Arenas;
-		int num = -1;
-		int num2 = -1;
+		int max_common_cards = -1;
+		int max_rare_cards = -1;
 		int i = 0;
 		int count = arenas.Count;
 		while (i < count)
@@ -39,19 +39,19 @@ public class PopupClanCardRequest : PopupScrollable
 			Arena arena = arenas[i];
 			if (arenaID == arena.ID)
 			{
-				num = arena.MaxCommonCardsReceivedPerRequest;
-				num2 = arena.MaxRareCardsReceivedPerRequest;
+				max_common_cards = arena.MaxCommonCardsReceivedPerRequest;
+				max_rare_cards = arena.MaxRareCardsReceivedPerRequest;
 				break;
 			}
 			i++;
 		}
 		this.m_label_capacity_common.text = Localization.Format("PHRASE_REQUEST_CAPACITY_COMMON", new object[]
 		{
-			num
+			max_common_cards
 		});
 		this.m_label_capacity_rare.text = Localization.Format("PHRASE_REQUEST_CAPACITY_RARE", new object[]
 		{
-			num2
+			max_rare_cards
 		});
 		this.fetch_data();
 	}
@@ -79,15 +79,15 @@ public class PopupClanCardRequest : PopupScrollable
 				}
 			}
 		}
-		this.m_cards.Sort(new Comparison<CardInventory>(PopupClanCardRequest.compare_cards));
-		int num = (this.m_cards.Count + 6 - 1) / 6;
-		this.m_widget_data = new WidgetScrollableCardRow.WidgetData[num];
-		int num2 = 0;
-		for (int i = 0; i < num; i++)
+		this.m_cards.Sort(PopupClanCardRequest.compare_cards);
+		int num_rows = (this.m_cards.Count + PopupClanCardRequest.CARDS_PER_ROW - 1) / PopupClanCardRequest.CARDS_PER_ROW;
+		this.m_widget_data = new WidgetScrollableCardRow.WidgetData[num_rows];
+		int start_index = 0;
+		for (int i = 0; i < num_rows; i++)
 		{
-			this.m_widget_data[i] = new WidgetScrollableCardRow.WidgetData(this.m_cards, num2, 6);
+			this.m_widget_data[i] = new WidgetScrollableCardRow.WidgetData(this.m_cards, start_index, PopupClanCardRequest.CARDS_PER_ROW);
 			this.m_widget_data[i].set_selected(this.m_selected_card);
-			num2 += 6;
+			start_index += PopupClanCardRequest.CARDS_PER_ROW;
 		}
 		this.on_data_available(this.m_widget_data);
 	}
@@ -95,34 +95,34 @@ public class PopupClanCardRequest : PopupScrollable
 	protected override void add_listeners()
 	{
 		base.add_listeners();
-		WidgetCardSlotInventory.on_use_button_clicked_event += new Action<WidgetCardSlotInventory>(this.on_use_button_clicked_listener);
-		WidgetCardSlotInventory.on_card_info_clicked_event += new Action<WidgetCardSlotInventory>(this.on_card_info_clicked_listener);
-		WidgetCardSlot.on_card_slot_clicked_event += new Action<WidgetCardSlot>(this.on_card_slot_clicked_listener);
+		WidgetCardSlotInventory.on_use_button_clicked_event += this.on_use_button_clicked_listener;
+		WidgetCardSlotInventory.on_card_info_clicked_event += this.on_card_info_clicked_listener;
+		WidgetCardSlot.on_card_slot_clicked_event += this.on_card_slot_clicked_listener;
 	}
 
 	protected override void remove_listeners()
 	{
 		base.remove_listeners();
-		WidgetCardSlotInventory.on_use_button_clicked_event -= new Action<WidgetCardSlotInventory>(this.on_use_button_clicked_listener);
-		WidgetCardSlotInventory.on_card_info_clicked_event -= new Action<WidgetCardSlotInventory>(this.on_card_info_clicked_listener);
-		WidgetCardSlot.on_card_slot_clicked_event -= new Action<WidgetCardSlot>(this.on_card_slot_clicked_listener);
+		WidgetCardSlotInventory.on_use_button_clicked_event -= this.on_use_button_clicked_listener;
+		WidgetCardSlotInventory.on_card_info_clicked_event -= this.on_card_info_clicked_listener;
+		WidgetCardSlot.on_card_slot_clicked_event -= this.on_card_slot_clicked_listener;
 	}
 
 	private static int compare_cards(CardInventory a, CardInventory b)
 	{
-		CardDefinitionExternalBase cardDefinition = a.Card.CardDefinition;
-		CardDefinitionExternalBase cardDefinition2 = b.Card.CardDefinition;
-		if (cardDefinition.Rarity == cardDefinition2.Rarity)
+		CardDefinitionExternalBase definition_a = a.Card.CardDefinition;
+		CardDefinitionExternalBase definition_b = b.Card.CardDefinition;
+		if (definition_a.Rarity == definition_b.Rarity)
 		{
-			if (cardDefinition.ManaCost == cardDefinition2.ManaCost)
+			if (definition_a.ManaCost == definition_b.ManaCost)
 			{
-				return cardDefinition.DisplayName.CompareTo(cardDefinition2.DisplayName);
+				return definition_a.DisplayName.CompareTo(definition_b.DisplayName);
 			}
-			return cardDefinition.ManaCost.CompareTo(cardDefinition2.ManaCost);
+			return definition_a.ManaCost.CompareTo(definition_b.ManaCost);
 		}
 		else
 		{
-			return cardDefinition.Rarity.CompareTo(cardDefinition2.Rarity);
+			return definition_a.Rarity.CompareTo(definition_b.Rarity);
 		}
 	}
 
@@ -132,8 +132,7 @@ public class PopupClanCardRequest : PopupScrollable
 		{
 			return;
 		}
-		PopupCardInfo popupCardInfo = MonoBehaviourSingleton<PopupManager>.Instance.get<PopupCardInfo>();
-		popupCardInfo.show(slot.CardReference, false);
+		MonoBehaviourSingleton<PopupManager>.Instance.get<PopupCardInfo>().show(slot.CardReference, false);
 	}
 
 	private void on_use_button_clicked_listener(WidgetCardSlotInventory slot)

@@ -42,25 +42,25 @@ public class PopupClanEmblems : PopupScrollable
 	protected override void add_listeners()
 	{
 		base.add_listeners();
-		WidgetScrollableClanEmblem.on_clan_emblem_clicked_event += new Action<MonoBehaviour, ClanEmblem>(this.on_clan_emblem_clicked_listener);
+		WidgetScrollableClanEmblem.on_clan_emblem_clicked_event += this.on_clan_emblem_clicked_listener;
 	}
 
 	protected override void remove_listeners()
 	{
 		base.remove_listeners();
-		WidgetScrollableClanEmblem.on_clan_emblem_clicked_event -= new Action<MonoBehaviour, ClanEmblem>(this.on_clan_emblem_clicked_listener);
+		WidgetScrollableClanEmblem.on_clan_emblem_clicked_event -= this.on_clan_emblem_clicked_listener;
 	}
 
 	protected override void fetch_data()
 	{
 		ClanEmblem[] clanEmblems = MonoBehaviourSingleton<ClanManager>.Instance.ClanEmblems;
-		int num = (clanEmblems.Length + 9 - 1) / 9;
-		this.m_widget_data = new WidgetScrollableClanEmblemRow.WidgetData[num];
-		int num2 = 0;
-		for (int i = 0; i < num; i++)
+		int num_rows = (clanEmblems.Length + PopupClanEmblems.EMBLEMS_PER_ROW - 1) / PopupClanEmblems.EMBLEMS_PER_ROW;
+		this.m_widget_data = new WidgetScrollableClanEmblemRow.WidgetData[num_rows];
+		int start_index = 0;
+		for (int i = 0; i < num_rows; i++)
 		{
-			this.m_widget_data[i] = new WidgetScrollableClanEmblemRow.WidgetData(clanEmblems, num2, 9, this.SelectedEmblem);
-			num2 += 9;
+			this.m_widget_data[i] = new WidgetScrollableClanEmblemRow.WidgetData(clanEmblems, start_index, PopupClanEmblems.EMBLEMS_PER_ROW, this.SelectedEmblem);
+			start_index += PopupClanEmblems.EMBLEMS_PER_ROW;
 		}
 		this.on_data_available(this.m_widget_data);
 	}
