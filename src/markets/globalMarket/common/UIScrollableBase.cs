@@ -16,11 +16,11 @@ public abstract class UIScrollableBase : ResourceBase
 	{
 		add
 		{
-			m_scroll_view.onDragStarted = (UIScrollView.OnDragNotification)Delegate.Combine(m_scroll_view.onDragStarted, value);
+			m_scroll_view.onDragStarted += value;
 		}
 		remove
 		{
-			m_scroll_view.onDragStarted = (UIScrollView.OnDragNotification)Delegate.Remove(m_scroll_view.onDragStarted, value);
+			m_scroll_view.onDragStarted -= value;
 		}
 	}
 
@@ -28,11 +28,11 @@ public abstract class UIScrollableBase : ResourceBase
 	{
 		add
 		{
-			m_scroll_view.onStoppedMoving = (UIScrollView.OnDragNotification)Delegate.Combine(m_scroll_view.onStoppedMoving, value);
+			m_scroll_view.onStoppedMoving += value;
 		}
 		remove
 		{
-			m_scroll_view.onStoppedMoving = (UIScrollView.OnDragNotification)Delegate.Remove(m_scroll_view.onStoppedMoving, value);
+			m_scroll_view.onStoppedMoving -= value;
 		}
 	}
 

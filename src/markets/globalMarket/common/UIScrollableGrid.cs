@@ -154,8 +154,8 @@ public class UIScrollableGrid : UIScrollableBase
 			m_widget_grid_transform = m_widget_grid.transform;
 			m_widgets = GameHelper.get_sorted_components_in_direct_children<WidgetScrollable>(m_widget_grid_transform);
 			CellHeight = Mathf.FloorToInt(Mathf.Abs(m_widget_grid.cellHeight));
-			m_scroll_view.onDragStarted = (UIScrollView.OnDragNotification)Delegate.Combine(m_scroll_view.onDragStarted, new UIScrollView.OnDragNotification(on_drag_started_listener));
-			m_scroll_view.onStoppedMoving = (UIScrollView.OnDragNotification)Delegate.Combine(m_scroll_view.onStoppedMoving, new UIScrollView.OnDragNotification(on_stopped_moving_listener));
+			m_scroll_view.onDragStarted += on_drag_started_listener;
+			m_scroll_view.onStoppedMoving += on_stopped_moving_listener;
 			setup_widgets();
 		}
 	}

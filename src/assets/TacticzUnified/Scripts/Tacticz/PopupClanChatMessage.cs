@@ -59,9 +59,9 @@ public class PopupClanChatMessage : PopupBase
 		{
 			return;
 		}
-		bool flag = error_code == RESTfulServerCallBase.ErrorCode.None;
-		this.stop_waiting_for_response(flag);
-		if (flag)
+		bool is_success = error_code == RESTfulServerCallBase.ErrorCode.None;
+		this.stop_waiting_for_response(is_success);
+		if (is_success)
 		{
 			this.dismiss();
 		}
@@ -73,17 +73,17 @@ public class PopupClanChatMessage : PopupBase
 
 	private char on_validate_listener(string text, int char_index, char added_char)
 	{
-		bool flag = true;
+		bool fits = true;
 		if (!string.IsNullOrEmpty(text))
 		{
-			string text2 = this.m_label_message.text;
-			string text3 = text + added_char;
-			this.m_label_message.text = text3;
+			string previous_text = this.m_label_message.text;
+			string new_text = text + added_char;
+			this.m_label_message.text = new_text;
 			this.m_label_message.UpdateNGUIText();
-			flag = (this.m_label_message.processedText.Length == text3.Length);
-			this.m_label_message.text = text2;
+			fits = (this.m_label_message.processedText.Length == new_text.Length);
+			this.m_label_message.text = previous_text;
 		}
-		if (!flag)
+		if (!fits)
 		{
 			return '\0';
 		}
@@ -101,22 +101,20 @@ public class PopupClanChatMessage : PopupBase
 	protected override void add_listeners()
 	{
 		base.add_listeners();
-		ChatManager.on_post_message_event += new Action<RESTfulServerCallBase.ErrorCode, string>(this.on_post_message_listener);
-		UIInput expr_27 = this.m_input_message;
-		expr_27.onValidate = (UIInput.OnValidate)Delegate.Combine(expr_27.onValidate, new UIInput.OnValidate(this.on_validate_listener));
+		ChatManager.on_post_message_event += this.on_post_message_listener;
+		this.m_input_message.onValidate += this.on_validate_listener;
 	}
 
 	protected override void remove_listeners()
 	{
 		base.remove_listeners();
-		ChatManager.on_post_message_event -= new Action<RESTfulServerCallBase.ErrorCode, string>(this.on_post_message_listener);
-		UIInput expr_27 = this.m_input_message;
-		expr_27.onValidate = (UIInput.OnValidate)Delegate.Remove(expr_27.onValidate, new UIInput.OnValidate(this.on_validate_listener));
+		ChatManager.on_post_message_event -= this.on_post_message_listener;
+		this.m_input_message.onValidate -= this.on_validate_listener;
 	}
 
 	protected override void Awake()
 	{
 		base.Awake();
-		this.m_input_message.onValidate = new UIInput.OnValidate(this.on_display_name_validate);
+		this.m_input_message.onValidate = this.on_display_name_validate;
 	}
 }
