@@ -65,78 +65,78 @@ public partial class DebugMenu : MonoBehaviour
 		{
 			repeat_interval = 1f;
 		}
-		DebugMenu.FunctionMenu _menu = new DebugMenu.FunctionMenu(new Action(this.on_achievements_menu), repeat_interval, false);
+		DebugMenu.FunctionMenu menu = new DebugMenu.FunctionMenu(this.on_achievements_menu, repeat_interval, false);
 		if (!is_setup)
 		{
-			_menu.insert_into_menu("Acheievements Loading");
+			menu.insert_into_menu("Acheievements Loading");
 		}
 		else
 		{
 			for (int i = 0; i < Main.AchievementManager.AchievementGroups.Count; i++)
 			{
 				AchievementGroup achievement_group = Main.AchievementManager.AchievementGroups[i];
-				_menu.insert_into_menu(achievement_group.EnglishName, delegate
+				menu.insert_into_menu(achievement_group.EnglishName, delegate
 				{
 					this.on_achievement_group_menu(achievement_group);
 				}, false);
 			}
-			_menu.insert_into_menu("-----");
-			_menu.insert_into_menu("Reset All", delegate
+			menu.insert_into_menu("-----");
+			menu.insert_into_menu("Reset All", delegate
 			{
 			}, false);
 		}
-		this.open_sub_menu(_menu, true);
+		this.open_sub_menu(menu, true);
 	}
 
 	private void on_achievement_group_menu(AchievementGroup achievement_group)
 	{
-		DebugMenu.FunctionMenu _menu = new DebugMenu.FunctionMenu(new Action(delegate
+		DebugMenu.FunctionMenu menu = new DebugMenu.FunctionMenu(delegate
 		{
 			this.on_achievement_group_menu(achievement_group);
-		}), 0.5f, false);
-		_menu.insert_into_menu(achievement_group.EnglishName);
-		_menu.insert_into_menu((!achievement_group.IsGroupComplete) ? string.Format("Tier {0} / {1}", achievement_group.TierCurrent + 1, achievement_group.Tiers.Count) : "Complete");
-		_menu.insert_into_menu(achievement_group.EnglishTierDescription);
+		}, 0.5f, false);
+		menu.insert_into_menu(achievement_group.EnglishName);
+		menu.insert_into_menu((!achievement_group.IsGroupComplete) ? string.Format("Tier {0} / {1}", achievement_group.TierCurrent + 1, achievement_group.Tiers.Count) : "Complete");
+		menu.insert_into_menu(achievement_group.EnglishTierDescription);
 		if (achievement_group.IsTierClaimable)
 		{
-			_menu.insert_into_menu("Claim", new Action(achievement_group.claim), false);
+			menu.insert_into_menu("Claim", achievement_group.claim, false);
 		}
 		else if (achievement_group.IsGroupComplete)
 		{
-			_menu.insert_into_menu("Tier Complete");
+			menu.insert_into_menu("Tier Complete");
 		}
 		else
 		{
-			_menu.insert_into_menu(string.Format("Progress: {0} / {1}", achievement_group.TierProgress, achievement_group.TierTarget));
-			_menu.insert_into_menu("Add Progress...", delegate
+			menu.insert_into_menu(string.Format("Progress: {0} / {1}", achievement_group.TierProgress, achievement_group.TierTarget));
+			menu.insert_into_menu("Add Progress...", delegate
 			{
 				this.on_achievement_progress_add_menu(achievement_group);
 			}, false);
 		}
-		_menu.insert_into_menu("Reset", delegate
+		menu.insert_into_menu("Reset", delegate
 		{
 		}, false);
-		this.open_sub_menu(_menu, true);
+		this.open_sub_menu(menu, true);
 	}
 
 	private void on_achievement_progress_add_menu(AchievementGroup achievement_group)
 	{
-		DebugMenu.FunctionMenu _menu = new DebugMenu.FunctionMenu(new Action(delegate
+		DebugMenu.FunctionMenu menu = new DebugMenu.FunctionMenu(delegate
 		{
 			this.on_achievement_progress_add_menu(achievement_group);
-		}), 0.5f, false);
-		_menu.insert_into_menu(achievement_group.EnglishName);
-		_menu.insert_into_menu(string.Format("Progress: {0} / {1}", achievement_group.TierProgress, achievement_group.TierTarget));
-		_menu.insert_into_menu("+1", delegate
+		}, 0.5f, false);
+		menu.insert_into_menu(achievement_group.EnglishName);
+		menu.insert_into_menu(string.Format("Progress: {0} / {1}", achievement_group.TierProgress, achievement_group.TierTarget));
+		menu.insert_into_menu("+1", delegate
 		{
 		}, false);
-		_menu.insert_into_menu("+10", delegate
+		menu.insert_into_menu("+10", delegate
 		{
 		}, false);
-		_menu.insert_into_menu("+100", delegate
+		menu.insert_into_menu("+100", delegate
 		{
 		}, false);
-		this.open_sub_menu(_menu, true);
+		this.open_sub_menu(menu, true);
 	}
 
 	private void on_ad_manager_menu()
@@ -145,34 +145,34 @@ public partial class DebugMenu : MonoBehaviour
 
 	private void on_automation_menu()
 	{
-		DebugMenu.FunctionMenu _menu = new DebugMenu.FunctionMenu(new Action(this.on_automation_menu), 0.1f, false);
+		DebugMenu.FunctionMenu menu = new DebugMenu.FunctionMenu(this.on_automation_menu, 0.1f, false);
 		if (MonoBehaviourSingleton<AutomationManager>.Instance.Setting == AutomationManagerSetting.Disabled)
 		{
-			_menu.insert_into_menu("Start Battle Rewards Cycle", delegate
+			menu.insert_into_menu("Start Battle Rewards Cycle", delegate
 			{
 				MonoBehaviourSingleton<AutomationManager>.Instance.set(AutomationManagerSetting.BattleRewardCycle);
 			}, false);
 		}
 		else
 		{
-			_menu.insert_into_menu(string.Format("[{0}]", MonoBehaviourSingleton<AutomationManager>.Instance.Status));
+			menu.insert_into_menu(string.Format("[{0}]", MonoBehaviourSingleton<AutomationManager>.Instance.Status));
 			bool stop_on_error = MonoBehaviourSingleton<AutomationManager>.Instance.StopOnError;
-			_menu.insert_into_menu(string.Format("Stop On Error: {0}", stop_on_error), delegate
+			menu.insert_into_menu(string.Format("Stop On Error: {0}", stop_on_error), delegate
 			{
 				MonoBehaviourSingleton<AutomationManager>.Instance.StopOnError = !stop_on_error;
 			}, false);
 			if (MonoBehaviourSingleton<AutomationManager>.Instance.Setting == AutomationManagerSetting.BattleRewardCycle)
 			{
-				DebugMenu.gp gp = new DebugMenu.gp();
-				gp.mode = MonoBehaviourSingleton<AutomationManager>.Instance.BattleSetting;
-				_menu.insert_into_menu(string.Format("Mode: {0}", gp.mode), new Action(gp.bux), false);
+				DebugMenu.AutomationModeItem mode_item = new DebugMenu.AutomationModeItem();
+				mode_item.mode = MonoBehaviourSingleton<AutomationManager>.Instance.BattleSetting;
+				menu.insert_into_menu(string.Format("Mode: {0}", mode_item.mode), mode_item.select_next_mode, false);
 			}
-			_menu.insert_into_menu("Disable", delegate
+			menu.insert_into_menu("Disable", delegate
 			{
 				MonoBehaviourSingleton<AutomationManager>.Instance.set(AutomationManagerSetting.Disabled);
 			}, false);
 		}
-		this.open_sub_menu(_menu, true);
+		this.open_sub_menu(menu, true);
 	}
 
 	public static IEnumerator win_game()
@@ -186,58 +186,58 @@ public partial class DebugMenu : MonoBehaviour
 		UnitBase enemy_tower = Main.BattleManager.Battle.UnitManager.get_tower(BattlePlayerType.Enemy);
 		CardEffectReferenceDamage effect = card.Effects.FirstOrDefault((CardEffectReferenceBase x) => x is CardEffectReferenceDamage) as CardEffectReferenceDamage;
 		int hp = enemy_tower.CurrentHP;
-		int i = 0;
-		while (i < hp)
+		int damage_dealt = 0;
+		while (damage_dealt < hp)
 		{
 			Main.BattleManager.Battle.play_card(card, enemy_tower.BoardPosition, false, true, false);
 			MonoBehaviourSingleton<FlyoffManager>.Instance.show_text_flyoff<FlyoffScreenTextUpLarge>("WINNING!", null, 0f);
 			yield return wait_seconds_coroutine(1.5f);
-			i += effect.DamageAmountTower;
+			damage_dealt += effect.DamageAmountTower;
 		}
 		yield break;
 	}
 
 	private void on_battle_manager_menu()
 	{
-		DebugMenu.FunctionMenu _menu = new DebugMenu.FunctionMenu(new Action(this.on_battle_manager_menu), 0f, false);
-		_menu.insert_into_menu(string.Format("Token: {0}", Main.BattleManager.MatchToken ?? string.Empty));
-		_menu.insert_into_menu("Cancel Battle", delegate
+		DebugMenu.FunctionMenu menu = new DebugMenu.FunctionMenu(this.on_battle_manager_menu, 0f, false);
+		menu.insert_into_menu(string.Format("Token: {0}", Main.BattleManager.MatchToken ?? string.Empty));
+		menu.insert_into_menu("Cancel Battle", delegate
 		{
 			RESTfulServerCallManager.send(RESTfulActionType.DebugBattlesReset, (Dictionary<string, object>)null);
 		}, false);
-		string text = (!Main.BattleManager.DebugForceFirstPlayer) ? string.Empty : "[92CD00]";
-		_menu.insert_into_menu(text + "Force First Player", delegate
+		string force_first_player_color = (!Main.BattleManager.DebugForceFirstPlayer) ? string.Empty : "[92CD00]";
+		menu.insert_into_menu(force_first_player_color + "Force First Player", delegate
 		{
 			Main.BattleManager.DebugForceFirstPlayer = !Main.BattleManager.DebugForceFirstPlayer;
 		}, false);
 		if (!string.IsNullOrEmpty(Main.BattleManager.MatchToken))
 		{
-			_menu.insert_into_menu("Reconnect", delegate
+			menu.insert_into_menu("Reconnect", delegate
 			{
 				Main.BattleManager.reconnect();
 			}, false);
 		}
-		_menu.insert_into_menu("Quick Play...", new Action(this.on_quick_play_menu), false);
-		_menu.insert_into_menu("Secondary Battle Mode Unlock...", new Action(this.on_secondary_battle_mode_unlock_menu), false);
-		_menu.insert_into_menu("Battle Ranked AI", delegate
+		menu.insert_into_menu("Quick Play...", this.on_quick_play_menu, false);
+		menu.insert_into_menu("Secondary Battle Mode Unlock...", this.on_secondary_battle_mode_unlock_menu, false);
+		menu.insert_into_menu("Battle Ranked AI", delegate
 		{
 		}, false);
-		this.open_sub_menu(_menu, true);
+		this.open_sub_menu(menu, true);
 	}
 
 	private void on_quick_play_menu()
 	{
-		DebugMenu.FunctionMenu _menu = new DebugMenu.FunctionMenu(new Action(this.on_quick_play_menu), 0f, false);
-		_menu.insert_into_menu("Variant: " + Main.BattleManager.GameModeVariant, delegate
+		DebugMenu.FunctionMenu menu = new DebugMenu.FunctionMenu(this.on_quick_play_menu, 0f, false);
+		menu.insert_into_menu("Variant: " + Main.BattleManager.GameModeVariant, delegate
 		{
 		}, false);
-		_menu.insert_into_menu("[515151]Primary Mode: " + Main.BattleManager.GameModePrimary);
-		this.open_sub_menu(_menu, true);
+		menu.insert_into_menu("[515151]Primary Mode: " + Main.BattleManager.GameModePrimary);
+		this.open_sub_menu(menu, true);
 	}
 
 	private void on_secondary_battle_mode_unlock_menu()
 	{
-		DebugMenu.FunctionMenu _menu = new DebugMenu.FunctionMenu(new Action(this.on_secondary_battle_mode_unlock_menu), 1f, false);
+		DebugMenu.FunctionMenu menu = new DebugMenu.FunctionMenu(this.on_secondary_battle_mode_unlock_menu, 1f, false);
 		ScreenHome screen_home = MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenHome>();
 		BattleManager battle_manager = Main.BattleManager;
 		PlayerProfile local_profile = Main.PlayerProfileManager.LocalProfile;
@@ -254,23 +254,23 @@ public partial class DebugMenu : MonoBehaviour
 		string prefix = (!has_secondary_battle_mode) ? "[515151]" : string.Empty;
 		string color_enabled = (!has_secondary_battle_mode) ? string.Empty : "[92CD00]";
 		string color_disabled = (!has_secondary_battle_mode) ? string.Empty : "[515151]";
-		_menu.insert_into_menu("Has secondary battle mode? " + this.color_wrap_bool(has_secondary_battle_mode, color_enabled, color_disabled));
-		_menu.insert_into_menu(prefix + "Lock type: " + this.color_wrap_bool(secondary_battle_mode_lock_type.ToString(), secondary_battle_mode_lock_type == SecondaryBattleModeLockType.None, color_enabled, color_disabled));
-		_menu.insert_into_menu(prefix + "Has met unlock condition? " + this.color_wrap_bool(has_met_secondary_battle_mode_unlock_condition, color_enabled, color_disabled));
-		_menu.insert_into_menu(prefix + this.color_wrap_bool("Wins: " + battles_won, !using_battles_second_mode_unlock_level, string.Empty, color_disabled));
-		_menu.insert_into_menu(prefix + this.color_wrap_bool("Level: " + level, using_battles_second_mode_unlock_level, string.Empty, color_disabled));
-		_menu.insert_into_menu("-----");
-		_menu.insert_into_menu(prefix + this.color_wrap_bool("Battles.SecondModeUnlockWins: ", !using_battles_second_mode_unlock_level, string.Empty, color_disabled) + battles_second_mode_unlock_wins, new Action(this.cycle_second_mode_unlock_wins), false);
-		_menu.insert_into_menu(prefix + this.color_wrap_bool("Battles.SecondModeUnlockLevel: ", using_battles_second_mode_unlock_level, string.Empty, color_disabled) + battles_second_mode_unlock_level, new Action(this.cycle_second_mode_unlock_level), false);
-		_menu.insert_into_menu(prefix + "Has shown home screen effect? " + this.color_wrap_bool(has_shown_secondary_battle_mode_unlocked_effect, color_disabled, color_enabled), new Action(this.toggle_has_shown_secondary_battle_mode_unlocked_effect), false);
-		_menu.insert_into_menu(prefix + "Has tried to show home screen effect since screen show? " + this.color_wrap_bool(has_tried_to_show_secondary_battle_mode_unlocked_effect_since_screen_show, color_disabled, color_enabled), new Action(this.toggle_has_tried_to_show_secondary_battle_button_unlocked_effect_since_screen_show), false);
-		_menu.insert_into_menu("XP Operation: " + this.get_xp_operation_text(), new Action(this.cycle_xp_operation), false);
-		_menu.insert_into_menu("Execute XP Operation", new Action(this.execute_xp_operation), false);
-		_menu.insert_into_menu("Variant: " + battle_manager.GameModeVariant, delegate
+		menu.insert_into_menu("Has secondary battle mode? " + this.color_wrap_bool(has_secondary_battle_mode, color_enabled, color_disabled));
+		menu.insert_into_menu(prefix + "Lock type: " + this.color_wrap_bool(secondary_battle_mode_lock_type.ToString(), secondary_battle_mode_lock_type == SecondaryBattleModeLockType.None, color_enabled, color_disabled));
+		menu.insert_into_menu(prefix + "Has met unlock condition? " + this.color_wrap_bool(has_met_secondary_battle_mode_unlock_condition, color_enabled, color_disabled));
+		menu.insert_into_menu(prefix + this.color_wrap_bool("Wins: " + battles_won, !using_battles_second_mode_unlock_level, string.Empty, color_disabled));
+		menu.insert_into_menu(prefix + this.color_wrap_bool("Level: " + level, using_battles_second_mode_unlock_level, string.Empty, color_disabled));
+		menu.insert_into_menu("-----");
+		menu.insert_into_menu(prefix + this.color_wrap_bool("Battles.SecondModeUnlockWins: ", !using_battles_second_mode_unlock_level, string.Empty, color_disabled) + battles_second_mode_unlock_wins, this.cycle_second_mode_unlock_wins, false);
+		menu.insert_into_menu(prefix + this.color_wrap_bool("Battles.SecondModeUnlockLevel: ", using_battles_second_mode_unlock_level, string.Empty, color_disabled) + battles_second_mode_unlock_level, this.cycle_second_mode_unlock_level, false);
+		menu.insert_into_menu(prefix + "Has shown home screen effect? " + this.color_wrap_bool(has_shown_secondary_battle_mode_unlocked_effect, color_disabled, color_enabled), this.toggle_has_shown_secondary_battle_mode_unlocked_effect, false);
+		menu.insert_into_menu(prefix + "Has tried to show home screen effect since screen show? " + this.color_wrap_bool(has_tried_to_show_secondary_battle_mode_unlocked_effect_since_screen_show, color_disabled, color_enabled), this.toggle_has_tried_to_show_secondary_battle_button_unlocked_effect_since_screen_show, false);
+		menu.insert_into_menu("XP Operation: " + this.get_xp_operation_text(), this.cycle_xp_operation, false);
+		menu.insert_into_menu("Execute XP Operation", this.execute_xp_operation, false);
+		menu.insert_into_menu("Variant: " + battle_manager.GameModeVariant, delegate
 		{
 		}, false);
-		_menu.insert_into_menu("Refresh home screen buttons", new Action(this.screen_home_refresh_buttons), false);
-		this.open_sub_menu(_menu, true);
+		menu.insert_into_menu("Refresh home screen buttons", this.screen_home_refresh_buttons, false);
+		this.open_sub_menu(menu, true);
 	}
 
 	private void screen_home_refresh_buttons()
@@ -291,11 +291,11 @@ public partial class DebugMenu : MonoBehaviour
 	}
 
 	/// <summary>The automation menu's "Mode" item: moves the automation on to the next battle setting.</summary>
-	private class gp
+	private class AutomationModeItem
 	{
 		public AutomationBattleSetting mode;
 
-		public void bux()
+		public void select_next_mode()
 		{
 			AutomationBattleSetting[] settings = (AutomationBattleSetting[])Enum.GetValues(typeof(AutomationBattleSetting));
 			MonoBehaviourSingleton<AutomationManager>.Instance.set(settings[(Array.IndexOf(settings, mode) + 1) % settings.Length]);
