@@ -440,7 +440,7 @@ public partial class DebugMenu : MonoBehaviour
   {
     DebugMenu.FunctionMenu main_menu = new DebugMenu.FunctionMenu(() => { on_errors_and_warnings_submenu(log_type); }, 0f);
 
-    int num = 0;
+    int error_number = 0;
     for (int i = 0; i < ErrorManager.ErrorsViewed.Count; ++i)
     {
       ErrorManager.Error error = ErrorManager.ErrorsViewed[i];
@@ -450,7 +450,7 @@ public partial class DebugMenu : MonoBehaviour
         continue;
       }
 
-      string label = string.Format("{0}|{1}|: {2}", error.LogType.ToString().ToUpper(), num++, error.Message.Substring(0, Math.Min(error.Message.Length, 30)));
+      string label = string.Format("{0}|{1}|: {2}", error.LogType.ToString().ToUpper(), error_number++, error.Message.Substring(0, Math.Min(error.Message.Length, 30)));
       label = label.TrimEnd(new char[0]).Replace("\n", string.Empty);
       main_menu.insert_into_menu(label, () => 
       { 
@@ -644,7 +644,7 @@ public partial class DebugMenu : MonoBehaviour
     DebugMenu.FunctionMenu main_menu = new DebugMenu.FunctionMenu(on_system_menu, 0f);
 
     main_menu.insert_into_menu("Errors and Warnings...", on_errors_and_warnings_menu);
-    main_menu.insert_into_menu("Flush Now!", new Action(ResourceManager.flush));
+    main_menu.insert_into_menu("Flush Now!", ResourceManager.flush);
     main_menu.insert_into_menu("IDs...", on_ids_menu);
     main_menu.insert_into_menu("Info...", on_info_menu);
     main_menu.insert_into_menu("Metrics...", on_metrics_menu);
