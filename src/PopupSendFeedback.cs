@@ -96,7 +96,7 @@ public class PopupSendFeedback : PopupBase
                 || !m_input_email.value.Contains("@")
                 || !m_input_email.value.Contains("."))
             {
-                MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupGenericMessage>().show(Localization.Get("TITLE_ERROR"), Localization.Get("ERROR_INVALID_FEEDBACK_EMAIL"));
+                MonoBehaviourSingleton<PopupManager>.Instance.get<PopupGenericMessage>().show(Localization.Get("TITLE_ERROR"), Localization.Get("ERROR_INVALID_FEEDBACK_EMAIL"));
                 return;
             }
 

@@ -85,7 +85,7 @@ public abstract class WidgetProductBase : WidgetScrollable
     {
         string price_string = StringDefinitions.build_string(price, 0, 2, true);
         string confirm_description = Localization.Format("DESCRIPTION_CONFIRM_PURCHASE", m_data.DisplayName, price_string);
-        MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupConfirmationPremium>().show(Localization.Get("TITLE_PURCHASE"), confirm_description, purchase, null, ProductShowSource);
+        MonoBehaviourSingleton<PopupManager>.Instance.get<PopupConfirmationPremium>().show(Localization.Get("TITLE_PURCHASE"), confirm_description, purchase, null, ProductShowSource);
     }
 
     protected virtual void set_price_text()

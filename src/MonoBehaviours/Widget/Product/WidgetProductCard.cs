@@ -105,12 +105,12 @@ public class WidgetProductCard : WidgetProductBase
             UIBase.show_error_flyoff(m_parent_ui, Localization.Get("DESCRIPTION_MAX_CARD_COPIES"));
             return;
         }
-        MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupProductCard>().show(Product);
+        MonoBehaviourSingleton<PopupManager>.Instance.get<PopupProductCard>().show(Product);
     }
 
     protected override void confirm_purchase(PlayerResourceChangeData price)
     {
-        MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupConfirmationPremium>().show(Product.DisplayName, ConfirmDescription, purchase, null, ProductShowSource);
+        MonoBehaviourSingleton<PopupManager>.Instance.get<PopupConfirmationPremium>().show(Product.DisplayName, ConfirmDescription, purchase, null, ProductShowSource);
     }
 
     protected override void OnEnable()

@@ -53,11 +53,11 @@ public class WidgetProductChest : WidgetProductBase
 
     public override void on_purchase_click()
     {
-        MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupProductChest>().show(Product);
+        MonoBehaviourSingleton<PopupManager>.Instance.get<PopupProductChest>().show(Product);
     }
 
     protected override void confirm_purchase(PlayerResourceChangeData price)
     {
-        MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupConfirmationPremium>().show(Product.DisplayName, ConfirmDescription, purchase, null, ProductShowSource);
+        MonoBehaviourSingleton<PopupManager>.Instance.get<PopupConfirmationPremium>().show(Product.DisplayName, ConfirmDescription, purchase, null, ProductShowSource);
     }
 }

@@ -57,7 +57,7 @@ public class WidgetProductOfferWall : WidgetProductBase
 
     public void on_claim_now_click()
     {
-        MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupOfferWall>().show_claim();
+        MonoBehaviourSingleton<PopupManager>.Instance.get<PopupOfferWall>().show_claim();
     }
 
     public void on_missing_gems_click()

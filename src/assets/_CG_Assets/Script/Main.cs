@@ -1043,7 +1043,7 @@ public class Main : MonoBehaviourSingleton<Main>
             case RESTfulServerCallBase.ErrorCode.TIMEOUT:
                 shutdown_server_data_managers();
                 HasTimedOut = true;
-                MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupNoInternet>().show(null, UIShowSource.Untracked);
+                MonoBehaviourSingleton<PopupManager>.Instance.get<PopupNoInternet>().show(null, UIShowSource.Untracked);
                 break;
         }
     }

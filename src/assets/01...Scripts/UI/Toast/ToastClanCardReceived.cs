@@ -32,7 +32,7 @@ public class ToastClanCardReceived : ToastBase
     public override void on_click()
     {
         base.on_click();
-        MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupClanCardReceived>().show();
+        MonoBehaviourSingleton<PopupManager>.Instance.get<PopupClanCardReceived>().show();
     }
 
     public override bool is_relevant()

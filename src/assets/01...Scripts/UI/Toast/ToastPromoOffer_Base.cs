@@ -16,11 +16,11 @@ public class ToastOfferWallBase : ToastBase
 
         if (MonoBehaviourSingleton<ExternalOfferManager>.Instance.NumOfferWallPremiumOffersReadyToConsume > 0)
         {
-            MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupOfferWall>().show_claim();
+            MonoBehaviourSingleton<PopupManager>.Instance.get<PopupOfferWall>().show_claim();
         }
         else
         {
-            MonoBehaviourSingleton<ScreenManager>.Instance.@get<ScreenShop>().show("offer_wall");
+            MonoBehaviourSingleton<ScreenManager>.Instance.get<ScreenShop>().show("offer_wall");
         }
     }
 

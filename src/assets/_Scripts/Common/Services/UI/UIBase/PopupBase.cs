@@ -92,7 +92,7 @@ public abstract class PopupBase : UIBase
 
 		if (price.PlayerResourceType == PlayerResourceType.CurrencyPremium)
 		{
-			PopupConfirmationPremium popup_purchase_confirmation = MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupConfirmationPremium>();
+			PopupConfirmationPremium popup_purchase_confirmation = MonoBehaviourSingleton<PopupManager>.Instance.get<PopupConfirmationPremium>();
 			popup_purchase_confirmation.show(
 				Localization.Get("TITLE_PURCHASE"),
 				desc,
@@ -102,7 +102,7 @@ public abstract class PopupBase : UIBase
 		}
 		else
 		{
-			PopupConfirmation popup_purchase_confirmation = MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupConfirmation>();
+			PopupConfirmation popup_purchase_confirmation = MonoBehaviourSingleton<PopupManager>.Instance.get<PopupConfirmation>();
 			popup_purchase_confirmation.show(
 				Localization.Get("TITLE_PURCHASE"),
 				desc,
