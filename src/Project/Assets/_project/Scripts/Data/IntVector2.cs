@@ -17,8 +17,8 @@ public class IntVector2
 	
 	public IntVector2(int index)
 	{
-		m_col = index / 5;
-		m_row = index % 5;
+		m_col = index / BoardManager.TOTAL_ROWS;
+		m_row = index % BoardManager.TOTAL_ROWS;
 	}
 	
 	public IntVector2(IntVector2 other)
@@ -47,7 +47,7 @@ public class IntVector2
 	
 	public int Index
 	{
-		get { return m_col * 5 + m_row; }
+		get { return m_col * BoardManager.TOTAL_ROWS + m_row; }
 	}
 	
 	public bool IsValid
@@ -79,7 +79,7 @@ public class IntVector2
 		if (data is IConvertible)
 		{
 			int index = Convert.ToInt32(data as IConvertible);
-			return index >= 0 && index < 35 ? new IntVector2(index) : null;
+			return index >= 0 && index < BoardManager.TOTAL_TILES ? new IntVector2(index) : null;
 		}
 		
 		return null;
