@@ -218,17 +218,17 @@ public class WidgetPlayerProfile : ResourceBase
     }
     public void on_copy_deck_unavailable_click()
     {
-        string text = null;
+        string error_text = null;
         if ( m_num_missing_cards > 1 )
         {
-            text = Localization.Format( "DESCRIPTION_CANNOT_COPY_DECK_PLURAL", m_num_missing_cards );
+            error_text = Localization.Format( "DESCRIPTION_CANNOT_COPY_DECK_PLURAL", m_num_missing_cards );
         }
         else
         {
-            text = Localization.Get( "DESCRIPTION_CANNOT_COPY_DECK_SINGULAR" );
+            error_text = Localization.Get( "DESCRIPTION_CANNOT_COPY_DECK_SINGULAR" );
         }
 
-        UIBase.show_error_flyoff( UIParent, text );
+        UIBase.show_error_flyoff( UIParent, error_text );
     }
     public void on_copy_deck_target_click()
     {
@@ -447,8 +447,8 @@ public class WidgetPlayerProfile : ResourceBase
     private void finish_role_change( PlayerProfile profile )
     {
         m_profile = profile;
-        Main.PlayerProfileManager.get_profile( delegate( PlayerProfile p ) {
-            refresh_clan_buttons( p );
+        Main.PlayerProfileManager.get_profile( delegate( PlayerProfile local_profile ) {
+            refresh_clan_buttons( local_profile );
         }, null, null, true );
     }
 

@@ -254,30 +254,30 @@ public class Clan : ISortable
 			return;
 		}
 
-		string text;
-		if (DictHelper.try_get_object(data, KEY_CLAN_TAG, out text))
+		string string_value;
+		if (DictHelper.try_get_object(data, KEY_CLAN_TAG, out string_value))
 		{
-			ClanTag = text;
+			ClanTag = string_value;
 		}
-		if (DictHelper.try_get_object(data, KEY_NAME, out text))
+		if (DictHelper.try_get_object(data, KEY_NAME, out string_value))
 		{
-			ClanName = text;
+			ClanName = string_value;
 		}
 		if (data.Contains(KEY_DESCRIPTION))
 		{
 			ClanDescription = data[KEY_DESCRIPTION] as string ?? string.Empty;
 		}
-		if (DictHelper.try_get_object(data, KEY_CLAN_ICON, out text))
+		if (DictHelper.try_get_object(data, KEY_CLAN_ICON, out string_value))
 		{
-			ClanEmblem = MonoBehaviourSingleton<ClanManager>.Instance.emblem_from_id(text);
+			ClanEmblem = MonoBehaviourSingleton<ClanManager>.Instance.emblem_from_id(string_value);
 		}
-		if (DictHelper.try_get_object(data, KEY_TYPE, out text))
+		if (DictHelper.try_get_object(data, KEY_TYPE, out string_value))
 		{
-			m_clan_type_id = text;
+			m_clan_type_id = string_value;
 		}
-		if (DictHelper.try_get_object(data, KEY_LOCATION, out text))
+		if (DictHelper.try_get_object(data, KEY_LOCATION, out string_value))
 		{
-			m_location_id = text;
+			m_location_id = string_value;
 		}
 
 		int number;

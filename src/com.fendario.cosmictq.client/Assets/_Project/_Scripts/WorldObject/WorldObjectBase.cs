@@ -838,7 +838,7 @@ public class WorldObjectBase : ResourceBase
         }
         m_is_animator_initialized = false;
 
-        GameHelper.wait_to_call(this, new Action(init_animator));
+        GameHelper.wait_to_call(this, init_animator);
     
     }
 
