@@ -73,8 +73,7 @@ public class PopupGameSocial : PopupBase
 		{
 			return;
 		}
-		PopupSocialLogoutConfirmation popupSocialLogoutConfirmation = MonoBehaviourSingleton<PopupManager>.Instance.@get<PopupSocialLogoutConfirmation>();
-		popupSocialLogoutConfirmation.show(PlatformSocialType, new System.Action(dismiss));
+		MonoBehaviourSingleton<PopupManager>.Instance.get<PopupSocialLogoutConfirmation>().show(PlatformSocialType, dismiss);
 	}
 
 	public override void localize_strings()

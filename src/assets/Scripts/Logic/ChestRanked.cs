@@ -46,13 +46,13 @@ public class ChestRanked : ChestBase
     {
         get
         {
-            byte num = 0;
+            byte remaining = 0;
             if (m_num_timer_reductions_applied < m_num_timer_reductions_allowed)
             {
-                num = (byte)(m_num_timer_reductions_allowed - m_num_timer_reductions_applied);
+                remaining = (byte)(m_num_timer_reductions_allowed - m_num_timer_reductions_applied);
             }
 
-            return num;
+            return remaining;
         }
     }
     public int UnlockCost
