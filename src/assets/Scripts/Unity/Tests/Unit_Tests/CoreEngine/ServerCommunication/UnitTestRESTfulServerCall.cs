@@ -50,8 +50,8 @@ public class UnitTestRESTfulServerCall : UnitTest.TestCase
 
     // Cancel
     RESTfulServerCallManager.cancel_queued_calls();
-    Dictionary<string, object> dictionary = RESPONSE_SUCCESS_JSON.dictionary_from_json();
-    call.reply(dictionary);
+    Dictionary<string, object> response = RESPONSE_SUCCESS_JSON.dictionary_from_json();
+    call.reply(response);
     Assert.isEqual(1, call.SendAttempts);
     Assert.isEqual(0, queued_call.SendAttempts);
     Assert.isNull(m_last_server_call);
@@ -86,8 +86,8 @@ public class UnitTestRESTfulServerCall : UnitTest.TestCase
     Assert.isNull(call.ResponseData);
     Assert.isNull(call.ServerTime);
 
-    Dictionary<string, object> dictionary = RESPONSE_SUCCESS_JSON.dictionary_from_json();
-    call.reply(dictionary);
+    Dictionary<string, object> response = RESPONSE_SUCCESS_JSON.dictionary_from_json();
+    call.reply(response);
 
     // Check that listener was called
     Assert.isEqual(call, m_last_server_call);
@@ -117,8 +117,8 @@ public class UnitTestRESTfulServerCall : UnitTest.TestCase
     RESTfulServerCallFake call = RESTfulServerCallManager.send(READ_ONLY_CALL, (Dictionary<string, object>)null) as RESTfulServerCallFake;
     Assert.isNotNull(call);
 
-    Dictionary<string, object> dictionary = RESPONSE_FAILURE_JSON.dictionary_from_json();
-    call.reply(dictionary);
+    Dictionary<string, object> failure_response = RESPONSE_FAILURE_JSON.dictionary_from_json();
+    call.reply(failure_response);
 
     // Response
     Assert.isEqual(RESTfulServerCallBase.ErrorCode.ServerError, call.ResponseErrorCode);
@@ -133,8 +133,8 @@ public class UnitTestRESTfulServerCall : UnitTest.TestCase
 
     // Simulate valid reply, but missing key
     call = RESTfulServerCallManager.send(READ_ONLY_CALL, (Dictionary<string, object>)null) as RESTfulServerCallFake;
-    Dictionary<string, object> dictionary2 = RESPONSE_SUCCESS_JSON.dictionary_from_json();
-    call.reply(dictionary2);
+    Dictionary<string, object> success_response = RESPONSE_SUCCESS_JSON.dictionary_from_json();
+    call.reply(success_response);
     Assert.isFalse(RESTfulServerCallManager.validate_response(call, "missing_key"));
 
     Assert.isEqual(1, RESTfulServerCallManager.FailedCallList.Count);
@@ -151,17 +151,17 @@ public class UnitTestRESTfulServerCall : UnitTest.TestCase
 
     Assert.isEqual(2, RESTfulServerCallManager.OutstandingCalls.Count);
 
-    Dictionary<string, object> dictionary = RESPONSE_SUCCESS_JSON.dictionary_from_json();
+    Dictionary<string, object> response = RESPONSE_SUCCESS_JSON.dictionary_from_json();
 
     // Call one completes
-    call1.reply(dictionary);
+    call1.reply(response);
 
     Assert.isEqual(1, RESTfulServerCallManager.OutstandingCalls.Count);
     Assert.isFalse(RESTfulServerCallManager.OutstandingCalls.Contains(call1));
     Assert.isTrue(RESTfulServerCallManager.OutstandingCalls.Contains(call2));
 
     // Call two completes
-    call2.reply(dictionary);
+    call2.reply(response);
 
     Assert.isEqual(0, RESTfulServerCallManager.OutstandingCalls.Count);
     Assert.isFalse(RESTfulServerCallManager.OutstandingCalls.Contains(call2));
@@ -185,9 +185,9 @@ public class UnitTestRESTfulServerCall : UnitTest.TestCase
     Assert.isEqual(1, RESTfulServerCallManager.OutstandingCalls.Count);
     Assert.isTrue(RESTfulServerCallManager.OutstandingCalls.Contains(modify_call));
 
-    Dictionary<string, object> dictionary = RESPONSE_SUCCESS_JSON.dictionary_from_json();
+    Dictionary<string, object> response = RESPONSE_SUCCESS_JSON.dictionary_from_json();
 
-    modify_call.reply(dictionary);
+    modify_call.reply(response);
 
     // Check that read calls are released
     Assert.isEqual(2, RESTfulServerCallManager.OutstandingCalls.Count);
