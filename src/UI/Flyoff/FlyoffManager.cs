@@ -131,7 +131,7 @@ public class FlyoffManager : MonoBehaviourSingleton<FlyoffManager> {
 			delay += m_spawn_delay;
 		}
 
-		return get_flyoff_duration<T>(0) + (flyoff_count * m_spawn_delay);
+		return get_spawn_duration<T>(flyoff_count);
 	}
 
 	// show a single flyoff
@@ -256,7 +256,7 @@ public class FlyoffManager : MonoBehaviourSingleton<FlyoffManager> {
 		}
 
 		int count = Mathf.Max(1, Mathf.Min(get_flyoff_count(amount), m_total_resource_max - m_num_active_flyoffs));
-		float duration = get_flyoff_duration<T>(0) + (count * m_spawn_delay);
+		float duration = get_spawn_duration<T>(count);
 
 		WidgetPlayerResource widget = null;
 		Transform end = null;
@@ -324,6 +324,13 @@ public class FlyoffManager : MonoBehaviourSingleton<FlyoffManager> {
 	}
 
 	public float get_flyoff_duration<T>(int amount = 1) where T : FlyoffBase {
+		return get_spawn_duration<T>(get_flyoff_count(amount));
+	}
+
+	/// <summary>
+	/// Returns the length of that many flyoffs spawned one spawn delay apart
+	/// </summary>
+	private float get_spawn_duration<T>(int flyoff_count) where T : FlyoffBase {
 		Type type = typeof(T);
 
 		if (m_durations.ContainsKey(type) == false) {
@@ -335,7 +342,7 @@ public class FlyoffManager : MonoBehaviourSingleton<FlyoffManager> {
 			return -1.0f;
 		}
 
-		return duration + (get_flyoff_count(amount) * m_spawn_delay);
+		return duration + (flyoff_count * m_spawn_delay);
 	}
 
 	/// <summary>
