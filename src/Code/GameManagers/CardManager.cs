@@ -523,9 +523,6 @@ public class CardManager : IServerDataManager
                     inventory.IsNewAndUntouched = true;
                     inventory.IsNew = true;
 
-                    // Get the count separately to account for delta.
-                    total_amount += (inventory.Count);
-
                     ++new_card_count;
 
                     if (inventory.Card.Rarity == CardRarity.Epic)
