@@ -277,7 +277,6 @@ public class MetaGamePlayer
         GCID = string.Empty;
         UserGUID = string.Empty;
         m_are_ab_test_downloads_finished = false;
-        AccountsManager.on_account_login_event += on_account_login_listener;
 
         if (account_info.IsNewAccount)
         {
@@ -289,6 +288,7 @@ public class MetaGamePlayer
         {
 			m_last_service_type = AccountServiceType.Guest;
             LoginStatus = global::LoginStatus.LoggingIn;
+            AccountsManager.on_account_login_event += on_account_login_listener;
             Singleton<AccountsManager>.Instance.login(account_info.ServiceType, true);
         }
     }
