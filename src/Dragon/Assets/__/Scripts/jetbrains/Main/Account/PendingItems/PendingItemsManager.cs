@@ -274,6 +274,7 @@ public class PendingItemsManager : IServerDataManager
             {
                 string id = bad_ids[i] as string;
                 Currencies.Remove(id);
+                Chests.Remove(id);
             }
         }
 
