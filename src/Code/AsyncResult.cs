@@ -84,6 +84,19 @@ public class AsyncResult<T> : AsyncResult
 		}
 	}
 
+	/// <summary>Calls the callback with the asset once this completes, or now when it is done already.</summary>
+	public void add_callback(Action<T> callback)
+	{
+		if (!IsDone)
+		{
+			m_callback += callback;
+		}
+		else if (callback != null)
+		{
+			callback(Asset);
+		}
+	}
+
 	/// <summary>
 	/// Takes over the state of the load this result waits on: when that one has already failed (it will never call
 	/// back), this one fails too, so whoever waits on this one is not left waiting.

@@ -147,6 +147,7 @@ public class ScreenManager : MonoBehaviourSingleton<ScreenManager>
 		}
 		else if (m_screens_loading.TryGetValue(typeof(T), out result))
 		{
+			(result as AsyncResult<T>).add_callback(callback);
 			return result as AsyncResult<T>;
 		}
 		else
