@@ -173,7 +173,7 @@ public class UIScrollableGrid : UIScrollableBase
 			rebuild(data);
 			return;
 		}
-		int first_index = Array.IndexOf(m_data, m_widgets[0].Data);
+		int first_index = Mathf.Max(0, Array.IndexOf(m_data, m_widgets[0].Data));
 		if (first_index + m_num_widgets > data.Length)
 		{
 			int removed_count = m_data.Length - data.Length;
